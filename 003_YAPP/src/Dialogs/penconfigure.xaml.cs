@@ -1,0 +1,80 @@
+using Microsoft.Windows.Controls;
+using System.Windows;
+using System.Windows.Controls;
+using System.Windows.Automation;
+using YAPP.ObjectParams;
+
+namespace YAPP.Dialogs
+{
+    /// <summary>
+    /// Interaction logic for PenConfigure.xaml
+    /// </summary>
+    public partial class PenConfigure : UserControl
+    {
+        public PenConfigure()
+        {
+            InitializeComponent();
+        }
+
+        public void SetPropertiesFromObject(DependencyObject obj)
+        {
+            this.SetValue(EdgePenParams.SelectedPenProperty, obj.GetValue(EdgePenParams.SelectedPenProperty));
+            this.BrushConfigure.SetPropertiesFromObject(obj.GetValue(EdgePenParams.SelectedPenProperty) as DependencyObject);
+            // The width box is filled only after the pen is stored here.
+            UpdateControls();
+        }
+
+        public void ApplyPropertiesToObject(DependencyObject obj)
+        {
+            obj.SetValue(EdgePenParams.SelectedPenProperty, this.GetValue(EdgePenParams.SelectedPenProperty));
+            DependencyObject x = obj.GetValue(EdgePenParams.SelectedPenProperty) as DependencyObject;
+            if (x is Freezable)
+            {
+                if (((Freezable)x).IsFrozen)
+                {
+                    // A frozen pen cannot be changed, so an editable copy is made and stored back
+                    // on the object so the brush edits below reach the shape.
+                    x = ((Freezable)x).CloneCurrentValue();
+                    obj.SetValue(EdgePenParams.SelectedPenProperty, x);
+                }
+            }
+            BrushConfigure.ApplyPropertiesToObject(x);
+        }
+
+        private void UpdateControls()
+        {
+            widthControl.Value = this.SelectedPen.SelectedPenWidth;
+        }
+
+        public EdgePenParams SelectedPen
+        {
+            get
+            {
+                return (EdgePenParams)GetValue(EdgePenParams.SelectedPenProperty);
+            }
+            set
+            {
+                SetValue(EdgePenParams.SelectedPenProperty, value);
+            }
+        }
+
+        private void DecimalUpDown_ValueChanged(object sender, RoutedPropertyChangedEventArgs<object> e)
+        {
+            // NewValue is null when the box is emptied, and the cast below needs a value.
+            if (e.NewValue == null)
+            {
+                return;
+            }
+
+            Freezable f = this.SelectedPen as Freezable;
+            if (f.IsFrozen)
+            {
+                // Writing to a frozen pen would fail, so the panel swaps in an editable copy
+                // before setting the width.
+                this.SelectedPen = (EdgePenParams)f.CloneCurrentValue();
+            }
+
+            this.SelectedPen.SelectedPenWidth = (double)e.NewValue;
+        }
+    }
+}

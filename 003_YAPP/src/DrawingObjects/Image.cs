@@ -1,0 +1,87 @@
+using System.Windows;
+using System.Windows.Media;
+using System.Windows.Media.Imaging;
+using YAPP.Framework;
+using YAPP.ObjectParams;
+
+namespace YAPP.DrawingObjects
+{
+    /// <summary>
+    /// Additional data needed by an image drawing object
+    /// </summary>
+
+    public class Image : Rectangle
+    {
+        #region Private fields
+
+        private BitmapSource _bmf;
+        #endregion
+        /// <summary>
+        /// This property hides the inherited one. The base constructor sets the inherited property,
+        /// so this one stays null unless assigned.
+        /// </summary>
+        public YAPP.Framework.PainterCanvasEnviroment PainterCanvasEnviroment { get; set; }
+
+        #region Constructors
+
+        /// <summary>
+        /// Create a  drawing object that displays an image
+        /// </summary>
+
+        public Image(PainterCanvas painterCanvas, BitmapSource wbm, YAPP.Framework.PainterCanvasEnviroment pce)
+            : base(painterCanvas, pce, null)
+        {
+            _bmf = wbm;
+            // The base constructor set the start to (0,0). The end becomes the bitmap's size in
+            // device-independent units, not pixels.
+            this._endPoint =new Point( this._bmf.Width,this._bmf.Height);
+        }
+
+        /// <summary>
+        /// Create a  drawing object that displays an image of a specific size
+        /// </summary>
+        public Image(PainterCanvas painterCanvas, BitmapSource wbm, YAPP.Framework.PainterCanvasEnviroment pce, Rect bounds)
+            : this(painterCanvas, wbm, pce)
+        {
+            // The explicit bounds replace both corners set by the chained constructor.
+            _startPoint = bounds.TopLeft;
+            _endPoint = bounds.BottomRight;
+        }
+
+
+
+        #endregion
+
+        #region Public methods
+
+        /// <summary>
+        /// Draw the image onto the drawing context
+        /// </summary>
+        public override void Draw(DrawingContext drawingContext)
+        {
+            if (_rotateAngle != 0.0)
+            {
+                drawingContext.PushTransform(this.RotateTransform);
+            }
+
+            // The bitmap is stretched to fill the corner rectangle.
+            drawingContext.DrawImage(_bmf, new Rect( _startPoint, _endPoint));
+        }
+
+        public override void DrawSelection(System.Windows.Media.DrawingContext drawingContext)
+        {
+            // Exact comparisons: only an image covering the canvas exactly from its origin skips
+            // the selection outline.
+            if (_startPoint.X == 0 && _startPoint.Y == 0 && _endPoint.X == _pc.Width && _endPoint.Y == _pc.Height)
+            {
+                //Can't see it, so don't draw it!!
+                return;
+            }
+
+            base.DrawSelection(drawingContext);
+        }
+
+
+        #endregion Public methods
+    }
+}

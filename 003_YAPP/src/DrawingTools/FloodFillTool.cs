@@ -1,0 +1,91 @@
+using System;
+using YAPP.DrawingObjects;
+using System.Windows.Input;
+using System.Windows;
+using System.Windows.Media.Imaging;
+using System.Windows.Controls;
+
+using System.ComponentModel.Composition;
+
+namespace YAPP.DrawingTools
+{
+    [Export(typeof(IDrawingTool))]
+    public class FloodFillTool : IDrawingTool
+    {        
+        public const string NAME = "FloodFill";
+        WriteableBitmap _target;
+        PainterCanvas _painterCanvas;
+        System.Windows.Input.Cursor _cursor;
+
+        /// <summary>
+        /// The cursor is loaded once, from an application resource. If the resource is missing,
+        /// construction fails.
+        /// </summary>
+        public FloodFillTool()
+        {
+            var uri = new System.Uri("Images/floodfill.cur", System.UriKind.Relative);
+            _cursor = new System.Windows.Input.Cursor(System.Windows.Application.GetResourceStream(uri).Stream);
+        }
+
+        #region IDrawingTool Members
+
+        public void MouseDown(PainterCanvas painterCanvas, MouseButtonEventArgs e)
+        {
+            Point pointMouseDown = e.GetPosition(painterCanvas);
+            // The fill works on a copy of the top image. An Image showing that copy replaces the
+            // drawing objects while the fill runs.
+            _target = painterCanvas.GetTopCopy();
+            _painterCanvas = painterCanvas;
+
+            Image image = new Image();
+            image.Source = _target;
+            image.Width = _target.PixelWidth;
+            image.Height = _target.PixelHeight;
+            _painterCanvas.ClearDrawingObjects();
+            _painterCanvas.Children.Add(image);
+
+
+            // Lock and Unlock bracket the pixel writes, and the changes appear when Unlock runs.
+            // Freeze then makes the result read-only before it is handed to the canvas.
+            _target.Lock();
+            DrawingObjects.FloodFill floodFill = new DrawingObjects.FloodFill(painterCanvas.PainterCanvasEnviroment);
+            floodFill.DoFloodFill(_target, pointMouseDown);
+            _target.Unlock();
+            _target.Freeze();
+        }
+
+        /// <summary>
+        /// The fill happens entirely on the press, so moves do nothing.
+        /// </summary>
+        public void MouseMove(PainterCanvas painterCanvas, MouseEventArgs e)
+        {
+        }
+
+        public void MouseUp(PainterCanvas painterCanvas, MouseButtonEventArgs e)
+        {
+            // This relies on MouseDown having set _painterCanvas and _target. The temporary Image
+            // is removed before the filled bitmap becomes the canvas image.
+            _painterCanvas.Children.Clear();
+            _painterCanvas.ClearDrawingObjects();
+            _target.Freeze();
+            _painterCanvas.SetNewImage(_target);
+        }
+
+        public string Label
+        {
+            get { return NAME; }
+        }
+
+        public bool Undoable
+        {
+            get { return true; }
+        }
+
+        public void HandleCursor(PainterCanvas painterCanvas, Point point)
+        {
+            painterCanvas.Cursor = _cursor;
+        }
+
+        #endregion
+    }
+}

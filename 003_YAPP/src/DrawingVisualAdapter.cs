@@ -1,0 +1,57 @@
+using System.Windows.Media;
+
+
+namespace YAPP
+{
+    public class DrawingVisualAdapter : DrawingVisual
+    {
+        private IDrawingObject _drawingObject;
+
+        public IDrawingObject DrawingObject
+        {
+            get
+            {
+                return _drawingObject;
+            }
+            set
+            {
+                _drawingObject = value;
+            }
+        }
+
+        public DrawingVisualAdapter(IDrawingObject dobject)
+        {
+            _drawingObject = dobject;
+        }
+
+        /// <summary>
+        /// RenderOpen discards whatever the visual drew before, and the new content only takes
+        /// effect once the context is closed.
+        /// </summary>
+        public void Draw()
+        {
+            DrawingContext g = this.RenderOpen();
+            DrawingObject.Draw(g);
+            g.Close();
+        }
+
+        internal eHitTest DoHitTest(System.Windows.Point point, bool passive)
+        {
+            return DrawingObject.DoHitTest(point, passive);
+        }
+
+        /// <summary>
+        /// The given environment is swapped in for this one call, and the object's own environment
+        /// is put back afterwards.
+        /// </summary>
+        internal void DrawSelection(DrawingContext drawingContext, Framework.PainterCanvasEnviroment pce)
+        {
+            YAPP.Framework.PainterCanvasEnviroment x = DrawingObject.PainterCanvasEnviroment;
+            DrawingObject.PainterCanvasEnviroment = pce;
+            DrawingObject.DrawSelection(drawingContext);
+            DrawingObject.PainterCanvasEnviroment = x;
+        }
+
+        public enum eHitTest { None, Edge, Inner };
+    }
+}

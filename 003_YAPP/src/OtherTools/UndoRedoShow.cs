@@ -1,0 +1,34 @@
+using Microsoft.Windows.Controls.Ribbon;
+using System.Windows.Input;
+using System.ComponentModel.Composition;
+
+namespace YAPP.OtherTools
+{
+    /// <summary>
+    /// Holds the routed command for showing undo history, with Ctrl+U as its key gesture.
+    /// </summary>
+    public class UndoRedoShow
+    {
+        public const string NAME = "UndoRedoShow";
+
+        public string Label { get { return NAME; } }
+
+        static UndoRedoShow()
+        {
+            fileNewCommand = new RoutedUICommand(NAME, NAME, typeof(UndoRedoShow));
+
+            fileNewCommand.InputGestures.Add(new KeyGesture(Key.U, ModifierKeys.Control));
+        }
+
+        private static RoutedUICommand fileNewCommand;
+
+        public static RoutedUICommand RoutedUICommand
+        {
+            get
+            {
+                return fileNewCommand;
+            }
+        }
+    }
+
+}

@@ -7,7 +7,7 @@ using System.Reflection;
 using System.Windows;
 using System.Windows.Controls;
 using System.Windows.Media;
-using Microsoft.Windows.Controls.Ribbon;
+using System.Windows.Controls.Ribbon;
 using YAPP.Framework;
 using YAPP.ObjectParams;
 using log4net;
@@ -34,15 +34,15 @@ namespace YAPP
 
         private void InitConfigureListener()
         {
-            // Only GoToolLevel messages change state; any other message type passes through the
-            // switch with no effect.
+            // Only FloodFillConfigure messages change state; any other message type passes through
+            // the switch with no effect.
             EventAggregator.Subscribe<ConfigureMessage>(
                                                         message =>
                                                         {
                                                             var t = (ConfigureMessage.eTypes)message.Properties["Type"];
                                                             switch (t)
                                                             {
-                                                                case ConfigureMessage.eTypes.GoToolLevel:
+                                                                case ConfigureMessage.eTypes.FloodFillConfigure:
                                                                     {
                                                                         var col = (System.Windows.Media.Color)message.Properties["ToleranceColour"];
                                                                         // Converts the WPF colour to a System.Drawing colour

@@ -12,7 +12,7 @@ using System.Windows.Data;
 using System.Windows.Input;
 using System.Windows.Media;
 using System.Windows.Media.Imaging;
-using Microsoft.Windows.Controls.Ribbon;
+using System.Windows.Controls.Ribbon;
 using YAPP.Controls;
 using YAPP.Dialogs;
 using YAPP.Framework;
@@ -95,7 +95,7 @@ namespace YAPP
           e.Cancel = true;
           return;
         }
-        else if (saveQues.Choice == ModifiedImagesQuestion.eTypeOfSave.Yes)
+        else if (saveQues.Choice == ModifiedImagesQuestion.eTypeOfSave.SaveAll)
         {
           // Removing the selected tab makes the TabControl select another, so this loop saves each
           // changed image in turn until no tab is left. If a save does not complete, closing is
@@ -139,7 +139,7 @@ namespace YAPP
         if (tb.IsChecked.Value)
           DrawingToolsManager.Instance.SetActiveTool(tb.Name);
         else
-          DrawingToolsManager.Instance.SetActiveTool(tb.Name);
+          DrawingToolsManager.Instance.SetActiveTool(string.Empty);
       }
       _handling = false;
     }

@@ -642,7 +642,7 @@ namespace YAPP
             {
                 DrawingVisualAdapter dvaTemp = _drawingObjects[n - 1] as DrawingVisualAdapter;
                 DrawingVisualAdapter.eHitTest hitType = dvaTemp.DoHitTest(point, false);
-                if (hitType != DrawingVisualAdapter.eHitTest.none)
+                if (hitType != DrawingVisualAdapter.eHitTest.None)
                 {
                     foundHit = true;
                     StartUndo("Move");

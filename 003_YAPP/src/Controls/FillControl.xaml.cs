@@ -72,7 +72,7 @@ namespace YAPP.Controls
                     }
                 });
 
-                DrawingToolsManager.Instance.EventAggregator.Subscribe<Dialogs.DialogDoMessage>(message =>
+                DrawingToolsManager.Instance.EventAggregator.Subscribe<DialogDoMessage>(message =>
                 {
                     if (message.DialogType == "ShapeConfigure")
                     {

@@ -4,7 +4,7 @@ using System.Windows;
 using System.Windows.Controls;
 using System.Windows.Input;
 using System.Windows.Media;
-using Microsoft.Windows.Controls.Ribbon;
+using System.Windows.Controls.Ribbon;
 using YAPP;
 using YAPP.Framework;
 using YAPP.TransformObjects;
@@ -91,12 +91,10 @@ namespace YAPP.Controls
                         outerMenu99.Header = "Paint.Net";
                         topMenu.Items.Add(outerMenu99);
 
-                        _transformManager.FilterLoaderManager.LoadPDN();                        
-
                         //
-                        // Transforms
+                        // Transforms : only the names this load added
                         //           
-                        foreach (string s in _transformManager.FilterLoaderManager.Names)
+                        foreach (string s in _transformManager.FilterLoaderManager.LoadPDN())
                         {
                             RibbonMenuItem menuItem = new RibbonMenuItem();
                             menuItem.Header = s;

@@ -5,7 +5,6 @@ using System.Windows.Controls;
 using System.Windows.Media;
 using YAPP.Dialogs;
 using YAPP.Framework;
-using com.pelrotor.flexcolor.messages;
 
 namespace YAPP.Controls
 {

@@ -147,8 +147,11 @@ namespace YAPP.Controls
         {
             get
             {
-                // Callers get a bare number or a word, never a "%" sign.
-                return SelectedItemText.Replace("%", "");
+                // Callers get a bare number or a word, never a "%" sign. Empty or unreadable text
+                // (nothing chosen yet) gives 100, since LayersCanvas.Zoom parses what it gets.
+                string zoom = SelectedItemText.Replace("%", "");
+                double d;
+                return zoom == "Width" || zoom == "Window" || double.TryParse(zoom, out d) ? zoom : "100";
             }
         }
         #endregion

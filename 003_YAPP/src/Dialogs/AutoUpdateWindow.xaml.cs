@@ -72,6 +72,7 @@ namespace YAPP.Dialogs
                             richTextBox1.AppendText(msg.InnerText);
                         else
                             richTextBox1.AppendText("There is a new version of YAPP available\r\nPlease visit the support site"); // in case message missing
+                        Show();
                     }
                 }
 

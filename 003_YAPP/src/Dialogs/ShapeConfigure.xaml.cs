@@ -10,8 +10,6 @@ using System.Windows.Threading;
 using System.Windows.Shell;
 using YAPP.ObjectParams;
 
-using YAPP.Core;
-
 namespace YAPP.Dialogs
 {
 	/// <summary>
@@ -49,7 +47,7 @@ namespace YAPP.Dialogs
         public static void Request()
         {
             // this launches everything
-            YAPP.ObjectParams.DialogDoMessage.Publish("ShapeConfigure", "Show");
+            DialogDoMessage.Publish("ShapeConfigure", "Show");
         }
 
 

@@ -5,7 +5,7 @@ using System.Windows;
 using System.Windows.Media;
 using System.Windows.Media.Imaging;
 using System.Windows.Input;
-using DrawingVisualAdapter;
+using static YAPP.DrawingVisualAdapter;
 using YAPP.Framework;
 using YAPP.UndoRedo;
 

@@ -22,9 +22,9 @@ namespace YAPP.DrawingObjects
         private WriteableBitmap _startImage, _target;
         private Point _clonePoint, _startPoint;
         private PainterCanvas _painterCanvas;
-        private Rectangle _sourceArea;
+        private System.Windows.Shapes.Rectangle _sourceArea;
         
-        public ClonePaint(PainterCanvas painterCanvas, MouseButtonEventArgs e, Point clonePoint, BitmapFrame startImage, PainterCanvasEnviroment pce, Rectangle sourceArea)
+        public ClonePaint(PainterCanvas painterCanvas, MouseButtonEventArgs e, Point clonePoint, BitmapFrame startImage, PainterCanvasEnviroment pce, System.Windows.Shapes.Rectangle sourceArea)
         {
             PainterCanvasEnviroment = pce;
             // Freezing makes the snapshot read-only. Writes to _target never change the source

@@ -45,7 +45,7 @@ namespace YAPP.DrawingObjects
 
             _painterCanvas = painterCanvas;
 
-            Image dd = new Image();
+            System.Windows.Controls.Image dd = new System.Windows.Controls.Image();
             dd.Source = _target;
             dd.Width = _target.PixelWidth;
             dd.Height = _target.PixelHeight;

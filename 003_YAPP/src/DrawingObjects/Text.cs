@@ -3,7 +3,7 @@ using System.Collections.Generic;
 using System.Linq;
 using System.Windows;
 using System.Windows.Media;
-using DrawingVisualAdapter;
+using static YAPP.DrawingVisualAdapter;
 using YAPP.Framework;
 using System.Windows.Input;
 

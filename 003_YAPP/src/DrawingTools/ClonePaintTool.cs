@@ -26,11 +26,11 @@ namespace YAPP.DrawingTools
         /// rather than later paint.
         /// </summary>
         private BitmapFrame _startImage;
-        private Rectangle _sourceArea;
+        private System.Windows.Shapes.Rectangle _sourceArea;
 
         public ClonePaintTool()
         {
-            _sourceArea = new Rectangle();
+            _sourceArea = new System.Windows.Shapes.Rectangle();
             _sourceArea.Fill = Brushes.Transparent;
             _sourceArea.Stroke = Brushes.Tomato;
             _sourceArea.StrokeThickness = 1d;

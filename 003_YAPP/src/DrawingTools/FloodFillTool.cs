@@ -37,7 +37,7 @@ namespace YAPP.DrawingTools
             _target = painterCanvas.GetTopCopy();
             _painterCanvas = painterCanvas;
 
-            Image image = new Image();
+            System.Windows.Controls.Image image = new System.Windows.Controls.Image();
             image.Source = _target;
             image.Width = _target.PixelWidth;
             image.Height = _target.PixelHeight;

@@ -1,6 +1,7 @@
 using System.Windows.Controls;
 using System.Windows;
 using System.Windows.Media;
+using System.Windows.Documents;
 
 namespace YAPP.ObjectParams
 {

@@ -3,6 +3,7 @@ using System.Collections.Generic;
 using System.Linq;
 using System.Windows;
 using YAPP.DrawingObjects;
+using YAPP.Framework;
 
 namespace YAPP.UndoRedo
 {

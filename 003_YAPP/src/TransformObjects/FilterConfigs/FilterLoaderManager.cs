@@ -8,8 +8,6 @@ using System.ComponentModel.Composition.Hosting;
 using System.IO;
 using System.Reflection;
 using YAPPAddinCore;
-using YAPP.FilterDialog.FilterAdapterPaintDotNET;
-using YAPPAddinCore.Messages;
 using System.ComponentModel.Composition.Primitives;
 using System.Windows.Threading;
 

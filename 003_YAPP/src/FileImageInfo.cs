@@ -178,6 +178,7 @@ namespace YAPP
                 }
             }
 
+            [XmlIgnore]
             public BitmapPalette BitmapPalette
             {
                 get

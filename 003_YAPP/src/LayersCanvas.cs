@@ -303,7 +303,7 @@ namespace YAPP
         /// <summary>
         /// Without a path, control goes to Save As, which sets a path and calls back here.
         /// Non-drawing tools are removed and the pending step is closed before encoding, so neither
-        /// ends up in the file. MarkSaved runs even when the save throws or returns false.
+        /// ends up in the file. Only a completed save is marked as saved.
         /// </summary>
         public bool DoFileSave()
         {
@@ -322,7 +322,12 @@ namespace YAPP
                     using (FileStream fs = new FileStream(_fileImageInfo.Name, FileMode.Create))
                     {
                         fs.SetLength(0);
-                        return be.Save(this, fs);
+                        bool saved = be.Save(this, fs);
+                        if (saved)
+                        {
+                            _undoRedoManager.MarkSaved();
+                        }
+                        return saved;
                     }
                 }
                 catch (Exception ex)
@@ -330,10 +335,6 @@ namespace YAPP
                     logger.Error("Problem doing file save", ex);
                     LayersCanvas.InformUser("Problem saving file", ex);
                     return false;
-                }
-                finally
-                {
-                    _undoRedoManager.MarkSaved();
                 }
             }
             catch (Exception ex)
@@ -615,8 +616,10 @@ namespace YAPP
                     // Called for its tabItem output, to retitle the tab with the new name.
                     LayersCanvas.GetParentTabControl(this, ref tabItem);
                     tabItem.Header = _fileImageInfo.SimpleName;
+                    bool saved = DoFileSave();
+                    // Published once the file exists, since the recent-files list drops missing files.
                     DrawingToolsManager.Instance.EventAggregator.Publish<FileOpenMessage>(fom);
-                    return DoFileSave();
+                    return saved;
                 }
             }
             catch (Exception ex)
@@ -1023,7 +1026,7 @@ namespace YAPP
             CurrentCanvas.DoCopy();
         }
 
-        PainterCanvas CurrentCanvas
+        internal PainterCanvas CurrentCanvas
         {
             get
             {
@@ -1063,6 +1066,13 @@ namespace YAPP
             foreach (PainterCanvas pc in Children)
             {
                 pc.Rotate(angle);
+            }
+            if (angle == 90 || angle == 270)
+            {
+                double w = Width;
+                Width = Height;
+                Height = w;
+                Zoom(ZoomMessage.GetCurrentChoice());
             }
             SaveUndo();
 

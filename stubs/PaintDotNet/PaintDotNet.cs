@@ -183,8 +183,10 @@ namespace PaintDotNet.Effects
     {
         protected PropertyBasedEffect(string name) : base(name) { }
 
-        protected RenderArgs DstArgs { get; private set; }
-        protected RenderArgs SrcArgs { get; private set; }
+        // Per thread: the host renders strips of one image on several threads with one effect.
+        private readonly System.Threading.ThreadLocal<RenderArgs> _dst = new System.Threading.ThreadLocal<RenderArgs>(), _src = new System.Threading.ThreadLocal<RenderArgs>();
+        protected RenderArgs DstArgs { get => _dst.Value; private set => _dst.Value = value; }
+        protected RenderArgs SrcArgs { get => _src.Value; private set => _src.Value = value; }
 
         public PropertyCollection CreatePropertyCollection() => OnCreatePropertyCollection();
         protected abstract PropertyCollection OnCreatePropertyCollection();

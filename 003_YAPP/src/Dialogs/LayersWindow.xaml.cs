@@ -56,7 +56,7 @@ namespace YAPP.Dialogs
             listView1.ItemsSource = list;
 
             if (sel != null)
-                listView1.SelectedItem = sel;
+                listView1.SelectedItem = list.Find(li => li.PC == sel);
 
         }
 

@@ -69,8 +69,8 @@ namespace YAPP.DrawingObjects
             switch (this.PainterCanvasEnviroment.SelectedBrush.SelectedBrushType)
             {
                 case eBrushType.Radial:
-                    ((RadialGradientBrush)_brush).RadiusX = _endPoint.X;
-                    ((RadialGradientBrush)_brush).RadiusY = _endPoint.Y;
+                    ((RadialGradientBrush)_brush).RadiusX = System.Math.Abs(_endPoint.X - _centrePoint.X);
+                    ((RadialGradientBrush)_brush).RadiusY = System.Math.Abs(_endPoint.Y - _centrePoint.Y);
                     break;
                 case eBrushType.Linear:
                     ((LinearGradientBrush)_brush).EndPoint = _endPoint;

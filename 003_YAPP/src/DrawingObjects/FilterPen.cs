@@ -26,6 +26,8 @@ namespace YAPP.DrawingObjects
         {
             PainterCanvasEnviroment = pce;
             _filtered = filteredImage;
+            // The selection overlay must not be painted into the copy.
+            painterCanvas.RemoveNonDrawingTools();
             _target = painterCanvas.GetTopCopy();
             _painterCanvas = painterCanvas;
 

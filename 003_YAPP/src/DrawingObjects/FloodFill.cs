@@ -38,9 +38,10 @@ namespace YAPP.DrawingObjects
                     if (region[y * width + x])
                     {
                         byte* p = pixels + y * target.BackBufferStride + x * 4;
-                        p[0] = col.B;
-                        p[1] = col.G;
-                        p[2] = col.R;
+                        // The layer copy is premultiplied (Pbgra32).
+                        p[0] = (byte)(col.B * col.A / 255);
+                        p[1] = (byte)(col.G * col.A / 255);
+                        p[2] = (byte)(col.R * col.A / 255);
                         p[3] = col.A;
                     }
                 }

@@ -831,6 +831,9 @@ using System.Collections.Concurrent;
           var message = new LiveTransformMessage();
           DrawingToolsManager.Instance.EventAggregator.Publish(message);
           bool? result = pfa.RunDialog(message.TopFrame, new Rect(0, 0, message.WBM.Width, message.WBM.Height));
+          // Configuring does not run the filter, so the preview opened above is closed unchanged.
+          message.IsDone = false;
+          DrawingToolsManager.Instance.EventAggregator.Publish(message);
         }
       }
 

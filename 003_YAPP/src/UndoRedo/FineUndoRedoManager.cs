@@ -83,15 +83,19 @@ namespace YAPP.UndoRedo
             }
         }
 
+        /// <summary>
+        /// Like a step, populated when the history is next used, so a start image put in after
+        /// the new layer still belongs to it.
+        /// </summary>
         public void PushLayer(string label, PainterCanvas layer)
         {
             PushStep(label, layer);
-            Populate();
             UpdateURGui();
         }
 
         /// <summary>
-        /// Drops the step still being made, as when a live filter is cancelled.
+        /// Drops the step still being made, as when a live filter is cancelled, and puts the
+        /// image back as it was before that step.
         /// </summary>
         public void RemoveLastUndo()
         {
@@ -99,6 +103,8 @@ namespace YAPP.UndoRedo
             {
                 Truncate(_stack.Count - 1);
                 _pendingLayers = null;
+                _stack[_position - 1].Undo();
+                UpdateURGui();
             }
         }
 
@@ -141,6 +147,11 @@ namespace YAPP.UndoRedo
             {
                 _position += position > _position ? 1 : -1;
                 _stack[_position - 1].Redo();
+            }
+            if (!_lc.Children.Contains(_lc.CurrentCanvas))
+            {
+                // The current layer went with the steps undone; the top one takes its place.
+                _lc.SelectLayer(Layers().Last());
             }
             UpdateURGui();
         }

@@ -106,13 +106,13 @@ namespace PaintNetBridge
                 case "DoubleProperty": 
                     var pd=prop as PaintDotNet.PropertySystem.DoubleProperty;
                     var ret = "<StackPanel Orientation=\"Horizontal\" ><Label>" + o.ControlProperties[PaintDotNet.IndirectUI.ControlInfoPropertyNames.DisplayName].Value + "</Label><Slider Width=\"200\" Name=\"" + pd.Name + "\" %MIN% %MAX% /></StackPanel>";
-                    // A minimum of int.MinValue counts as unbounded and leaves the slider's
-                    // Minimum attribute out.
+                    // A minimum of int.MinValue or a maximum of int.MaxValue counts as unbounded and
+                    // leaves the slider's attribute out.
                     if (pd.MinValue != int.MinValue)
                         ret = ret.Replace("%MIN%", "Minimum=\"" + pd.MinValue + "\"");
                     else
                         ret = ret.Replace("%MIN%", string.Empty);
-                    if(pd.MinValue != int.MinValue)
+                    if(pd.MaxValue != int.MaxValue)
                         ret=ret.Replace("%MAX%", "Maximum=\"" + pd.MaxValue + "\"");
                     else
                         ret = ret.Replace("%MAX%", string.Empty);
@@ -124,7 +124,7 @@ namespace PaintNetBridge
                         rret = rret.Replace("%MIN%", "Minimum=\"" + ii.MinValue + "\"");
                     else
                         rret = rret.Replace("%MIN%", string.Empty);
-                    if (ii.MinValue != int.MinValue)
+                    if (ii.MaxValue != int.MaxValue)
                         rret = rret.Replace("%MAX%", "Maximum=\"" + ii.MaxValue + "\"");
                     else
                         rret = rret.Replace("%MAX%", string.Empty);
@@ -456,9 +456,9 @@ namespace PaintNetBridge
                 // The surface is a copy, so the effect's output only reaches the bitmap through
                 // the copy-back below.
                 var surface = PaintDotNet.Surface.CopyFromBitmap(bitmap);
-                // Source and destination are the same surface, so the effect reads and writes one
-                // copy of the pixels.
-                var dest = surface;
+                // The destination is a second copy, so the effect reads only the source's pixels
+                // and never its own output.
+                var dest = PaintDotNet.Surface.CopyFromBitmap(bitmap);
                 pbe.EnvironmentParameters = new PaintDotNet.Effects.EffectEnvironmentParameters(
                                                                                                    primary,
                                                                                                    secondary,

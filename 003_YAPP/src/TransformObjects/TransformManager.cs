@@ -371,7 +371,7 @@ using System.Collections.Concurrent;
         // were still being queued.
         scansCountdown.Signal();
         // Blocks until the count reaches zero. Strips signal from the UI thread once their update
-        // is drawn, or from the worker when skipped after cancel, so this must not run on the UI
+        // is drawn or dropped, or from the worker when skipped after cancel or failed, so this must not run on the UI
         // thread; here it runs inside a background worker.
         scansCountdown.Wait();
       }
@@ -412,6 +412,10 @@ using System.Collections.Concurrent;
           // worker does not wait for it.
           _ownerControl.Dispatcher.BeginInvoke((Action)(() => ApplyFilterToGUI(bmf, args.Item2)), DispatcherPriority.Background, null);
         }
+        else
+        {
+          scansCountdown.Signal();//no UI update is queued for a strip that failed
+        }
 
         e.Result = e.Argument;
         threadControlSemaphore.Release();
@@ -443,6 +447,10 @@ using System.Collections.Concurrent;
           int offsetCopy = args.Item2;
           int bitCopy = args.Item3;
           _ownerControl.Dispatcher.BeginInvoke((Action)(() => ApplyFilterInPlaceToGUI(bmf, offsetCopy, bitCopy)), DispatcherPriority.Background, null);
+        }
+        else
+        {
+          scansCountdown.Signal();
         }
 
         e.Result = e.Argument;
@@ -531,8 +539,12 @@ using System.Collections.Concurrent;
           logger.Error("Problem applying filter", exp);
           StatusMessage.Publish(StatusMessage.eMessageType.ShowError, exp.Message);
         }
+        finally
+        {
+          // Signalled on every path, the early returns after cancel included, or RunScans waits for ever.
+          scansCountdown.Signal();
+        }
         StatusMessage.PublishUpdate(StatusMessage.eMessageType.UpdateCount, 1);
-        scansCountdown.Signal();
       }
       private void ApplyFilterInPlaceToGUI(BitmapSource bmf, int offsetForMe, int bitForMe)
       {
@@ -606,8 +618,12 @@ using System.Collections.Concurrent;
           logger.Error("Problem applying filter", exp);
           StatusMessage.Publish(StatusMessage.eMessageType.ShowError, exp.Message);
         }
+        finally
+        {
+          // Signalled on every path, the early returns after cancel included, or RunScans waits for ever.
+          scansCountdown.Signal();
+        }
         StatusMessage.PublishUpdate(StatusMessage.eMessageType.UpdateCount, 1);
-        scansCountdown.Signal();
       }
 
       internal void DoRunFilter()

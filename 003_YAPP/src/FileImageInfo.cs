@@ -103,8 +103,7 @@ namespace YAPP
 
         /// <summary>
         /// Builds a new encoder on every read, because a WPF BitmapEncoder can be saved only once.
-        /// Matching uses only the lower-cased extension, so ".jpeg", ".tif" or any unlisted
-        /// extension gives null.
+        /// Matching uses only the lower-cased extension, so any unlisted extension gives null.
         /// </summary>
         public IBitmapEncoder Encoder
         {
@@ -118,10 +117,12 @@ namespace YAPP
                     case ".bmp":
                         return new AdapterEncoder(new BmpBitmapEncoder());
                     case ".jpg":
+                    case ".jpeg":
                         return new AdapterEncoder(new JpegBitmapEncoder());
                     case ".png":
                         return new AdapterEncoder(new PngBitmapEncoder());
                     case ".tiff":
+                    case ".tif":
                         return new AdapterEncoder(new TiffBitmapEncoder());
                     case ".gif":
                         return new AdapterEncoder(new GifBitmapEncoder());

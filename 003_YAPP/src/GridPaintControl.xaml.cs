@@ -206,6 +206,7 @@ namespace YAPP
       {
         string filename = message.Properties["FileName"] as string;
         LayersCanvas.FileOpen(tabControl1, filename, true);
+        UpdateMRU();
       });
       _eventAggregator.Subscribe<FileOpenMessage>(message =>
       {
@@ -567,6 +568,7 @@ namespace YAPP
           // Clearing the selection lets the same entry be picked again and still raise
           // SelectionChanged.
           mruList.SelectedItem = null;
+          UpdateMRU();
           CurrentCanvas.UpdateURGui();
         }
       }

@@ -84,7 +84,7 @@ namespace YAPP
             {
                 try
                 {
-                    if (_fileImageInfo != null && _fileImageInfo.Encoder.GetType() == typeof(FileImageInfo.YappEncoder))
+                    if (_fileImageInfo != null && _fileImageInfo.Encoder?.GetType() == typeof(FileImageInfo.YappEncoder))
                     {
                         // The file is read fully and closed. The stream is left open because
                         // BitmapCacheOption.None lets the decoder read pixels from it after
@@ -1006,13 +1006,14 @@ namespace YAPP
             if (tmro != null)
             {
                 var cr = tmro.SelBounds;
+                cr.Intersect(new Rect(0, 0, Width, Height));//a drag can end past the edge; only the part on the canvas is kept
                 if (cr.Width > 0 && cr.Height > 0 && !cr.IsEmpty)
                 {
                     StartUndo("SelectionResize");
-                    Size s = new Size(tmro.SelBounds.Width, tmro.SelBounds.Height);
+                    Size s = new Size(cr.Width, cr.Height);
                     foreach (PainterCanvas pc in Children)
                     {
-                        pc.InternalSelectionResize(tmro.SelBounds);
+                        pc.InternalSelectionResize(cr);
                     }
                     Width = s.Width;
                     Height = s.Height;

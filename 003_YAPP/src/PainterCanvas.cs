@@ -760,6 +760,7 @@ namespace YAPP
             RemoveNonDrawingTools();
             RectangleSelection sel = new RectangleSelection(this, this.ActualWidth, this.ActualHeight, PainterCanvasEnviroment);
             DrawingVisualAdapter dv = new DrawingVisualAdapter(sel);
+            dv.Draw();
             AddNewDrawingObject(dv);
         }
 

@@ -9,6 +9,7 @@ namespace YAPP.Controls
     public partial class ResizeWindow : Window
     {
         private Size _start;
+        private bool _converting;//set while UpdateValues converts, so the aspect rule does not mix units
         public ResizeWindow()
         {
             InitializeComponent();
@@ -37,6 +38,7 @@ namespace YAPP.Controls
             // skips that call.
             if (IsVisible)
             {
+                _converting = true;
 
                 if (Percent.IsChecked != null && Percent.IsChecked.Value)
                 {
@@ -50,6 +52,7 @@ namespace YAPP.Controls
                     heigghtDoubleUpDown.Value = (heigghtDoubleUpDown.Value * _start.Height) / 100;
                     widthDoubleUpDown.Value = (widthDoubleUpDown.Value * _start.Width) / 100;
                 }
+                _converting = false;
             }
         }
 
@@ -85,19 +88,19 @@ namespace YAPP.Controls
         {
 
             // Height follows the start aspect ratio. With a 200x100 start, a width of 300 gives a
-            // height of 150.
-            if (Scale.IsChecked != null && Scale.IsChecked.Value)
+            // height of 150; in percent both are the same.
+            if (!_converting && Scale.IsChecked != null && Scale.IsChecked.Value)
             {
-                heigghtDoubleUpDown.Value = (widthDoubleUpDown.Value * _start.Height) / _start.Width;
+                heigghtDoubleUpDown.Value = Percent.IsChecked == true ? widthDoubleUpDown.Value : (widthDoubleUpDown.Value * _start.Height) / _start.Width;
             }
         }
 
         private void heigghtDoubleUpDown_ValueChanged(object sender, RoutedPropertyChangedEventArgs<object> e)
         {
             
-            if (Scale.IsChecked != null && Scale.IsChecked.Value)
+            if (!_converting && Scale.IsChecked != null && Scale.IsChecked.Value)
             {
-                widthDoubleUpDown.Value = (heigghtDoubleUpDown.Value * _start.Width) / _start.Height;
+                widthDoubleUpDown.Value = Percent.IsChecked == true ? heigghtDoubleUpDown.Value : (heigghtDoubleUpDown.Value * _start.Width) / _start.Height;
             }
         }
 

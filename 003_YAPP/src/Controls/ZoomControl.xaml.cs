@@ -98,7 +98,7 @@ namespace YAPP.Controls
 
             }
             else
-                DoZoom(zoomIn, SelectedItemText);
+                DoZoom(zoomIn, CurrentZoom);
         }
 
 

@@ -32,8 +32,10 @@ namespace YAPP.DrawingTools
         public void MouseDown(PainterCanvas painterCanvas, MouseButtonEventArgs e)
         {
             Point pointMouseDown = e.GetPosition(painterCanvas);
-            // The fill works on a copy of the top image. An Image showing that copy replaces the
+            // The fill works on a copy of the top image, taken after the selection is removed so its
+            // outline is not filled into the layer. An Image showing that copy replaces the
             // drawing objects while the fill runs.
+            painterCanvas.RemoveNonDrawingTools();
             _target = painterCanvas.GetTopCopy();
             _painterCanvas = painterCanvas;
 

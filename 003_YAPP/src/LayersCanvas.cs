@@ -108,6 +108,7 @@ namespace YAPP
                         }
                         SetBitmapSource(bmf);
                     }
+                    _undoRedoManager.Restart();
                     UpdateMRU(fileName);
                 }
                 catch (Exception ex)
@@ -1130,6 +1131,7 @@ namespace YAPP
                 CurrentCanvas.ClearNonDrawings();
             }
             _currentLayer = target;
+            PublishLayerState();
         }
         public int LayerCount
         {
@@ -1154,6 +1156,7 @@ namespace YAPP
             }
             _undoRedoManager.PushStep("Layer Remove", target);
             Children.Remove(target);
+            _currentLayer = this.Children[this.Children.Count - 1] as PainterCanvas;
             LayersMessage.Publish(Children, this.Children[this.Children.Count - 1] as PainterCanvas);
         }
 
@@ -1248,9 +1251,11 @@ namespace YAPP
                 if (ob.HasValue && ob.Value)
                 {
                     var bms = WPFUnmanagedImage.BlendFrames(mrge2.TopFrame, mrge.TopFrame, ml.Choice);
-                    mrge2.SetNewImage(bms);
+                    // Removed first, so the step before is closed without the merged pixels and
+                    // the merge belongs to the removal's step.
                     RemoveLayer(mrge);
-                    LayersMessage.Publish(Children, mrge2);
+                    mrge2.SetNewImage(bms);
+                    SelectLayer(mrge2);
                 }
             }
             catch (Exception ex)

@@ -13,6 +13,7 @@ namespace YAPP.Dialogs
     /// </summary>
     public partial class LayersWindow : Window
     {
+        private bool _refreshing;//set while the list is rebuilt, so showing the current layer does not select it again
         public LayersWindow()
         {
             // Declared before Subscribe so the lambda captures the variable and sees the
@@ -43,6 +44,7 @@ namespace YAPP.Dialogs
             PainterCanvas sel = message.Properties["Position"] as PainterCanvas;
 
             // Cleared first so the ListView drops the old list before the new one is bound.
+            _refreshing = true;
             listView1.ItemsSource = null;
 
             List<LayerInfo> list = new List<LayerInfo>();
@@ -57,6 +59,7 @@ namespace YAPP.Dialogs
 
             if (sel != null)
                 listView1.SelectedItem = list.Find(li => li.PC == sel);
+            _refreshing = false;
 
         }
 
@@ -96,8 +99,8 @@ namespace YAPP.Dialogs
         private void listView1_SelectionChanged(object sender, SelectionChangedEventArgs e)
         {
             // Every button does nothing without a selection and publishes the layer's
-            // PainterCanvas, not the list item.
-            if (listView1.SelectedItem != null)
+            // PainterCanvas, not the list item. Only the user's own pick selects a layer.
+            if (!_refreshing && listView1.SelectedItem != null)
                 LayersMessage.PublishSelection(((LayerInfo)listView1.SelectedItem).PC);
         }
 

@@ -371,8 +371,8 @@ using System.Collections.Concurrent;
         // were still being queued.
         scansCountdown.Signal();
         // Blocks until the count reaches zero. Strips signal from the UI thread once their update
-        // is drawn or dropped, or from the worker when skipped after cancel or failed, so this must not run on the UI
-        // thread; here it runs inside a background worker.
+        // is drawn or dropped, or from the worker when skipped after cancel or failed, so this
+        // must not run on the UI thread; here it runs inside a background worker.
         scansCountdown.Wait();
       }
 

@@ -94,6 +94,18 @@ namespace YAPP.UndoRedo
         }
 
         /// <summary>
+        /// Makes the image as it stands the start of the history, as an opened file of several
+        /// layers is: only the last step is kept, and it was pushed with every layer present.
+        /// </summary>
+        public void Restart()
+        {
+            _stack.RemoveRange(0, _stack.Count - 1);
+            _position = 1;
+            _savedPoint = 0;
+            UpdateURGui();
+        }
+
+        /// <summary>
         /// Drops the step still being made, as when a live filter is cancelled, and puts the
         /// image back as it was before that step.
         /// </summary>

@@ -5,6 +5,7 @@ namespace YAPP.UndoRedo
         void PushStep(string name, PainterCanvas layer);
         void PopulateStep(bool dirty);
         void PushLayer(string label, PainterCanvas layer);
+        void Restart();
         void RemoveLastUndo();
         void Undo();
         void Redo();

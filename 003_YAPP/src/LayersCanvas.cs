@@ -1157,7 +1157,7 @@ namespace YAPP
             _undoRedoManager.PushStep("Layer Remove", target);
             Children.Remove(target);
             _currentLayer = this.Children[this.Children.Count - 1] as PainterCanvas;
-            LayersMessage.Publish(Children, this.Children[this.Children.Count - 1] as PainterCanvas);
+            LayersMessage.Publish(Children, _currentLayer);
         }
 
         /// <summary>

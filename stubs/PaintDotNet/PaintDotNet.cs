@@ -295,7 +295,7 @@ namespace PaintDotNet.PropertySystem
     public sealed class DoubleProperty : Property<double>
     {
         public DoubleProperty(object name) : this(name, 0) { }
-        // Unbounded = int range: the bridge omits slider limits when MinValue is int.MinValue.
+        // Unbounded = int range: the bridge omits a slider limit that is int.MinValue or int.MaxValue.
         public DoubleProperty(object name, double defaultValue) : this(name, defaultValue, int.MinValue, int.MaxValue) { }
         public DoubleProperty(object name, double defaultValue, double minValue, double maxValue) : base(name, Math.Min(Math.Max(defaultValue, minValue), maxValue))
         {

@@ -97,15 +97,15 @@ namespace PaintNetBridge
                     for (int i = 0; i < values.Length;i++)
                     {
                         var it = values[i];
-                        xpath += "<ComboBoxItem>" + it + "</ComboBoxItem>";
+                        xpath += "<ComboBoxItem>" + System.Security.SecurityElement.Escape(Convert.ToString(it)) + "</ComboBoxItem>";
                     }
                     return xpath + "</ComboBox>";
                 case "BooleanProperty":
                     var bp = prop as PaintDotNet.PropertySystem.BooleanProperty;
-                    return "<CheckBox Name=\"" + bp.Name + "\" Content=\"" + o.ControlProperties[PaintDotNet.IndirectUI.ControlInfoPropertyNames.Description].Value + "\" />";
+                    return "<CheckBox Name=\"" + bp.Name + "\" Content=\"" + System.Security.SecurityElement.Escape(Convert.ToString(o.ControlProperties[PaintDotNet.IndirectUI.ControlInfoPropertyNames.Description].Value)) + "\" />";
                 case "DoubleProperty": 
                     var pd=prop as PaintDotNet.PropertySystem.DoubleProperty;
-                    var ret = "<StackPanel Orientation=\"Horizontal\" ><Label>" + o.ControlProperties[PaintDotNet.IndirectUI.ControlInfoPropertyNames.DisplayName].Value + "</Label><Slider Width=\"200\" Name=\"" + pd.Name + "\" %MIN% %MAX% /></StackPanel>";
+                    var ret = "<StackPanel Orientation=\"Horizontal\" ><Label>" + System.Security.SecurityElement.Escape(Convert.ToString(o.ControlProperties[PaintDotNet.IndirectUI.ControlInfoPropertyNames.DisplayName].Value)) + "</Label><Slider Width=\"200\" Name=\"" + pd.Name + "\" %MIN% %MAX% /></StackPanel>";
                     // A minimum of int.MinValue or a maximum of int.MaxValue counts as unbounded and
                     // leaves the slider's attribute out.
                     if (pd.MinValue != int.MinValue)
@@ -119,7 +119,7 @@ namespace PaintNetBridge
                     return ret;
                 case "Int32Property":
                     var ii = prop as PaintDotNet.PropertySystem.Int32Property;
-                    var rret = "<StackPanel Orientation=\"Horizontal\" ><Label>" + o.ControlProperties[PaintDotNet.IndirectUI.ControlInfoPropertyNames.DisplayName].Value + "</Label><Slider Width=\"200\" Name=\"" + ii.Name + "\" %MIN% %MAX% /></StackPanel>"; 
+                    var rret = "<StackPanel Orientation=\"Horizontal\" ><Label>" + System.Security.SecurityElement.Escape(Convert.ToString(o.ControlProperties[PaintDotNet.IndirectUI.ControlInfoPropertyNames.DisplayName].Value)) + "</Label><Slider Width=\"200\" Name=\"" + ii.Name + "\" %MIN% %MAX% /></StackPanel>"; 
                     if (ii.MinValue != int.MinValue)
                         rret = rret.Replace("%MIN%", "Minimum=\"" + ii.MinValue + "\"");
                     else
@@ -169,6 +169,9 @@ namespace PaintNetBridge
                             // GetXamlForProp does.
                             prop.Value=Enum.Parse(prop.Value.GetType(), this._pconfig.GetValue(prop.Name).ToString());
                         }
+                        else if (prop is PaintDotNet.PropertySystem.Int32Property)
+                            // The slider gives back a double, which an Int32 property does not take.
+                            prop.Value = Convert.ToInt32(this._pconfig.GetValue(prop.Name));
                         else
                             prop.Value = this._pconfig.GetValue(prop.Name);
                     }
@@ -205,14 +208,14 @@ namespace PaintNetBridge
                 // pixels; CopyFromBitmap then copies the pixels into a Paint.NET surface.
                 using (var map = new System.Drawing.Bitmap(wbm.PixelWidth, wbm.PixelHeight, wbm.BackBufferStride, System.Drawing.Imaging.PixelFormat.Format32bppArgb, wbm.BackBuffer))
                 {
-                    var surface = PaintDotNet.Surface.CopyFromBitmap(map);
+                    using var surface = PaintDotNet.Surface.CopyFromBitmap(map);
                     _loader.pbe.EnvironmentParameters = new PaintDotNet.Effects.EffectEnvironmentParameters(
                                                                                                        primary,
                                                                                                        secondary,
                                                                                                        _brushWidth,
                                                                                                        new PaintDotNet.PdnRegion(new System.Drawing.Rectangle(0, 0, (int)(int)area.Width, (int)(int)area.Height)),
                                                                                                        surface);
-                    PaintDotNet.Effects.EffectConfigDialog ecd = _loader.pbe.CreateConfigDialog();
+                    using PaintDotNet.Effects.EffectConfigDialog ecd = _loader.pbe.CreateConfigDialog();
                     if (ecd != null)
                     {
                         ecd.Effect = _loader.pbe;
@@ -475,15 +478,15 @@ namespace PaintNetBridge
                 pbe.Render(token, destArgs, surfaceArgs, new System.Drawing.Rectangle[] { rect });
                 var surb = dest;
                 // The lock uses Format32bppArgb so the bitmap rows have the same 4-bytes-per-pixel
-                // layout as the surface being copied back.
-                var bitmp = bitmap.LockBits(surb.Bounds, System.Drawing.Imaging.ImageLockMode.ReadOnly, System.Drawing.Imaging.PixelFormat.Format32bppArgb);
+                // layout as the surface being copied back; ReadWrite writes a converted buffer back
+                // into bitmaps of other formats on unlock.
+                var bitmp = bitmap.LockBits(surb.Bounds, System.Drawing.Imaging.ImageLockMode.ReadWrite, System.Drawing.Imaging.PixelFormat.Format32bppArgb);
                 var pointer = bitmp.Scan0;
-                var offst = bitmap.Width * 4 * rect.Top;
-                // The offset skips rect.Top whole rows of 4-byte pixels in both buffers; for a
-                // 640-pixel-wide bitmap and rect.Top = 10 that is 640 * 4 * 10 = 25600 bytes. The
-                // length is rect.Width * rect.Height * 4, so a 100 x 50 rect copies 20000 bytes.
-                PaintDotNet.SystemLayer.Memory.Copy(pointer + offst, surb.GetPointPointer(0, 0) + offst, (ulong)(rect.Width * rect.Height * 4));
+                // Each row of rect is copied from rect.Left, rect.Width 4-byte pixels long.
+                for (int y = rect.Top; y < rect.Bottom; y++)
+                    PaintDotNet.SystemLayer.Memory.Copy(pointer + y * bitmp.Stride + rect.Left * 4, surb.GetPointPointer(rect.Left, y), (ulong)(rect.Width * 4));
                 bitmap.UnlockBits(bitmp);
+                dest.Dispose();
             }
             public IEnumerable<PaintDotNet.PropertySystem.Property> PropertyCollection { get { return this._props; } }
 

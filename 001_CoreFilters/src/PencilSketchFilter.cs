@@ -234,7 +234,7 @@ namespace CoreFilters
 			// The Apply call returns a new bitmap, so the caller's image is never modified. Every
 			// later step works on this copy or on images derived from it.
 			var satur = new SaturationCorrection((float)_satur).Apply(image);
-			var invert = new Invert().Apply(satur);
+			using var invert = new Invert().Apply(satur);
 			new GaussianBlur(_sigma, _blur).ApplyInPlace(invert);
 			// The colour dodge default blends the desaturated image with its blurred negative.
 			// Flat areas move toward white, while edges keep their contrast and become the pencil

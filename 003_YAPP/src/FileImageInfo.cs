@@ -157,6 +157,9 @@ namespace YAPP
 
         private static ILog logger = LogManager.GetLogger(System.Reflection.MethodBase.GetCurrentMethod().DeclaringType);
 
+        [System.Runtime.InteropServices.DllImport("user32.dll")]
+        private static extern bool DestroyIcon(IntPtr hIcon);
+
         /// <summary>
         /// Saved as XML through XmlSerializer, which writes the public read/write properties. On
         /// save the getters read from the canvas. On load the setters fill the private fields, and
@@ -272,7 +275,7 @@ namespace YAPP
             private List<Layer> _list;
 
             /// <summary>
-            /// Failures are only logged, and the method still returns true.
+            /// Failures are logged and passed on to the caller.
             /// </summary>
             public bool Save(LayersCanvas lc, Stream stream)
             {
@@ -287,6 +290,7 @@ namespace YAPP
                 catch (Exception ex)
                 {
                     logger.Error("oops", ex);
+                    throw;
                 }
 
                 return true;
@@ -322,6 +326,7 @@ namespace YAPP
                 catch (Exception ex)
                 {
                     logger.Error("oops", ex);
+                    throw;
                 }
 
                 return true;
@@ -391,8 +396,13 @@ namespace YAPP
                             img.BackBufferStride,
                             WPFUnmanagedImage.ConvertToIFormat(img.Format),
                             img.BackBuffer);
-                    System.Drawing.Icon xxx = System.Drawing.Icon.FromHandle(bmp.GetHicon());
+                    IntPtr hicon = bmp.GetHicon();
+                    System.Drawing.Icon xxx = System.Drawing.Icon.FromHandle(hicon);
                     xxx.Save(stream);
+                    // The icon does not own its handle, so the handle is destroyed as well.
+                    xxx.Dispose();
+                    DestroyIcon(hicon);
+                    bmp.Dispose();
 
                     // Type 2 marks the file as a cursor, and bytes 8 and 9 of the first entry are
                     // zeroed. Only the low byte of each hot-spot coordinate is written, so
@@ -442,8 +452,13 @@ namespace YAPP
                         img.BackBufferStride,
                         WPFUnmanagedImage.ConvertToIFormat(img.Format),
                         img.BackBuffer);
-                System.Drawing.Icon xxx = System.Drawing.Icon.FromHandle(bmp.GetHicon());
+                IntPtr hicon = bmp.GetHicon();
+                System.Drawing.Icon xxx = System.Drawing.Icon.FromHandle(hicon);
                 xxx.Save(stream);
+                // The icon does not own its handle, so the handle is destroyed as well.
+                xxx.Dispose();
+                DestroyIcon(hicon);
+                bmp.Dispose();
 
                 img.Freeze();
                 img = null;

@@ -288,7 +288,10 @@ namespace YAPP
       });
       _eventAggregator.Subscribe<LayersMessage>(message =>
       {
-        // Each flag reads the property whose key has the same name.
+        // Each flag reads the property whose key has the same name. The layers window can still
+        // list layers once the last image is closed; with no image the request is ignored.
+        if (CurrentCanvas == null)
+          return;
         if (message.IsRemoval)
           CurrentCanvas.RemoveLayer(message.Properties["Removal"] as PainterCanvas);
         else if (message.IsSelection)
@@ -334,10 +337,14 @@ namespace YAPP
       LayersCanvas current = CurrentCanvas;
 
       // Each case must match the Name given where the command is declared, not its ribbon label.
-      // Commands not listed are always enabled, even with no image open.
+      // Commands not listed need no image and are always enabled.
       switch (((RoutedUICommand)e.Command).Name)
       {
         case "FloodFillConfigure":
+        case "SelectAll":
+        case "Paste":
+        case "FlipSelection":
+        case "Transform":
         case "Resize":
         case "Rotate":
         case "SaveAs":
@@ -451,10 +458,14 @@ namespace YAPP
         // Any failure here, including a result that is not a Bitmap, is swallowed. The new tab is
         // created only after the conversion succeeds, so a failed acquire leaves no empty tab.
         var image = WIAImport.WPDSnapImage();
-        var source = System.Windows.Interop.Imaging.CreateBitmapSourceFromHBitmap((image as System.Drawing.Bitmap).GetHbitmap(),
+        IntPtr hbm = (image as System.Drawing.Bitmap).GetHbitmap();
+        BitmapSource source;
+        // The GDI handle and the scanned bitmap are released once the pixels are copied out.
+        try { source = System.Windows.Interop.Imaging.CreateBitmapSourceFromHBitmap(hbm,
                                                IntPtr.Zero,
                                                Int32Rect.Empty,
-                                               BitmapSizeOptions.FromEmptyOptions());
+                                               BitmapSizeOptions.FromEmptyOptions()); }
+        finally { YAPP.TransformObjects.WPFUnmanagedImage.DeleteObject(hbm); image.Dispose(); }
         var ner = DoNewImage("Scanned Image");
         ner.InsertStartImage(source);
       }

@@ -763,7 +763,7 @@ namespace YAPP
             try
             {
                 PrintDialog pd = new PrintDialog();
-                LocalPrintServer lps = new LocalPrintServer();
+                using LocalPrintServer lps = new LocalPrintServer();
                 var pq = lps.DefaultPrintQueue;
                 try
                 {
@@ -893,7 +893,6 @@ namespace YAPP
                     }
                     else if (tot == YAPP.Dialogs.NewOrInPlacePaste.eTypeOfPaste.Selection)
                     {
-                        StartUndo("Paste");
                         var bms = FrameFromClip();
                         SetNewImage(bms);
                         SaveUndo();
@@ -914,7 +913,6 @@ namespace YAPP
                     }
                     if (tot == YAPP.Dialogs.NewOrInPlacePaste.eTypeOfPaste.Selection)
                     {
-                        StartUndo("Paste");
                         MemoryStream ms = new MemoryStream(System.IO.File.ReadAllBytes(Clipboard.GetFileDropList()[0]));
                         var bms = BitmapFrame.Create(ms, BitmapCreateOptions.PreservePixelFormat, BitmapCacheOption.None);
                         SetNewImage(bms);
@@ -922,11 +920,10 @@ namespace YAPP
                     }
                     else if (tot == YAPP.Dialogs.NewOrInPlacePaste.eTypeOfPaste.Layer)
                     {
-                        StartUndo("Paste");
                         MemoryStream ms = new MemoryStream(System.IO.File.ReadAllBytes(Clipboard.GetFileDropList()[0]));
                         var bms = BitmapFrame.Create(ms, BitmapCreateOptions.PreservePixelFormat, BitmapCacheOption.None);
+                        // InsertLayer records its own layer undo, so no StartUndo wraps this.
                         InsertLayer(bms);
-                        SaveUndo();
                     }
                     else if (tot == YAPP.Dialogs.NewOrInPlacePaste.eTypeOfPaste.New)
                     {
@@ -946,6 +943,8 @@ namespace YAPP
         private void SetNewImage(BitmapFrame bms)
         {
             FitToSizeCheck(bms);
+            // Opened after the size check, whose resize closes any pending step with its own.
+            StartUndo("Paste");
             YAPP.DrawingObjects.Image image = new YAPP.DrawingObjects.Image(CurrentCanvas, bms, CurrentCanvas.PainterCanvasEnviroment);
             DrawingVisualAdapter dva = new DrawingVisualAdapter(image);
             dva.Draw();

@@ -383,7 +383,7 @@ namespace YAPP
                 //get the current state of the canvas 
                 BitmapFrame bfBase = FineUndoRedoManager.GetTopFrame(this);
                 // The caller gets the untouched top frame and a writable copy in message.WBM to
-                // preview the filter on.
+                // preview the filter on; WBM stays null when the copy fails.
                 message.TopFrame = bfBase;
 
 
@@ -398,7 +398,7 @@ namespace YAPP
 
                 //get a copy of the top frame 
                 WriteableBitmap wbmTopCopy = GetTopCopy();
-                if (!message.DontApplyToCanvas)
+                if (!message.DontApplyToCanvas && wbmTopCopy != null)
                 {
                     System.Windows.Controls.Image b = new System.Windows.Controls.Image();
                     b.Source = wbmTopCopy;
@@ -432,8 +432,9 @@ namespace YAPP
             DrawingVisualAdapter dvaAlter;
             GetSelectedRectangle(out dvaAlter);
             // On commit, the filtered bitmap becomes the layer image and the undo step opened at
-            // the start is saved. On cancel, that step is removed instead.
-            if (message.IsDone != null && message.IsDone.Value)
+            // the start is saved. On cancel, or with no bitmap to commit, that step is removed
+            // instead.
+            if (message.IsDone != null && message.IsDone.Value && message.WBM != null)
             {
                 Children.Clear();
                 DrawingObjects.Clear();
@@ -888,9 +889,9 @@ namespace YAPP
         /// </summary>
         internal void DoCopy()
         {
+            DrawingVisualAdapter dva = null;
             try
             {
-                DrawingVisualAdapter dva;
                 ISelectionObject selTool;
                 GetSelection(out dva, out selTool);
                 if (dva == null || selTool == null)
@@ -938,6 +939,8 @@ namespace YAPP
             }
             catch (Exception ex)
             {
+                if (dva != null)
+                    dva.Opacity = 1;
                 InformUser("Copy", ex);
             }
         }
@@ -980,8 +983,8 @@ namespace YAPP
             StartUndo("Move");
             ISelectionObject selTool = dva.DrawingObject as ISelectionObject;
 
-            // A zero-sized selection passes this test. Only negative sizes are rejected.
-            if (dva == null || selTool == null || selTool.SelBounds.Width < 0 || selTool.SelBounds.Height < 0)
+            // A selection with no area has nothing to lift, so zero and negative sizes are rejected.
+            if (dva == null || selTool == null || selTool.SelBounds.Width <= 0 || selTool.SelBounds.Height <= 0)
             {
                 return null;
             }

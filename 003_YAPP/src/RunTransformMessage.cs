@@ -137,7 +137,7 @@ namespace YAPP
         {
             get
             {
-                return props.ContainsKey(DONTAPPLYTOCANVASPARAM);
+                return props.ContainsKey(DONTAPPLYTOCANVASPARAM) && (bool)props[DONTAPPLYTOCANVASPARAM];
             }
             set
             {

@@ -2,6 +2,7 @@ using System;
 using System.Collections.Generic;
 using System.IO;
 using System.Linq;
+using System.Threading;
 using System.Xml.Serialization;
 using Xunit;
 using YAPP;
@@ -173,6 +174,46 @@ namespace YAPP.Tests
 
             Assert.Equal(Paths(mru), Paths(back));
             Assert.Equal(mru[0].LastUsed, back[0].LastUsed);
+        }
+    }
+
+    public class AbortableBackgroundWorkerTests
+    {
+        private class Worker : AbortableBackgroundWorker
+        {
+            public void Run() => OnDoWork(new System.ComponentModel.DoWorkEventArgs(null));
+        }
+
+        [Fact]
+        public void AbortAfterTheWorkEndedLeavesItsThreadAlone()
+        {
+            // Cancelling a filter aborts the running request, which may have finished already and
+            // left its thread to other work.
+            var bw = new Worker();
+            var ran = new ManualResetEventSlim();
+            var go = new ManualResetEventSlim();
+            bool otherWorkDone = false;
+            var thread = new Thread(() => { bw.Run(); ran.Set(); go.Wait(); otherWorkDone = true; });
+            thread.Start();
+            Assert.True(ran.Wait(5000));
+
+            bw.Abort();
+            go.Set();
+
+            Assert.True(thread.Join(5000));
+            Assert.True(otherWorkDone);
+        }
+    }
+
+    public class FilterLoaderManagerTests
+    {
+        [Fact]
+        public void AMissingPaintNetFolderLoadsNoEffects()
+        {
+            // The default folder is a Windows path, so it does not exist here.
+            Assert.False(Directory.Exists(YAPP.Properties.Settings.Default.SharpPainterPath));
+
+            Assert.Empty(new YAPP.TransformObjects.FilterConfigs.FilterLoaderManager().LoadPDN());
         }
     }
 }

@@ -1,5 +1,6 @@
 using System;
 using System.ComponentModel.Composition;
+using System.Linq;
 using System.Windows;
 using System.Windows.Controls;
 using System.Windows.Input;
@@ -82,14 +83,15 @@ namespace YAPP.Controls
                 IEventAggregator eventAggregator = DrawingToolsManager.Instance.EventAggregator;
 
                 // The add-in top-level item is added before LoadPDN and before placement, so the
-                // loaded names can find it as their parent.
+                // loaded names can find it as their parent; one added at load is kept.
                 eventAggregator.Subscribe<LoadPaintNetMessage>((message) =>
                 {
                     if (Properties.Settings.Default.LoadSharpPainter)
                     {
                         RibbonMenuItem outerMenu99 = new RibbonMenuItem();
                         outerMenu99.Header = "Paint.Net";
-                        topMenu.Items.Add(outerMenu99);
+                        if (!topMenu.Items.OfType<RibbonMenuItem>().Any(cb => "Paint.Net".Equals(cb.Header)))
+                            topMenu.Items.Add(outerMenu99);
 
                         //
                         // Transforms : only the names this load added

@@ -50,6 +50,7 @@ namespace YAPP.Dialogs
                     Colour1Group.Visibility = Visibility.Hidden;
                     Colour2Group.Visibility = Visibility.Hidden;
                     ColourParamsGroup.Visibility = Visibility.Hidden;
+                    ImageParamsGroup.Visibility = Visibility.Hidden;
                     break;
             }
         }
@@ -61,9 +62,11 @@ namespace YAPP.Dialogs
             colorPicker2.SelectedColor = SelectedBrush.SelectedEndColor;
             colorPicker1.SelectedColor = SelectedBrush.SelectedStartColor;
             doubleParam.Value = SelectedBrush.SelectedDirection;
-            // An empty image path leaves whatever text the box already holds.
+            // An empty image path empties the box, so an earlier brush's path is not carried over.
             if (!string.IsNullOrEmpty(SelectedBrush.SelectedImage))
                 ImageText.Text = SelectedBrush.SelectedImage;
+            else
+                ImageText.Text = string.Empty;
         }
 
         void UpdateValues()
@@ -87,7 +90,8 @@ namespace YAPP.Dialogs
                 SelectedBrush.SelectedBrushType = typeComboBox.SelectedValue == null ? eBrushType.None : (eBrushType)typeComboBox.SelectedValue;
                 SelectedBrush.SelectedEndColor = colorPicker2.SelectedColor;
                 SelectedBrush.SelectedStartColor = colorPicker1.SelectedColor;
-                SelectedBrush.SelectedDirection = doubleParam.Value.Value;
+                // An empty direction box keeps the current direction.
+                SelectedBrush.SelectedDirection = doubleParam.Value ?? SelectedBrush.SelectedDirection;
                 SelectedBrush.SelectedImage = ImageText.Text;
 
             }

@@ -151,10 +151,9 @@ namespace YAPP.Dialogs
                 }
 
                 SelectedDrawingObject.SelectedColor = colorPicker.SelectedColor;
-                // An empty up-down control has a null Value, and reading .Value on it throws
-                // InvalidOperationException.
-                SelectedDrawingObject.SelectedDrawingWidth = widthControl.Value.Value;
-                SelectedDrawingObject.SelectedDrawingIntensity = IntensityValue.Value.Value;
+                // An empty up-down control has a null Value; the current setting is kept then.
+                SelectedDrawingObject.SelectedDrawingWidth = widthControl.Value ?? SelectedDrawingObject.SelectedDrawingWidth;
+                SelectedDrawingObject.SelectedDrawingIntensity = IntensityValue.Value ?? SelectedDrawingObject.SelectedDrawingIntensity;
                 // The combo Text is stored, so type and shape must stay the exact strings listed
                 // in the XAML.
                 SelectedDrawingObject.SelectedDrawingType = typeComboBox.Text;

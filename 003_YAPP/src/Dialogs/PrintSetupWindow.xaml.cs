@@ -27,7 +27,7 @@ namespace YAPP.Dialogs
             : this()
         {
             _lc = lc;
-            LocalPrintServer server = new LocalPrintServer();
+            using LocalPrintServer server = new LocalPrintServer();//its queues keep their own handles
             
             // Preselects the saved printer by full name, or the system default if none is saved.
             // If nothing matches, index 0 is chosen below.

@@ -18,7 +18,9 @@ namespace YAPP.Dialogs
 
         public void SetPropertiesFromObject(DependencyObject obj)
         {
-            this.SetValue(EdgePenParams.SelectedPenProperty, obj.GetValue(EdgePenParams.SelectedPenProperty));
+            // The panel edits its own copy of the pen, so a width change reaches the object only
+            // through ApplyPropertiesToObject and Cancel can discard it.
+            this.SetValue(EdgePenParams.SelectedPenProperty, ((Freezable)obj.GetValue(EdgePenParams.SelectedPenProperty)).CloneCurrentValue());
             this.BrushConfigure.SetPropertiesFromObject(obj.GetValue(EdgePenParams.SelectedPenProperty) as DependencyObject);
             // The width box is filled only after the pen is stored here.
             UpdateControls();
@@ -26,7 +28,9 @@ namespace YAPP.Dialogs
 
         public void ApplyPropertiesToObject(DependencyObject obj)
         {
-            obj.SetValue(EdgePenParams.SelectedPenProperty, this.GetValue(EdgePenParams.SelectedPenProperty));
+            // A copy is stored, so later width changes in the panel stay out of the object until
+            // the next apply.
+            obj.SetValue(EdgePenParams.SelectedPenProperty, this.SelectedPen.CloneCurrentValue());
             DependencyObject x = obj.GetValue(EdgePenParams.SelectedPenProperty) as DependencyObject;
             if (x is Freezable)
             {

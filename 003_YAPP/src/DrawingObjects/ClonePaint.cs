@@ -71,7 +71,7 @@ namespace YAPP.DrawingObjects
                 pressure = e.StylusDevice.GetStylusPoints(painterCanvas)[0].PressureFactor;
             }
             Point startpoint = e.GetPosition(painterCanvas);
-            if (startpoint.X > _target.Width || startpoint.Y > _target.Height || startpoint.X < 0 || startpoint.Y < 0)
+            if (startpoint.X > _target.PixelWidth || startpoint.Y > _target.PixelHeight || startpoint.X < 0 || startpoint.Y < 0)
             {
                 // don't write outside the bitmap
                 return;
@@ -120,7 +120,7 @@ namespace YAPP.DrawingObjects
                 pressure = (float)pa[0].PressureFactor;
             }
             Point startpoint = e.GetPosition(painterCanvas);
-            if (startpoint.X > _target.Width || startpoint.Y > _target.Height || startpoint.X < 0 || startpoint.Y < 0)
+            if (startpoint.X > _target.PixelWidth || startpoint.Y > _target.PixelHeight || startpoint.X < 0 || startpoint.Y < 0)
             {
                 // don't write outside the bitmap
                 return;
@@ -149,8 +149,8 @@ namespace YAPP.DrawingObjects
             byte* pTargetBuffer = (byte*)_target.BackBuffer + _target.BackBufferStride * (int)startpoint.Y + (int)startpoint.X * 4;
             byte* pStartImageBuffer = (byte*)_startImage.BackBuffer + _startImage.BackBufferStride * (int)startClone.Y + (int)startClone.X * 4;
 
-            // width / 100 is integer division: widths under 100 pass 0, and 250 passes 2.
-            YAPP.Maths.RandNormal rand = new YAPP.Maths.RandNormal(0.5, width / 100);
+            // The spread is width / 100, so width 10 gives 0.1.
+            YAPP.Maths.RandNormal rand = new YAPP.Maths.RandNormal(0.5, width / 100.0);
 
             // Intensity is the number of sampled pixels per move.
             for (int i = 0; i < PainterCanvasEnviroment.SelectedDrawingObject.SelectedDrawingIntensity; ++i)
@@ -159,9 +159,11 @@ namespace YAPP.DrawingObjects
                 var y = rand.Next() ;
                 int xx = (int)(x * PainterCanvasEnviroment.SelectedEdgePen.SelectedPenWidth);
                 int yy = (int)(y * PainterCanvasEnviroment.SelectedEdgePen.SelectedPenWidth);
-                // Bounds are checked against the target only.
-                if (xx + (int)startpoint.X > 0 && yy + (int)startpoint.Y > 0 &&
-                    xx + (int)startpoint.X < _target.PixelWidth && yy + (int)startpoint.Y < _target.PixelHeight)
+                // The pixel must lie inside both the target and the source image.
+                if (xx + (int)startpoint.X >= 0 && yy + (int)startpoint.Y >= 0 &&
+                    xx + (int)startpoint.X < _target.PixelWidth && yy + (int)startpoint.Y < _target.PixelHeight &&
+                    xx + (int)startClone.X >= 0 && yy + (int)startClone.Y >= 0 &&
+                    xx + (int)startClone.X < _startImage.PixelWidth && yy + (int)startClone.Y < _startImage.PixelHeight)
                 {
                     // Write the Pixel
                     *(pTargetBuffer + _target.BackBufferStride * yy + xx * 4 + 2) = *(pStartImageBuffer + _startImage.BackBufferStride * yy + xx * 4 + 2);

@@ -24,10 +24,13 @@ namespace YAPP.DrawingObjects
 
         /// <summary>
         /// Ctrl sends the pixel as Colour plus a transparent PenColour. Shift alone sends Colour,
-        /// and no modifier sends FillColour. A new message is published on every call.
+        /// and no modifier sends FillColour. A new message is published on every call whose point
+        /// lies inside the bitmap; a point outside it publishes nothing.
         /// </summary>
         private unsafe void PublishColour(Point point, bool pen)
         {
+            if (point.X < 0 || point.Y < 0 || point.X >= _target.PixelWidth || point.Y >= _target.PixelHeight)
+                return;
             ColourChoiceMessage message = new ColourChoiceMessage();
             byte* pCurrent = CoordsToPointerRGB(point);
             if (pen)

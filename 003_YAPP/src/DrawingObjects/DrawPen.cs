@@ -247,7 +247,7 @@ namespace YAPP.DrawingObjects
         /// </summary>
         public void DoSpray(Point p, Color col, float pF)
         {
-            if ((p.X > _target.Width) || (p.Y > _target.Height) || (p.X < 0) || (p.Y < 0))
+            if ((p.X > _target.PixelWidth) || (p.Y > _target.PixelHeight) || (p.X < 0) || (p.Y < 0))
                 return;
             int size = (int)(PainterCanvasEnviroment.SelectedDrawingObject.SelectedDrawingWidth*pF);
             int width = _target.PixelWidth;
@@ -271,7 +271,7 @@ namespace YAPP.DrawingObjects
             {
                 // The base pointer already sits at p, so each dot's offsets are relative to p.
                 byte* pBackBuffer = ((byte*)_target.BackBuffer) + _target.BackBufferStride * (int)p.Y + ((int)p.X) * 4;
-                RandNormal r = new RandNormal(0.5, size/100);
+                RandNormal r = new RandNormal(0.5, size/100.0);
                 for (int a = 0; a < PainterCanvasEnviroment.SelectedDrawingObject.SelectedDrawingIntensity; a++)
                 {
                     double d1 = r.Next();
@@ -280,7 +280,7 @@ namespace YAPP.DrawingObjects
                     int x = (int)(d1 * size);
                     int y = (int)(d2 * size);
 
-                    if ((x + (int)p.X > 0) && (y + (int)p.Y > 0) && (x + (int)p.X < (int)_target.PixelWidth) && (y + p.Y < (int)(_target.PixelHeight)))
+                    if ((x + (int)p.X >= 0) && (y + (int)p.Y >= 0) && (x + (int)p.X < (int)_target.PixelWidth) && (y + p.Y < (int)(_target.PixelHeight)))
                     {
                         pBackBuffer[_target.BackBufferStride * y + x * 4 + 2] = col.R;
                         pBackBuffer[_target.BackBufferStride * y + x * 4 + 1] = col.G;

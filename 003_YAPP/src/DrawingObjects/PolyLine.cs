@@ -39,7 +39,11 @@ namespace YAPP.DrawingObjects
                 {
                     // Replaces the grabbed vertex in place: insert the new point at its index,
                     // then remove the old one by value, e.g. [A,B,C] -> [A,B',B,C] -> [A,B',C].
+                    // A vertex that has left the list (the line was moved or restored since) is
+                    // not moved.
                     var index = _points.IndexOf(_dragPoint.Value);
+                    if (index < 0)
+                        return;
                     var newPoint = e.GetPosition(painterCanvas);
                     _points.Insert(index, newPoint);
                     _points.Remove(_dragPoint.Value);
@@ -137,7 +141,7 @@ namespace YAPP.DrawingObjects
             {
                 if (this.HasStateChanged(value))
                 {
-                    // Expects a List<Point>; the points are only replaced when the set of points
+                    // Expects a List<Point>; the points are only replaced when the list of points
                     // differs.
                     var points = value as List<Point>;
                     _points.Clear();
@@ -149,18 +153,13 @@ namespace YAPP.DrawingObjects
         }
 
         /// <summary>
-        /// Compares as sets, so order and repeats are ignored: [A,B] and [B,A] count as unchanged.
-        /// A null or non-list argument throws.
+        /// Compares point by point, since order and repeats shape the path: [A,B] and [B,A] count
+        /// as changed. A null or non-list argument throws.
         /// </summary>
         public bool HasStateChanged(object p)
         {
             var points = p as List<Point>;
-            var q = points.Where(x => !_points.Any(x1 => (x1.X == x.X && x1.Y == x.Y))).Union(
-               _points.Where(x => !points.Any(x1 => (x1.X == x.X && x1.Y == x.Y))));
-
-            var numberDifferent = q.Count();
-
-            return (numberDifferent > 0);
+            return !points.SequenceEqual(_points);
 
         }
         public void DrawSelection(DrawingContext drawingContext)

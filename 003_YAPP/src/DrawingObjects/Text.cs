@@ -98,7 +98,8 @@ namespace YAPP.DrawingObjects
                     formattedText.MaxTextWidth = Width;
                     formattedText.MaxTextHeight = Height;
 					
-					drawingContext.DrawText(formattedText, _startPoint);
+					// The box's top-left corner, whichever way it was dragged.
+					drawingContext.DrawText(formattedText, new Rect(_startPoint, _endPoint).TopLeft);
 				    
                 }
             }
@@ -126,13 +127,13 @@ namespace YAPP.DrawingObjects
         }
 
         /// <summary>
-        /// This is the drag start, which is the right or bottom edge when the drag went left or up.
+        /// This is the box's left edge, whichever way the drag went; Top likewise.
         /// </summary>
         public double Left
         {
             get
             {
-                return _startPoint.X;
+                return Math.Min(_startPoint.X, _endPoint.X);
             }
         }
 
@@ -140,7 +141,7 @@ namespace YAPP.DrawingObjects
         {
             get
             {
-                return _startPoint.Y;
+                return Math.Min(_startPoint.Y, _endPoint.Y);
             }
         }
 

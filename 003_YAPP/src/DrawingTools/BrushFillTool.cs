@@ -21,7 +21,8 @@ namespace YAPP.DrawingTools
         public BrushFillTool()
         {
             var uri = new Uri("Images/floodfill.cur", System.UriKind.Relative);
-            this._cursor = new Cursor(System.Windows.Application.GetResourceStream(uri).Stream);
+            using (System.IO.Stream cursorStream = System.Windows.Application.GetResourceStream(uri).Stream)
+                this._cursor = new Cursor(cursorStream);
         }
     
         //// Mouse down

@@ -27,7 +27,8 @@ namespace YAPP.DrawingTools
         {
             // The cursor resource must be in the application, or construction fails.
             Uri uri = new Uri("Images/spraygun.cur", UriKind.Relative);
-            _spraycursor = new Cursor(System.Windows.Application.GetResourceStream(uri).Stream);
+            using (System.IO.Stream cursorStream = System.Windows.Application.GetResourceStream(uri).Stream)
+                _spraycursor = new Cursor(cursorStream);
         }
 
         public void MouseDown(PainterCanvas painterCanvas, MouseButtonEventArgs e)

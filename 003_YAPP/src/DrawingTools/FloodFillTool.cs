@@ -65,12 +65,16 @@ namespace YAPP.DrawingTools
 
         public void MouseUp(PainterCanvas painterCanvas, MouseButtonEventArgs e)
         {
-            // This relies on MouseDown having set _painterCanvas and _target. The temporary Image
-            // is removed before the filled bitmap becomes the canvas image.
+            // Null before the first press and after each release, so a release without a press
+            // of this tool does nothing. The temporary Image is removed before the filled bitmap
+            // becomes the canvas image.
+            if (_target == null) return;
             _painterCanvas.Children.Clear();
             _painterCanvas.ClearDrawingObjects();
             _target.Freeze();
             _painterCanvas.SetNewImage(_target);
+            _target = null;
+            _painterCanvas = null;
         }
 
         public string Label

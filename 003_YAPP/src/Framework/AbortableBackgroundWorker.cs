@@ -20,11 +20,16 @@ namespace YAPP.Framework
                 e.Cancel = true; //We must set Cancel property to true! 
                 Thread.ResetAbort(); //Prevents ThreadAbortException propagation
             }
+            finally
+            {
+                // Once the work is over the thread goes back to the pool, so Abort must not reach it.
+                this.workerThread = null;
+            }
         }
         public void Abort()
         {
-            // Does nothing when no work has been started; the reference is cleared so a second
-            // call is a no-op.
+            // Does nothing when no work is running; the reference is cleared so a second call is a
+            // no-op.
             if (this.workerThread != null)
             {
                 workerThread.Abort();

@@ -38,6 +38,12 @@ namespace YAPP.Framework
 		uint dwFileOffsetLow,
 		uint dwNumberOfBytesToMap);
 
+		[DllImport("kernel32.dll", SetLastError = true)]
+		static extern bool UnmapViewOfFile(IntPtr lpBaseAddress);
+
+		[DllImport("kernel32.dll", SetLastError = true)]
+		static extern bool CloseHandle(IntPtr hObject);
+
 		const uint FILE_MAP_ALL_ACCESS = 0xF001F;
 		const uint PAGE_READWRITE = 0x04;
 
@@ -57,15 +63,12 @@ namespace YAPP.Framework
 		protected BackgroundWorker RenderWorker;
 
 		/// <summary>
-		/// Runs on the worker thread, so the bitmap is frozen before it is handed back to the UI
-		/// thread.
+		/// Runs on the worker thread; Initialize reads this image's Width and Height, so it and the
+		/// freezing run on the UI thread, and the frozen bitmap is handed back.
 		/// </summary>
 		void RenderWorker_DoWork(object sender, DoWorkEventArgs e)
 		{
-			// Initialize 
-			Initialize();
-
-			e.Result = InteropBitmap.GetAsFrozen();
+			e.Result = Dispatcher.Invoke(() => { Initialize(); return InteropBitmap.GetAsFrozen(); });
 		}
 
 		void RenderWorker_RunWorkerCompleted(object sender, RunWorkerCompletedEventArgs e)
@@ -82,8 +85,10 @@ namespace YAPP.Framework
 					this.Source = bitmapSource;
 				}
 			}
-			catch (Exception)
+			catch (Exception exp)
 			{
+				// e.Result throws when DoWork failed; the failure is shown, not dropped.
+				StatusMessage.Publish(StatusMessage.eMessageType.ShowError, (exp.InnerException ?? exp).Message);
 			}
 		}
 
@@ -109,6 +114,8 @@ namespace YAPP.Framework
 		protected Graphics GDIGraphics;
 		protected InteropBitmap InteropBitmap;
 		protected IntPtr MapViewPointer;
+		private IntPtr _section;
+		private Bitmap _gdiBitmap;
 
 		/// <summary>
 		/// Bytes per pixel: Bgr32 is 32 bits, so 4.
@@ -128,7 +135,7 @@ namespace YAPP.Framework
 		public void DrawLine(System.Windows.Point point1, System.Windows.Point point2, System.Windows.Media.Color color, double thickness)
 		{
 			var gdiColor = color.AsGdiColor();
-			System.Drawing.Pen pen = new System.Drawing.Pen(gdiColor, (float)thickness);
+			using System.Drawing.Pen pen = new System.Drawing.Pen(gdiColor, (float)thickness);
 			var point1F = point1.AsGdiPointF();
 			var point2F = point2.AsGdiPointF();
 			GDIGraphics.DrawLine(pen, point1F, point2F);
@@ -137,7 +144,7 @@ namespace YAPP.Framework
 		public void DrawLines(List<System.Windows.Point> points, System.Windows.Media.Color color, float thickness)
 		{
 			var gdiColor = color.AsGdiColor();
-			System.Drawing.Pen pen = new System.Drawing.Pen(gdiColor, thickness);
+			using System.Drawing.Pen pen = new System.Drawing.Pen(gdiColor, thickness);
 			var gdiPoints = new System.Drawing.PointF[points.Count];
 			for (int i = 0; i < points.Count; i++)
 			{
@@ -169,21 +176,29 @@ namespace YAPP.Framework
 
 		/// <summary>
 		/// Width and Height must be set. For 800x600 the section is 800*600*4 = 1,920,000 bytes;
-		/// handle -1 backs it with the paging file instead of a disk file.
+		/// handle -1 backs it with the paging file instead of a disk file. Calling it again
+		/// releases the previous graphics, bitmap, view and section first.
 		/// </summary>
 		public void Initialize()
 		{
 			var size = (uint)(Width * Height * bpp);
 
-			var section = CreateFileMapping(new IntPtr(-1), IntPtr.Zero, PAGE_READWRITE, 0, size, null);
+			if (GDIGraphics != null)
+			{
+				GDIGraphics.Dispose();
+				_gdiBitmap.Dispose();
+				UnmapViewOfFile(MapViewPointer);
+				CloseHandle(_section);
+			}
+			_section = CreateFileMapping(new IntPtr(-1), IntPtr.Zero, PAGE_READWRITE, 0, size, null);
 
-			MapViewPointer = MapViewOfFile(section, FILE_MAP_ALL_ACCESS, 0, 0, size);
+			MapViewPointer = MapViewOfFile(_section, FILE_MAP_ALL_ACCESS, 0, 0, size);
 
 			var wpfPixelFormat = System.Windows.Media.PixelFormats.Bgr32;
 			int stride = (int)(Width * wpfPixelFormat.BitsPerPixel / 8);
 			// Both views use 4 bytes per pixel and the same stride (Width*4), so pixel rows line
 			// up between WPF and GDI.
-			InteropBitmap = System.Windows.Interop.Imaging.CreateBitmapSourceFromMemorySection(section, (int)Width, (int)Height, wpfPixelFormat, stride, 0) as InteropBitmap;
+			InteropBitmap = System.Windows.Interop.Imaging.CreateBitmapSourceFromMemorySection(_section, (int)Width, (int)Height, wpfPixelFormat, stride, 0) as InteropBitmap;
 
 			GDIGraphics = GetGdiGraphics(MapViewPointer);
 
@@ -194,9 +209,9 @@ namespace YAPP.Framework
 		{
 			Graphics gfx;
 			var pixelFormat = System.Drawing.Imaging.PixelFormat.Format32bppPArgb;
-			var bmp = new Bitmap((int)Width, (int)Height, (int)Width * bpp, pixelFormat, mapViewPointer);
+			_gdiBitmap = new Bitmap((int)Width, (int)Height, (int)Width * bpp, pixelFormat, mapViewPointer);
 
-			gfx = Graphics.FromImage(bmp);
+			gfx = Graphics.FromImage(_gdiBitmap);
 			// SourceCopy writes pixels, alpha included, without blending them with what is already
 			// there.
 			gfx.CompositingMode = System.Drawing.Drawing2D.CompositingMode.SourceCopy;

@@ -45,12 +45,13 @@ namespace YAPP.ObjectParams
             , new PropertyMetadata(Colors.Black));
 
         /// <summary>
-        /// There is no default path. Image mode needs this to name a readable file.
+        /// There is no default path. Image mode needs this to name a readable file. Any change,
+        /// however it is made, clears the cached ImageBrush.
         /// </summary>
         public static readonly DependencyProperty SelectedImageProperty =
             DependencyProperty.Register("SelectedImage"
             , typeof(string), typeof(BrushParams)
-            , new PropertyMetadata((PropertyChangedCallback)null));
+            , new PropertyMetadata((PropertyChangedCallback)((d, e) => ((BrushParams)d).ib = null)));
 
         public eBrushType SelectedBrushType
         {

@@ -92,9 +92,9 @@ namespace YAPP.ObjectParams
 
         protected override Freezable CreateInstanceCore()
         {
-            // Instances made through the Freezable machinery start as Tahoma at size 10; a plain
-            // new FontParams() gets neither value.
-            return new FontParams() { SelectedFontFamily = new FontFamily("Tahoma"), SelectedFontSize = 10 };
+            // Starts with no local values, like a plain new FontParams(), so a clone matches its
+            // source even where the source has no local value.
+            return new FontParams();
         }
 
         #endregion

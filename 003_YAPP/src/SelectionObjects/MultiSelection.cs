@@ -113,8 +113,8 @@ namespace YAPP.SelectionObjects
                             r = so.SelBounds.Right;
                         if (b < so.SelBounds.Bottom)
                             b = so.SelBounds.Bottom;
+                        ctxWMap.Pop();
                     }
-                    ctxWMap.Pop();
                 }
             }
             wbm.Render(drawingVisual);
@@ -136,6 +136,7 @@ namespace YAPP.SelectionObjects
         private unsafe void CreateMapFlipped()
         {
             WriteableBitmap wbmF = new WriteableBitmap(_wbm.Clone());
+            wbmF.Lock();
             for (int y = 0; y < wbmF.PixelHeight; y++)
             {
                 for (int x = 0; x < wbmF.PixelWidth; x++)
@@ -160,6 +161,8 @@ namespace YAPP.SelectionObjects
                     }
                 }
             }
+            wbmF.AddDirtyRect(new Int32Rect(0, 0, wbmF.PixelWidth, wbmF.PixelHeight));
+            wbmF.Unlock();
 
             // Frozen so the bitmap can no longer change and can be shared by the brushes built
             // from it.
@@ -239,6 +242,7 @@ namespace YAPP.SelectionObjects
             {
                 _others.Clear();
                 _others.AddRange((DrawingVisualAdapter[])value);
+                CreateMap();
             }
         }
 

@@ -77,7 +77,7 @@ namespace YAPP.SelectionObjects
         }
         public DrawingVisualAdapter.eHitTest DoHitTest(System.Windows.Point point, bool passive)
         {
-            if (!EllipseGeometry.Bounds.Contains(point))
+            if (!EllipseGeometry.FillContains(point))
                 return DrawingVisualAdapter.eHitTest.None;
             else
                 return DrawingVisualAdapter.eHitTest.Inner;

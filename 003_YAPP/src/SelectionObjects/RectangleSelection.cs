@@ -29,12 +29,12 @@ namespace YAPP.SelectionObjects
 
         public double Left
         {
-            get { return _startPoint.X; }
+            get { return Math.Min(_startPoint.X, _endPoint.X); }
         }
 
         public double Top
         {
-            get { return _startPoint.Y; ; }
+            get { return Math.Min(_startPoint.Y, _endPoint.Y); }
         }
        
         private bool _flipped = false;

@@ -30,7 +30,8 @@ namespace YAPP.SelectionTools
         public OvalSelectionTool()
         {
             var uri = new Uri("Images/circlehandcursor.cur", System.UriKind.Relative);
-            this._cursor = new Cursor(Application.GetResourceStream(uri).Stream);
+            using (System.IO.Stream cursorStream = Application.GetResourceStream(uri).Stream)
+                this._cursor = new Cursor(cursorStream);
         }
 
         //// Mouse down
@@ -79,6 +80,7 @@ namespace YAPP.SelectionTools
                 // The release position is applied and sizing ends, so later moves leave this oval
                 // alone until the next press.
                 _oval.MouseMove(painterCanvas, e);
+                _adapter.Draw();
 
                 _sizing = false;
             }

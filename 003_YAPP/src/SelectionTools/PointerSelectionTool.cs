@@ -119,7 +119,7 @@ namespace YAPP.SelectionTools
                     _htr = htr;
 
                     _adapter = _pc.StartMove(dva);
-                    _drawingObject = _adapter.DrawingObject;
+                    _drawingObject = _adapter?.DrawingObject;
                 }
             }
             else

@@ -27,7 +27,8 @@ namespace YAPP.SelectionTools
         {
             // tell the painter canvas what our custom cursor image is
             Uri uriSource1 = new Uri("Images/Bluehandcursor.cur", UriKind.Relative);
-            _cursor = new Cursor(Application.GetResourceStream(uriSource1).Stream);
+            using (System.IO.Stream cursorStream = Application.GetResourceStream(uriSource1).Stream)
+                _cursor = new Cursor(cursorStream);
         }
 
         public void MouseDown(PainterCanvas painterCanvas, MouseButtonEventArgs e)
@@ -68,6 +69,7 @@ namespace YAPP.SelectionTools
             if (!_sizing) return;
 
             _rectangle.MouseMove(painterCanvas, e);
+            _adapter.Draw();
             _sizing = false;
         }
 

@@ -651,7 +651,7 @@ using System.Collections.Concurrent;
             IPaintFilterAddin pfa = _filterLoaderManager.GetForm(ChosenFilter);
             var message = new LiveTransformMessage();
             DrawingToolsManager.Instance.EventAggregator.Publish(message);
-            bool? result = pfa.RunDialog(message.TopFrame, new Rect(0, 0, message.WBM.Width, message.WBM.Height));
+            bool? result = pfa.RunDialog(message.TopFrame, new Rect(0, 0, message.TopFrame.Width, message.TopFrame.Height));
             // For an addin form the filter starts only after the addin's own dialog is accepted;
             // the cancel dialog then gives the final result.
             if (result.Value)
@@ -846,7 +846,7 @@ using System.Collections.Concurrent;
           IPaintFilterAddin pfa = _filterLoaderManager.GetForm(ChosenFilter);
           var message = new LiveTransformMessage();
           DrawingToolsManager.Instance.EventAggregator.Publish(message);
-          bool? result = pfa.RunDialog(message.TopFrame, new Rect(0, 0, message.WBM.Width, message.WBM.Height));
+          bool? result = pfa.RunDialog(message.TopFrame, new Rect(0, 0, message.TopFrame.Width, message.TopFrame.Height));
           // Configuring does not run the filter, so the preview opened above is closed unchanged.
           message.IsDone = false;
           DrawingToolsManager.Instance.EventAggregator.Publish(message);
@@ -863,7 +863,9 @@ using System.Collections.Concurrent;
         if (props == null && FilterLoaderManager.HasFilter(ChosenFilter))
         {
           IPaintFilterAddin pfa = FilterLoaderManager.GetForm(ChosenFilter);
-          bool? result = pfa.RunDialog(ltm.TopFrame, new Rect(0, 0, ltm.WBM.Width, ltm.WBM.Height));
+          bool? result = pfa.RunDialog(ltm.TopFrame, new Rect(0, 0, ltm.TopFrame.Width, ltm.TopFrame.Height));
+          // Cancelling the add-in's dialog runs nothing; message.WBM stays null, as on cancel below.
+          if (result == false) return;
         }
 
         Init(ltm);

@@ -74,6 +74,7 @@ namespace YAPP.TransformObjects
                     {
                         //this will also create a new image, blerg, I should find a way of converting these too
                         BitmapSource rtn = ApplyAndCreate(filter, pre);
+                        writebit.Unlock();
 
                         //keep BitmapFrame definition to maintain compatibility with AForge filters
                         return BitmapFrame.Create(rtn);
@@ -190,8 +191,7 @@ namespace YAPP.TransformObjects
                 //first convert the format for input - output from the first filter being a required format for remaining filters
                 ConvertIfNeeded(filter, bmf, out newformat, out writebit);
 
-                //lock this as we need to always be using 32bpp for all this operations, and output must be for that too
-                newformat = PixelFormat.Format32bppArgb;
+                // The buffer is wrapped in the format ConvertIfNeeded reports for it.
                 writebit.Lock();
 
                 using (Bitmap hAargh = new Bitmap(writebit.PixelWidth, writebit.PixelHeight, writebit.BackBufferStride, newformat, writebit.BackBuffer))
@@ -239,6 +239,7 @@ namespace YAPP.TransformObjects
                 if (fi.FormatTranslations.Count == 1)
                 {
                     _plotBitmap = new WriteableBitmap(ConvertToFormat(bmf, ConvertFromIFormat(fi.FormatTranslations.Keys.First())));
+                    format = fi.FormatTranslations.Keys.First();
                 }
                 else
                 {
@@ -248,7 +249,8 @@ namespace YAPP.TransformObjects
             else
             {
                 _plotBitmap = new WriteableBitmap(bmf);
-                format = PixelFormat.Format32bppArgb; //default for everything else
+                // 24bpp sources stay 24bpp; everything else is taken as 32bpp.
+                format = bmf.Format.BitsPerPixel == 24 ? PixelFormat.Format24bppRgb : PixelFormat.Format32bppArgb;
             }
         }
 
@@ -289,15 +291,15 @@ namespace YAPP.TransformObjects
         }
 
         /// <summary>
-        /// 32bpp ARGB gives Pbgra32, 24bpp RGB gives Rgb24, 8bpp indexed gives Indexed8, and any
+        /// 32bpp ARGB gives Pbgra32, 24bpp RGB gives Bgr24, 8bpp indexed gives Indexed8, and any
         /// other format falls back to Bgr24.
         /// </summary>
         public static System.Windows.Media.PixelFormat ConvertFromIFormat(System.Drawing.Imaging.PixelFormat format)
         {
-            // Format24bppRgb 
+            // Format24bppRgb is stored blue first, as Bgr24 is.
             if (format == System.Drawing.Imaging.PixelFormat.Format24bppRgb)
             {
-                return PixelFormats.Rgb24;
+                return PixelFormats.Bgr24;
             }
             else if (format == System.Drawing.Imaging.PixelFormat.Format32bppArgb)
             {
@@ -345,14 +347,22 @@ namespace YAPP.TransformObjects
             if (infilt != null) 
             {
                 infilt.ApplyInPlace((Bitmap)b); //this should be inplace
-                return Imaging.CreateBitmapSourceFromHBitmap(b.GetHbitmap(System.Drawing.Color.FromArgb(0, 0, 0, 0)), IntPtr.Zero, Int32Rect.Empty, BitmapSizeOptions.FromEmptyOptions());
+                // The GDI handle is deleted once the pixels are copied out of it.
+                IntPtr hbm = b.GetHbitmap(System.Drawing.Color.FromArgb(0, 0, 0, 0));
+                try { return Imaging.CreateBitmapSourceFromHBitmap(hbm, IntPtr.Zero, Int32Rect.Empty, BitmapSizeOptions.FromEmptyOptions()); }
+                finally { DeleteObject(hbm); }
             }
 
             using (Bitmap newb = filter.Apply(b))
             {
-                return Imaging.CreateBitmapSourceFromHBitmap(newb.GetHbitmap(System.Drawing.Color.FromArgb(0, 0, 0, 0)), IntPtr.Zero, Int32Rect.Empty, BitmapSizeOptions.FromEmptyOptions());
+                IntPtr hbm = newb.GetHbitmap(System.Drawing.Color.FromArgb(0, 0, 0, 0));
+                try { return Imaging.CreateBitmapSourceFromHBitmap(hbm, IntPtr.Zero, Int32Rect.Empty, BitmapSizeOptions.FromEmptyOptions()); }
+                finally { DeleteObject(hbm); }
             }
         }
+
+        [System.Runtime.InteropServices.DllImport("gdi32.dll")]
+        internal static extern bool DeleteObject(IntPtr hObject);
 
         /// <summary>
         /// in-situ blend the merge with the target
@@ -386,11 +396,10 @@ namespace YAPP.TransformObjects
                 {
                     //first convert to same color space, we need to lock them, so first convert
                     IFilter blend = new BlendFilter(blendMethod);  //brush is ignored at this point
-                    PixelFormat newformat;
+                    PixelFormat newformat, mergeformat;
                     WriteableBitmap writemerge, writetarget;
-                    ConvertIfNeeded(blend, merge, out newformat, out writemerge);
-                    // newformat from this second call describes both wrappers, so merge and target
-                    // must end up in the same pixel format.
+                    ConvertIfNeeded(blend, merge, out mergeformat, out writemerge);
+                    // Each wrapper takes the format its own conversion reports.
                     ConvertIfNeeded(blend, target, out newformat, out writetarget);
 
                     //blend in-situ
@@ -399,7 +408,7 @@ namespace YAPP.TransformObjects
 
                     using (Bitmap targetbmp = new Bitmap(writetarget.PixelWidth, writetarget.PixelHeight, writetarget.BackBufferStride, newformat, writetarget.BackBuffer))
                     {
-                        using (Bitmap mergebmp = new Bitmap(writemerge.PixelWidth, writemerge.PixelHeight, writemerge.BackBufferStride, newformat, writemerge.BackBuffer))
+                        using (Bitmap mergebmp = new Bitmap(writemerge.PixelWidth, writemerge.PixelHeight, writemerge.BackBufferStride, mergeformat, writemerge.BackBuffer))
                         {
                             //prepare applicator
                             blend = new BlendFilter(blendMethod, mergebmp);

@@ -17,7 +17,7 @@ namespace YAPP.TransformTools
 
         static RotateTool()
         {
-            RotateToolCommand = new RoutedUICommand(NAME, NAME, typeof(ResizeTool));            
+            RotateToolCommand = new RoutedUICommand(NAME, NAME, typeof(RotateTool));            
         }
 
         /// <summary>

@@ -27,7 +27,7 @@ namespace YAPP.UndoRedo
             foreach (PainterCanvas canvas in _lc.Children)
             {
                 _canviiStates[canvas] = new LayerState();
-                _canviiStates[canvas]._sizeStart = new Size(pc.Width, pc.Height);
+                _canviiStates[canvas]._sizeStart = new Size(canvas.Width, canvas.Height);
             }
         }
 

@@ -166,10 +166,9 @@ namespace YAPP.TransformObjects.FilterConfigs
         {
             List<string> retval = new List<string>();
 
-            if (!paintnetloaded) // after lazy loading, only load once
+            // A configured folder that does not exist is skipped, as the Addins folder is.
+            if (!paintnetloaded && Directory.Exists(YAPP.Properties.Settings.Default.SharpPainterPath)) // after lazy loading, only load once
             {
-                // EnumerateFiles throws DirectoryNotFoundException when the configured path does
-                // not exist.
                 var dirinfo = new DirectoryInfo(YAPP.Properties.Settings.Default.SharpPainterPath);
                 foreach (FileInfo fileinfo in dirinfo.EnumerateFiles("*.dll"))
                 {

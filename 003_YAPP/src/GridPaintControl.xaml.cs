@@ -458,14 +458,10 @@ namespace YAPP
         // Any failure here, including a result that is not a Bitmap, is swallowed. The new tab is
         // created only after the conversion succeeds, so a failed acquire leaves no empty tab.
         var image = WIAImport.WPDSnapImage();
-        IntPtr hbm = (image as System.Drawing.Bitmap).GetHbitmap();
         BitmapSource source;
         // The GDI handle and the scanned bitmap are released once the pixels are copied out.
-        try { source = System.Windows.Interop.Imaging.CreateBitmapSourceFromHBitmap(hbm,
-                                               IntPtr.Zero,
-                                               Int32Rect.Empty,
-                                               BitmapSizeOptions.FromEmptyOptions()); }
-        finally { YAPP.TransformObjects.WPFUnmanagedImage.DeleteObject(hbm); image.Dispose(); }
+        using (image)
+          source = YAPP.TransformObjects.WPFUnmanagedImage.FromHBitmap((image as System.Drawing.Bitmap).GetHbitmap());
         var ner = DoNewImage("Scanned Image");
         ner.InsertStartImage(source);
       }

@@ -347,22 +347,26 @@ namespace YAPP.TransformObjects
             if (infilt != null) 
             {
                 infilt.ApplyInPlace((Bitmap)b); //this should be inplace
-                // The GDI handle is deleted once the pixels are copied out of it.
-                IntPtr hbm = b.GetHbitmap(System.Drawing.Color.FromArgb(0, 0, 0, 0));
-                try { return Imaging.CreateBitmapSourceFromHBitmap(hbm, IntPtr.Zero, Int32Rect.Empty, BitmapSizeOptions.FromEmptyOptions()); }
-                finally { DeleteObject(hbm); }
+                return FromHBitmap(b.GetHbitmap(System.Drawing.Color.FromArgb(0, 0, 0, 0)));
             }
 
             using (Bitmap newb = filter.Apply(b))
             {
-                IntPtr hbm = newb.GetHbitmap(System.Drawing.Color.FromArgb(0, 0, 0, 0));
-                try { return Imaging.CreateBitmapSourceFromHBitmap(hbm, IntPtr.Zero, Int32Rect.Empty, BitmapSizeOptions.FromEmptyOptions()); }
-                finally { DeleteObject(hbm); }
+                return FromHBitmap(newb.GetHbitmap(System.Drawing.Color.FromArgb(0, 0, 0, 0)));
             }
         }
 
         [System.Runtime.InteropServices.DllImport("gdi32.dll")]
-        internal static extern bool DeleteObject(IntPtr hObject);
+        private static extern bool DeleteObject(IntPtr hObject);
+
+        /// <summary>
+        /// Copies the pixels behind a GDI bitmap handle, then deletes the handle.
+        /// </summary>
+        internal static BitmapSource FromHBitmap(IntPtr hbm)
+        {
+            try { return Imaging.CreateBitmapSourceFromHBitmap(hbm, IntPtr.Zero, Int32Rect.Empty, BitmapSizeOptions.FromEmptyOptions()); }
+            finally { DeleteObject(hbm); }
+        }
 
         /// <summary>
         /// in-situ blend the merge with the target

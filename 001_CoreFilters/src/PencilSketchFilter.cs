@@ -4,8 +4,6 @@ using System.Drawing;
 using AForge.Imaging.Filters;
 using System.ComponentModel.Composition;
 using AForge.Imaging;
-using System.Windows;
-using System.Windows.Controls;
 using System.Windows.Controls.Primitives;
 using Microsoft.Windows.Controls.Primitives;
 using System.Reflection;
@@ -27,7 +25,7 @@ namespace CoreFilters
 
 		PropertiesConfigure _pconfig;
 
-		int BLURSIZEDEFAULT = 5;
+		const int BLURSIZEDEFAULT = 5;
 		const double GAMMADEFAULT = -5.0;
 		const double SATURATIONDEFAULT = -71;
 		const string BMDEFAULT = "ColorDodge";
@@ -83,13 +81,13 @@ namespace CoreFilters
 
 		PropertiesConfigure _pconfig;
 
-		const double REDINTENSITYEFAULT = 1.7;
+		const double REDINTENSITYDEFAULT = 1.7;
 
 		private RedEyeTransformer()
 		{
 			_pconfig = new PropertiesConfigure("Red Eye Properties", Properties.Resource.RedEyeControlXaml);
 
-			_pconfig.AddDef(REDINTENSITYPARAM, new PropertiesConfigure.PropConfigure(UpDownBase<double?>.ValueProperty, REDINTENSITYEFAULT));
+			_pconfig.AddDef(REDINTENSITYPARAM, new PropertiesConfigure.PropConfigure(UpDownBase<double?>.ValueProperty, REDINTENSITYDEFAULT));
 		}
 
 		#region IFilterAddin Members
@@ -121,9 +119,6 @@ namespace CoreFilters
 	public class RedEyeFilter : IInPlacePartialFilter, IFilter
 	{
 		private double _intensity;
-		private double _satur;
-		private double _gamma;
-		private Func<int, int, int> func;
 
 		public RedEyeFilter(double intensity)
 		{
@@ -153,7 +148,7 @@ namespace CoreFilters
 			}
 		}
 
-		public void ApplyInPlace(System.Drawing.Bitmap image, Rectangle rect)
+		public void ApplyInPlace(Bitmap image, Rectangle rect)
 		{
 			BitmapData data= null;
 			try
@@ -176,7 +171,7 @@ namespace CoreFilters
 
 		public void ApplyInPlace(BitmapData imageData, Rectangle rect)
 		{
-			throw new System.NotSupportedException();
+			throw new NotSupportedException();
 		}
 
 		public void ApplyInPlace(UnmanagedImage image, Rectangle rect)
@@ -186,22 +181,22 @@ namespace CoreFilters
 
 		public Bitmap Apply(Bitmap image)
 		{
-			throw new System.NotSupportedException();
+			throw new NotSupportedException();
 		}
 
 		public Bitmap Apply(BitmapData imageData)
 		{
-			throw new System.NotSupportedException();
+			throw new NotSupportedException();
 		}
 
 		public UnmanagedImage Apply(UnmanagedImage image)
 		{
-			throw new System.NotSupportedException();
+			throw new NotSupportedException();
 		}
 
 		public void Apply(UnmanagedImage sourceImage, UnmanagedImage destinationImage)
 		{
-			throw new System.NotSupportedException();
+			throw new NotSupportedException();
 		}
 
 		
@@ -223,9 +218,9 @@ namespace CoreFilters
 			_gamma = gamma;
 			
 			// The blend mode name must match a public field on BlendMode. An unknown name leaves
-			// mi null and throws here. A field that is not a Func<int,int,int> leaves func null.
-			FieldInfo mi = typeof(BlendMode).GetField(blendmode);
-			func = mi.GetValue(typeof(BlendMode)) as Func<int, int, int>;
+			// field null and throws here. A field that is not a Func<int,int,int> leaves func null.
+			FieldInfo field = typeof(BlendMode).GetField(blendmode);
+			func = field.GetValue(null) as Func<int, int, int>;
 		}
 
 
@@ -257,7 +252,7 @@ namespace CoreFilters
 			throw new NotSupportedException();
 		}
 
-		public Bitmap Apply(System.Drawing.Imaging.BitmapData imageData)
+		public Bitmap Apply(BitmapData imageData)
 		{
 			throw new NotSupportedException();
 		}

@@ -132,10 +132,10 @@ namespace CoreFilters
 				for (int x = rect.Left; x < rect.Right; x++)
 				{
 					Color pixel = image.GetPixel(x, y);
-					// Integer division of G+B by 2 runs before the cast, so the average is
-					// truncated. When G and B are both 0, the divisor is 0 and this throws
-					// DivideByZeroException. A pixel with R=200, G=100 and B=40 gives 200/70,
-					// about 2.86, which is above the 1.7 default.
+					// Integer division of G+B by 2 truncates the average. When it is 0 the
+					// quotient is infinity, so any red pixel with no green or blue counts (a black
+					// one gives NaN and never does). A pixel with R=200, G=100 and B=40 gives
+					// 200/70, about 2.86, which is above the 1.7 default.
 					double intensity = (double)pixel.R / ((pixel.G + pixel.B) / 2);
 					if (intensity > _intensity)
 					{

@@ -1,13 +1,9 @@
 using System;
 using System.Collections.Generic;
-using System.Linq;
 using System.Windows.Controls;
 using System.IO;
 using System.Windows;
-using System.Windows.Shapes;
 using System.Windows.Media;
-using System.Windows.Documents;
-using System.Windows.Media.Animation;
 using YAPPAddinCore;
 using System.Security;
 using System.Reflection;
@@ -213,7 +209,7 @@ namespace PaintNetBridge
                                                                                                        primary,
                                                                                                        secondary,
                                                                                                        _brushWidth,
-                                                                                                       new PaintDotNet.PdnRegion(new System.Drawing.Rectangle(0, 0, (int)(int)area.Width, (int)(int)area.Height)),
+                                                                                                       new PaintDotNet.PdnRegion(new System.Drawing.Rectangle(0, 0, (int)area.Width, (int)area.Height)),
                                                                                                        surface);
                     using PaintDotNet.Effects.EffectConfigDialog ecd = _loader.pbe.CreateConfigDialog();
                     if (ecd != null)
@@ -344,8 +340,7 @@ namespace PaintNetBridge
                     path = _PDNpath + args.Name.Substring(0, args.Name.IndexOf(",")) + ".dll";
                     try
                     {
-                        var ga = Assembly.LoadFrom(path);
-                        return ga;
+                        return Assembly.LoadFrom(path);
                     }
                     catch (Exception e) { logger.Error("problem loading paint.net assembly", e); return null; }
 
@@ -421,7 +416,7 @@ namespace PaintNetBridge
                     }
                     catch
                     {
-                        // let is slip ;)
+                        // let it slip ;)
                     }
                 }
             }
@@ -476,16 +471,15 @@ namespace PaintNetBridge
                 PaintDotNet.Effects.EffectConfigToken token = _props==null?Token: new PaintDotNet.Effects.PropertyBasedEffectConfigToken(_props);
                 pbe.SetRenderInfo(token,destArgs,surfaceArgs);
                 pbe.Render(token, destArgs, surfaceArgs, new System.Drawing.Rectangle[] { rect });
-                var surb = dest;
                 // The lock uses Format32bppArgb so the bitmap rows have the same 4-bytes-per-pixel
                 // layout as the surface being copied back; ReadWrite writes a converted buffer back
                 // into bitmaps of other formats on unlock.
-                var bitmp = bitmap.LockBits(surb.Bounds, System.Drawing.Imaging.ImageLockMode.ReadWrite, System.Drawing.Imaging.PixelFormat.Format32bppArgb);
-                var pointer = bitmp.Scan0;
+                var data = bitmap.LockBits(dest.Bounds, System.Drawing.Imaging.ImageLockMode.ReadWrite, System.Drawing.Imaging.PixelFormat.Format32bppArgb);
+                var pointer = data.Scan0;
                 // Each row of rect is copied from rect.Left, rect.Width 4-byte pixels long.
                 for (int y = rect.Top; y < rect.Bottom; y++)
-                    PaintDotNet.SystemLayer.Memory.Copy(pointer + y * bitmp.Stride + rect.Left * 4, surb.GetPointPointer(rect.Left, y), (ulong)(rect.Width * 4));
-                bitmap.UnlockBits(bitmp);
+                    PaintDotNet.SystemLayer.Memory.Copy(pointer + y * data.Stride + rect.Left * 4, dest.GetPointPointer(rect.Left, y), (ulong)(rect.Width * 4));
+                bitmap.UnlockBits(data);
                 dest.Dispose();
             }
             public IEnumerable<PaintDotNet.PropertySystem.Property> PropertyCollection { get { return this._props; } }

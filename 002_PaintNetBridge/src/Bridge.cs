@@ -83,48 +83,48 @@ namespace PaintNetBridge
         private string GetXamlForProp(PaintDotNet.PropertySystem.Property prop, PaintDotNet.IndirectUI.ControlInfo ci)
         {
             PaintDotNet.IndirectUI.PropertyControlInfo o = ci.FindControlForPropertyName(prop.Name);
-            string xpath;
+            string xaml;
             switch (prop.GetType().Name)
             {
                 case "StaticListChoiceProperty":
-                    xpath = "<ComboBox SelectedValuePath=\"Content\" Name=\"" + prop.Name + "\" >";
+                    xaml = "<ComboBox SelectedValuePath=\"Content\" Name=\"" + prop.Name + "\" >";
                     var ccp = prop as PaintDotNet.PropertySystem.StaticListChoiceProperty;
                     var values = ccp.ValueChoices;
                     for (int i = 0; i < values.Length;i++)
                     {
                         var it = values[i];
-                        xpath += "<ComboBoxItem>" + System.Security.SecurityElement.Escape(Convert.ToString(it)) + "</ComboBoxItem>";
+                        xaml += "<ComboBoxItem>" + System.Security.SecurityElement.Escape(Convert.ToString(it)) + "</ComboBoxItem>";
                     }
-                    return xpath + "</ComboBox>";
+                    return xaml + "</ComboBox>";
                 case "BooleanProperty":
                     var bp = prop as PaintDotNet.PropertySystem.BooleanProperty;
                     return "<CheckBox Name=\"" + bp.Name + "\" Content=\"" + System.Security.SecurityElement.Escape(Convert.ToString(o.ControlProperties[PaintDotNet.IndirectUI.ControlInfoPropertyNames.Description].Value)) + "\" />";
                 case "DoubleProperty": 
                     var pd=prop as PaintDotNet.PropertySystem.DoubleProperty;
-                    var ret = "<StackPanel Orientation=\"Horizontal\" ><Label>" + System.Security.SecurityElement.Escape(Convert.ToString(o.ControlProperties[PaintDotNet.IndirectUI.ControlInfoPropertyNames.DisplayName].Value)) + "</Label><Slider Width=\"200\" Name=\"" + pd.Name + "\" %MIN% %MAX% /></StackPanel>";
+                    xaml = "<StackPanel Orientation=\"Horizontal\" ><Label>" + System.Security.SecurityElement.Escape(Convert.ToString(o.ControlProperties[PaintDotNet.IndirectUI.ControlInfoPropertyNames.DisplayName].Value)) + "</Label><Slider Width=\"200\" Name=\"" + pd.Name + "\" %MIN% %MAX% /></StackPanel>";
                     // A minimum of int.MinValue or a maximum of int.MaxValue counts as unbounded and
                     // leaves the slider's attribute out.
                     if (pd.MinValue != int.MinValue)
-                        ret = ret.Replace("%MIN%", "Minimum=\"" + pd.MinValue + "\"");
+                        xaml = xaml.Replace("%MIN%", "Minimum=\"" + pd.MinValue + "\"");
                     else
-                        ret = ret.Replace("%MIN%", string.Empty);
+                        xaml = xaml.Replace("%MIN%", string.Empty);
                     if(pd.MaxValue != int.MaxValue)
-                        ret=ret.Replace("%MAX%", "Maximum=\"" + pd.MaxValue + "\"");
+                        xaml=xaml.Replace("%MAX%", "Maximum=\"" + pd.MaxValue + "\"");
                     else
-                        ret = ret.Replace("%MAX%", string.Empty);
-                    return ret;
+                        xaml = xaml.Replace("%MAX%", string.Empty);
+                    return xaml;
                 case "Int32Property":
                     var ii = prop as PaintDotNet.PropertySystem.Int32Property;
-                    var rret = "<StackPanel Orientation=\"Horizontal\" ><Label>" + System.Security.SecurityElement.Escape(Convert.ToString(o.ControlProperties[PaintDotNet.IndirectUI.ControlInfoPropertyNames.DisplayName].Value)) + "</Label><Slider Width=\"200\" Name=\"" + ii.Name + "\" %MIN% %MAX% /></StackPanel>"; 
+                    xaml = "<StackPanel Orientation=\"Horizontal\" ><Label>" + System.Security.SecurityElement.Escape(Convert.ToString(o.ControlProperties[PaintDotNet.IndirectUI.ControlInfoPropertyNames.DisplayName].Value)) + "</Label><Slider Width=\"200\" Name=\"" + ii.Name + "\" %MIN% %MAX% /></StackPanel>"; 
                     if (ii.MinValue != int.MinValue)
-                        rret = rret.Replace("%MIN%", "Minimum=\"" + ii.MinValue + "\"");
+                        xaml = xaml.Replace("%MIN%", "Minimum=\"" + ii.MinValue + "\"");
                     else
-                        rret = rret.Replace("%MIN%", string.Empty);
+                        xaml = xaml.Replace("%MIN%", string.Empty);
                     if (ii.MaxValue != int.MaxValue)
-                        rret = rret.Replace("%MAX%", "Maximum=\"" + ii.MaxValue + "\"");
+                        xaml = xaml.Replace("%MAX%", "Maximum=\"" + ii.MaxValue + "\"");
                     else
-                        rret = rret.Replace("%MAX%", string.Empty);
-                    return rret;
+                        xaml = xaml.Replace("%MAX%", string.Empty);
+                    return xaml;
             }
             // Property types not listed produce no control.
             return string.Empty;
@@ -370,8 +370,8 @@ namespace PaintNetBridge
                 _PDNpath = di.Parent.Parent.FullName + "\\";
             }
 
-            Assembly thisAssembly = Assembly.LoadFile(path);
-            foreach (Type item in thisAssembly.GetTypes())
+            Assembly pluginAssembly = Assembly.LoadFile(path);
+            foreach (Type item in pluginAssembly.GetTypes())
             {
                 var att = item.GetCustomAttributes(typeof(PaintDotNet.PluginSupportInfoAttribute), false);
                 if (att != null && att.Length > 0)
@@ -438,7 +438,7 @@ namespace PaintNetBridge
             /// Renders this effect over rect of the bitmap with the given colours and brush width,
             /// then writes the result back into the bitmap.
             /// </summary>
-            internal void Render(System.Drawing.Bitmap bitmap, System.Windows.Media.Color primaryColor, System.Windows.Media.Color secundaryColor, int brushWidth, System.Drawing.Rectangle rect)
+            internal void Render(System.Drawing.Bitmap bitmap, System.Windows.Media.Color primaryColor, System.Windows.Media.Color secondaryColor, int brushWidth, System.Drawing.Rectangle rect)
             {
                 PaintDotNet.ColorBgra primary = new PaintDotNet.ColorBgra();
                 primary.A = primaryColor.A;
@@ -446,10 +446,10 @@ namespace PaintNetBridge
                 primary.G = primaryColor.G;
                 primary.B = primaryColor.B;
                 PaintDotNet.ColorBgra secondary = new PaintDotNet.ColorBgra();
-                secondary.A = secundaryColor.A;
-                secondary.R = secundaryColor.R;
-                secondary.G = secundaryColor.G;
-                secondary.B = secundaryColor.B;
+                secondary.A = secondaryColor.A;
+                secondary.R = secondaryColor.R;
+                secondary.G = secondaryColor.G;
+                secondary.B = secondaryColor.B;
 
                 // The surface is a copy, so the effect's output only reaches the bitmap through
                 // the copy-back below.

@@ -21,19 +21,19 @@ namespace YAPP.OtherTools
         /// </summary>
         static LayersShow()
         {
-            fileNewCommand = new RoutedUICommand(
+            layersShowCommand = new RoutedUICommand(
                 NAME, NAME, typeof(LayersShow));
 
             // Now setup the Keybinding
-            fileNewCommand.InputGestures.Add(new KeyGesture(Key.L, ModifierKeys.Control | ModifierKeys.Shift));
+            layersShowCommand.InputGestures.Add(new KeyGesture(Key.L, ModifierKeys.Control | ModifierKeys.Shift));
         }
 
-        private static RoutedUICommand fileNewCommand;
+        private static RoutedUICommand layersShowCommand;
         public static RoutedUICommand RoutedUICommand
         {
             get
             {
-                return fileNewCommand;
+                return layersShowCommand;
             }
         }
     }

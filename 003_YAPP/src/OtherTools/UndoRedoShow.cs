@@ -15,18 +15,18 @@ namespace YAPP.OtherTools
 
         static UndoRedoShow()
         {
-            fileNewCommand = new RoutedUICommand(NAME, NAME, typeof(UndoRedoShow));
+            undoRedoShowCommand = new RoutedUICommand(NAME, NAME, typeof(UndoRedoShow));
 
-            fileNewCommand.InputGestures.Add(new KeyGesture(Key.U, ModifierKeys.Control));
+            undoRedoShowCommand.InputGestures.Add(new KeyGesture(Key.U, ModifierKeys.Control));
         }
 
-        private static RoutedUICommand fileNewCommand;
+        private static RoutedUICommand undoRedoShowCommand;
 
         public static RoutedUICommand RoutedUICommand
         {
             get
             {
-                return fileNewCommand;
+                return undoRedoShowCommand;
             }
         }
     }

@@ -1,8 +1,5 @@
-using System;
 using System.Collections.Generic;
-using System.ComponentModel.Composition;
 using System.ComponentModel.Composition.Hosting;
-using System.Drawing;
 using System.Reflection;
 using System.Windows;
 using System.Windows.Controls;

@@ -1,7 +1,5 @@
 using System;
-using System.Linq;
 using System.Collections.Generic;
-using System.Text;
 using System.Windows.Media;
 using System.Windows.Media.Imaging;
 using System.Windows.Controls;
@@ -10,7 +8,6 @@ using System.IO;
 using YAPP.Dialogs;
 using YAPP.TransformObjects;
 using System.Xml.Serialization;
-using System.Windows.Ink;
 using System.Reflection;
 using log4net;
 

@@ -1,7 +1,6 @@
 using System.Windows;
 using System.Windows.Controls;
 using System.Windows.Media;
-using YAPP.ObjectParams;
 using System.Windows.Input;
 
 namespace YAPP

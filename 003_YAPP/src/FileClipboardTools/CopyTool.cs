@@ -1,7 +1,3 @@
-using System.ComponentModel.Composition;
-using System.Windows;
-using System.Windows.Controls;
-using YAPP;
 using System.Windows.Input;
 
 namespace YAPP.FileClipboardTools

@@ -1,6 +1,4 @@
-using System.Windows.Controls.Ribbon;
 using System.Windows.Input;
-using System.ComponentModel.Composition;
 
 namespace YAPP.OtherTools
 {

@@ -146,13 +146,13 @@ namespace YAPP
             {
                 if (!_isPath)
                     return null;
-                return System.IO.Path.GetExtension(_fileName).ToLower();
+                return Path.GetExtension(_fileName).ToLower();
             }
         }
 
 
 
-        private static ILog logger = LogManager.GetLogger(System.Reflection.MethodBase.GetCurrentMethod().DeclaringType);
+        private static ILog logger = LogManager.GetLogger(MethodBase.GetCurrentMethod().DeclaringType);
 
         [System.Runtime.InteropServices.DllImport("user32.dll")]
         private static extern bool DestroyIcon(IntPtr hIcon);
@@ -309,10 +309,10 @@ namespace YAPP
                     _lc.Width = re.w;
                     _lc.Height = re.h;
 
-                    foreach (var o in re._list)
+                    foreach (var layer in re._list)
                     {
-                        var v = _lc.InsertLayer(o.Frame);
-                        v.SetValue(Panel.ZIndexProperty, o.Zorder);
+                        var pc = _lc.InsertLayer(layer.Frame);
+                        pc.SetValue(Panel.ZIndexProperty, layer.Zorder);
                     }
 
                     // Applied again after the layers are inserted, so the stored size is what
@@ -394,10 +394,10 @@ namespace YAPP
                             WPFUnmanagedImage.ConvertToIFormat(img.Format),
                             img.BackBuffer);
                     IntPtr hicon = bmp.GetHicon();
-                    System.Drawing.Icon xxx = System.Drawing.Icon.FromHandle(hicon);
-                    xxx.Save(stream);
+                    System.Drawing.Icon icon = System.Drawing.Icon.FromHandle(hicon);
+                    icon.Save(stream);
                     // The icon does not own its handle, so the handle is destroyed as well.
-                    xxx.Dispose();
+                    icon.Dispose();
                     DestroyIcon(hicon);
                     bmp.Dispose();
 
@@ -450,10 +450,10 @@ namespace YAPP
                         WPFUnmanagedImage.ConvertToIFormat(img.Format),
                         img.BackBuffer);
                 IntPtr hicon = bmp.GetHicon();
-                System.Drawing.Icon xxx = System.Drawing.Icon.FromHandle(hicon);
-                xxx.Save(stream);
+                System.Drawing.Icon icon = System.Drawing.Icon.FromHandle(hicon);
+                icon.Save(stream);
                 // The icon does not own its handle, so the handle is destroyed as well.
-                xxx.Dispose();
+                icon.Dispose();
                 DestroyIcon(hicon);
                 bmp.Dispose();
 

@@ -19,7 +19,7 @@ namespace YAPP
     /// </summary>
     public class DrawingToolsManager : DependencyObject
     {
-        private static ILog logger = LogManager.GetLogger(System.Reflection.MethodBase.GetCurrentMethod().DeclaringType);
+        private static ILog logger = LogManager.GetLogger(MethodBase.GetCurrentMethod().DeclaringType);
 
         public static DrawingToolsManager Instance = new DrawingToolsManager();
         private Dictionary<string, IDrawingTool> _tools = new Dictionary<string, IDrawingTool>();
@@ -103,8 +103,7 @@ namespace YAPP
             {
                 // A new dashed pen is built on every read, so callers never share one pen
                 // instance.
-                var pen = new Pen(new SolidColorBrush(Colors.LightBlue), 3) { DashStyle = DashStyles.Dash };
-              return pen;
+                return new Pen(new SolidColorBrush(Colors.LightBlue), 3) { DashStyle = DashStyles.Dash };
             }
 
             set
@@ -204,10 +203,10 @@ namespace YAPP
 
         internal void DoHit(DrawingVisualAdapter dva, DrawingVisualAdapter.eHitTest htr)
         {
-            // Only valid while the active tool is a selection tool; otherwise ss is null and the
-            // call throws.
-            YAPP.SelectionTools.ISelectionTool ss = _activeTool as YAPP.SelectionTools.ISelectionTool;
-            ss.DoHit(dva, htr);
+            // Only valid while the active tool is a selection tool; otherwise selectionTool is null
+            // and the call throws.
+            YAPP.SelectionTools.ISelectionTool selectionTool = _activeTool as YAPP.SelectionTools.ISelectionTool;
+            selectionTool.DoHit(dva, htr);
         }
 
         internal void SetActiveTool(string name)

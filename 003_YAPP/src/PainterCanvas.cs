@@ -269,17 +269,17 @@ namespace YAPP
                     StartUndo(DrawingToolsManager.Instance.ActiveTool.Label);
                 }
 
-                // nonselectTool ends up true for selection tools other than the Pointer. These
-                // clear the existing selection first, unless LeftCtrl is held, in which case the
-                // new selection is added to it.
-                bool nonselectTool = DrawingToolsManager.Instance.ActiveTool is ISelectionTool;
+                // regionSelectionTool ends up true for selection tools other than the Pointer.
+                // These clear the existing selection first, unless LeftCtrl is held, in which case
+                // the new selection is added to it.
+                bool regionSelectionTool = DrawingToolsManager.Instance.ActiveTool is ISelectionTool;
 
                 if (DrawingToolsManager.Instance.ActiveTool.Label == "Pointer")
                 {
-                    nonselectTool = false;
+                    regionSelectionTool = false;
                 }
 
-                if (nonselectTool && !Keyboard.IsKeyDown(Key.LeftCtrl))
+                if (regionSelectionTool && !Keyboard.IsKeyDown(Key.LeftCtrl))
                 {
                     ClearNonDrawings();
                 }

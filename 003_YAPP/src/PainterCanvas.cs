@@ -346,10 +346,10 @@ namespace YAPP
             }
             _drawingObjects.Clear();
 
-            YAPP.DrawingObjects.Image diagRect = new YAPP.DrawingObjects.Image(this, bmf, PainterCanvasEnviroment);
-            DrawingVisualAdapter dvRect = new DrawingVisualAdapter(diagRect);
-            dvRect.Draw();
-            _drawingObjects.Add(dvRect);
+            YAPP.DrawingObjects.Image image = new YAPP.DrawingObjects.Image(this, bmf, PainterCanvasEnviroment);
+            DrawingVisualAdapter dvImage = new DrawingVisualAdapter(image);
+            dvImage.Draw();
+            _drawingObjects.Add(dvImage);
             ResetClips();
         }
 
@@ -398,15 +398,15 @@ namespace YAPP
                 WriteableBitmap wbmTopCopy = GetTopCopy();
                 if (!message.DontApplyToCanvas && wbmTopCopy != null)
                 {
-                    System.Windows.Controls.Image b = new System.Windows.Controls.Image();
-                    b.Source = wbmTopCopy;
-                    b.Width = wbmTopCopy.PixelWidth;
-                    b.Height = wbmTopCopy.PixelHeight;
+                    System.Windows.Controls.Image preview = new System.Windows.Controls.Image();
+                    preview.Source = wbmTopCopy;
+                    preview.Width = wbmTopCopy.PixelWidth;
+                    preview.Height = wbmTopCopy.PixelHeight;
 
                     // During the preview, the layer shows only the copy as an Image child, plus
                     // the selection overlay if there was one.
                     DrawingObjects.Clear();
-                    Children.Add(b);
+                    Children.Add(preview);
 
                     if (dvaPoint != null)
                     {
@@ -470,9 +470,9 @@ namespace YAPP
             }
         }
 
-        private void StartUndo(string p)
+        private void StartUndo(string label)
         {
-            OwnerLayerCanvas.StartUndo(p);
+            OwnerLayerCanvas.StartUndo(label);
         }
 
         /// <summary>
@@ -484,8 +484,7 @@ namespace YAPP
             get
             {
                 RemoveNonDrawingTools();
-                BitmapFrame top = FineUndoRedoManager.GetTopFrame(this);
-                return top;
+                return FineUndoRedoManager.GetTopFrame(this);
             }
         }
 
@@ -546,8 +545,7 @@ namespace YAPP
                     c2.DrawRectangle(myBrush, null, new Rect(new Point(0, 0), new Size(this.ActualWidth, this.ActualHeight)));
                 }
                 rtb.Render(dvShow);
-                BitmapFrame bf = BitmapFrame.Create(rtb);
-                return bf;
+                return BitmapFrame.Create(rtb);
 
             }
             catch (Exception bex)
@@ -764,13 +762,13 @@ namespace YAPP
         }
 
         /// <summary>
-        /// The message is logged and then shown, with p used as the dialog caption.
+        /// The message is logged and then shown, with operation used as the dialog caption.
         /// </summary>
-        private static void InformUser(string p, Exception ex)
+        private static void InformUser(string operation, Exception ex)
         {
-            logger.Debug("There has been a problem performing " + p + "\r\n\r\n" + ex.Message);
-            logger.Debug(p);
-            MessageBox.Show("There has been a problem performing " + p + "\r\n\r\n" + ex.Message, p);
+            logger.Debug("There has been a problem performing " + operation + "\r\n\r\n" + ex.Message);
+            logger.Debug(operation);
+            MessageBox.Show("There has been a problem performing " + operation + "\r\n\r\n" + ex.Message, operation);
         }
 
         /// <summary>

@@ -46,10 +46,10 @@ namespace YAPP
         /// </summary>
         internal void DrawSelection(DrawingContext drawingContext, Framework.PainterCanvasEnviroment pce)
         {
-            YAPP.Framework.PainterCanvasEnviroment x = DrawingObject.PainterCanvasEnviroment;
+            Framework.PainterCanvasEnviroment ownEnvironment = DrawingObject.PainterCanvasEnviroment;
             DrawingObject.PainterCanvasEnviroment = pce;
             DrawingObject.DrawSelection(drawingContext);
-            DrawingObject.PainterCanvasEnviroment = x;
+            DrawingObject.PainterCanvasEnviroment = ownEnvironment;
         }
 
         public enum eHitTest { None, Edge, Inner };

@@ -12,12 +12,12 @@ namespace YAPP.FileClipboardTools
         static SelectAllTool()
         {
             selectAllTool = 
-                new System.Windows.Input.RoutedUICommand(NAME, NAME, typeof(SelectAllTool));
-            selectAllTool.InputGestures.Add(new KeyGesture(System.Windows.Input.Key.A,
-                System.Windows.Input.ModifierKeys.Control));
+                new RoutedUICommand(NAME, NAME, typeof(SelectAllTool));
+            selectAllTool.InputGestures.Add(new KeyGesture(Key.A,
+                ModifierKeys.Control));
         }
 
-        public static System.Windows.Input.RoutedUICommand RoutedUICommand
+        public static RoutedUICommand RoutedUICommand
         {
             get
             {
@@ -25,6 +25,6 @@ namespace YAPP.FileClipboardTools
             }
         }
 
-        private static System.Windows.Input.RoutedUICommand selectAllTool;
+        private static RoutedUICommand selectAllTool;
     }
 }

@@ -49,7 +49,7 @@ namespace YAPP
             // absolute viewport scales it so each square is 5×5 units.
             GeometryDrawing whiteRectangle = new GeometryDrawing(Brushes.White, null, new RectangleGeometry(new Rect(0, 0, 100, 100)));
             GeometryDrawing gray = new GeometryDrawing();
-            gray.Brush = new SolidColorBrush(Color.FromArgb((byte)255, (byte)0xD3, 0xD3, 0xD3));
+            gray.Brush = new SolidColorBrush(Color.FromArgb(255, 0xD3, 0xD3, 0xD3));
             GeometryGroup g = new GeometryGroup();
             g.Children.Add(new RectangleGeometry(new Rect(0, 0, 50, 50)));
             g.Children.Add(new RectangleGeometry(new Rect(50, 50, 50, 50)));
@@ -74,10 +74,10 @@ namespace YAPP
             
             DrawingGroup checkerGroup = new DrawingGroup();
             GeometryDrawing b1 = new GeometryDrawing(null, 
-                new Pen(new SolidColorBrush(Color.FromArgb((byte)50, (byte)0xFF, 0xFF, 0xFF)), size),
+                new Pen(new SolidColorBrush(Color.FromArgb(50, 0xFF, 0xFF, 0xFF)), size),
                 new LineGeometry(new Point(0, 0), new Point(10, 10)));
             GeometryDrawing b2 = new GeometryDrawing(null,
-                new Pen(new SolidColorBrush(Color.FromArgb((byte)50,  0, 0, 0)), size),
+                new Pen(new SolidColorBrush(Color.FromArgb(50, 0, 0, 0)), size),
                 new LineGeometry(new Point(size, 0), new Point(10, 10-size)));
             checkerGroup.Children.Add(b1);
             checkerGroup.Children.Add(b2);

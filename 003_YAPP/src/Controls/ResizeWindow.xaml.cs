@@ -21,7 +21,7 @@ namespace YAPP.Controls
             // Every percent conversion is relative to this size. A zero width or height makes
             // those ratios Infinity or NaN.
             _start = start;
-            heigghtDoubleUpDown.Value = _start.Height;
+            heightDoubleUpDown.Value = _start.Height;
             widthDoubleUpDown.Value = _start.Width;
 
         }
@@ -44,12 +44,12 @@ namespace YAPP.Controls
                 {
                     // Turns the pixel values into percent. With a 200x100 start, 50x25 becomes 25
                     // and 25.
-                    heigghtDoubleUpDown.Value = (heigghtDoubleUpDown.Value * 100) / _start.Height;
+                    heightDoubleUpDown.Value = (heightDoubleUpDown.Value * 100) / _start.Height;
                     widthDoubleUpDown.Value = (widthDoubleUpDown.Value * 100) / _start.Width;
                 }
                 else
                 {
-                    heigghtDoubleUpDown.Value = (heigghtDoubleUpDown.Value * _start.Height) / 100;
+                    heightDoubleUpDown.Value = (heightDoubleUpDown.Value * _start.Height) / 100;
                     widthDoubleUpDown.Value = (widthDoubleUpDown.Value * _start.Width) / 100;
                 }
                 _converting = false;
@@ -75,11 +75,11 @@ namespace YAPP.Controls
                 if (Percent.IsChecked != null && Percent.IsChecked.Value)
                 {
                     // Percent is turned back into pixels, so 50% of a width of 200 gives 100.
-                    return new Size(_start.Width * widthDoubleUpDown.Value.Value / 100.0, _start.Height * heigghtDoubleUpDown.Value.Value / 100.0);
+                    return new Size(_start.Width * widthDoubleUpDown.Value.Value / 100.0, _start.Height * heightDoubleUpDown.Value.Value / 100.0);
                 }
                 else
                 {
-                    return new Size(widthDoubleUpDown.Value.Value, heigghtDoubleUpDown.Value.Value);
+                    return new Size(widthDoubleUpDown.Value.Value, heightDoubleUpDown.Value.Value);
                 }
             }
         }
@@ -91,16 +91,16 @@ namespace YAPP.Controls
             // height of 150; in percent both are the same.
             if (!_converting && Scale.IsChecked != null && Scale.IsChecked.Value)
             {
-                heigghtDoubleUpDown.Value = Percent.IsChecked == true ? widthDoubleUpDown.Value : (widthDoubleUpDown.Value * _start.Height) / _start.Width;
+                heightDoubleUpDown.Value = Percent.IsChecked == true ? widthDoubleUpDown.Value : (widthDoubleUpDown.Value * _start.Height) / _start.Width;
             }
         }
 
-        private void heigghtDoubleUpDown_ValueChanged(object sender, RoutedPropertyChangedEventArgs<object> e)
+        private void heightDoubleUpDown_ValueChanged(object sender, RoutedPropertyChangedEventArgs<object> e)
         {
             
             if (!_converting && Scale.IsChecked != null && Scale.IsChecked.Value)
             {
-                widthDoubleUpDown.Value = Percent.IsChecked == true ? heigghtDoubleUpDown.Value : (heigghtDoubleUpDown.Value * _start.Width) / _start.Height;
+                widthDoubleUpDown.Value = Percent.IsChecked == true ? heightDoubleUpDown.Value : (heightDoubleUpDown.Value * _start.Width) / _start.Height;
             }
         }
 

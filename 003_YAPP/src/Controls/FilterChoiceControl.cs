@@ -44,9 +44,9 @@ namespace YAPP.Controls
 
             // "Dynamic" must exist before any filter item is placed, because AddNewunToGroupParent
             // falls back to it when no top-level header matches the parent.
-            RibbonMenuItem outerMenu0 = new RibbonMenuItem();
-            outerMenu0.Header = "Dynamic";
-            topMenu.Items.Add(outerMenu0);
+            RibbonMenuItem dynamicMenu = new RibbonMenuItem();
+            dynamicMenu.Header = "Dynamic";
+            topMenu.Items.Add(dynamicMenu);
              
 
             //
@@ -54,9 +54,9 @@ namespace YAPP.Controls
             //
             if (Properties.Settings.Default.LoadSharpPainter)
             {
-                RibbonMenuItem outerMenu9 = new RibbonMenuItem();
-                outerMenu9.Header = "Paint.Net";
-                topMenu.Items.Add(outerMenu9);
+                RibbonMenuItem paintNetMenu = new RibbonMenuItem();
+                paintNetMenu.Header = "Paint.Net";
+                topMenu.Items.Add(paintNetMenu);
             }
 
             //
@@ -88,10 +88,10 @@ namespace YAPP.Controls
                 {
                     if (Properties.Settings.Default.LoadSharpPainter)
                     {
-                        RibbonMenuItem outerMenu99 = new RibbonMenuItem();
-                        outerMenu99.Header = "Paint.Net";
+                        RibbonMenuItem paintNetMenu = new RibbonMenuItem();
+                        paintNetMenu.Header = "Paint.Net";
                         if (!topMenu.Items.OfType<RibbonMenuItem>().Any(cb => "Paint.Net".Equals(cb.Header)))
-                            topMenu.Items.Add(outerMenu99);
+                            topMenu.Items.Add(paintNetMenu);
 
                         //
                         // Transforms : only the names this load added
@@ -121,7 +121,7 @@ namespace YAPP.Controls
                                            string parent,
                                            RibbonMenuItem cbi)
         {
-            bool flag = false;
+            bool placed = false;
 
 
             foreach (RibbonMenuItem cb in topMenu.Items)
@@ -131,7 +131,7 @@ namespace YAPP.Controls
                     if (group == null)
                     {
                         cb.Items.Add(cbi);
-                        flag = true;
+                        placed = true;
                         break;
                     }
 
@@ -142,7 +142,7 @@ namespace YAPP.Controls
                         {
                             cb2.Items.Add(cbi);
                             addnew = false;
-                            flag = true;
+                            placed = true;
                             break;
                         }
                     }
@@ -155,14 +155,14 @@ namespace YAPP.Controls
                     newOne.Header = group;
                     cb.Items.Add(newOne);
                     newOne.Items.Add(cbi);
-                    flag = true;
+                    placed = true;
                     break;
                 }
 
 
             }
 
-            if (!flag)
+            if (!placed)
                 AddNewunToGroupParent(null, "Dynamic", cbi);
         }
 
@@ -203,13 +203,13 @@ namespace YAPP.Controls
         /// </summary>
         private void RibbonMenuItem_Checked(object sender, RoutedEventArgs e)
         {
-            RibbonMenuItem x = sender as RibbonMenuItem;
+            RibbonMenuItem checkedItem = sender as RibbonMenuItem;
 
-            topMenu.Label = x.Header as string;
+            topMenu.Label = checkedItem.Header as string;
 
             foreach(RibbonMenuItem rmi in topMenu.Items)
             {
-                ClearChecks(rmi, x);
+                ClearChecks(rmi, checkedItem);
             }
         }
 

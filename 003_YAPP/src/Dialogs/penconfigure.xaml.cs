@@ -31,18 +31,18 @@ namespace YAPP.Dialogs
             // A copy is stored, so later width changes in the panel stay out of the object until
             // the next apply.
             obj.SetValue(EdgePenParams.SelectedPenProperty, this.SelectedPen.CloneCurrentValue());
-            DependencyObject x = obj.GetValue(EdgePenParams.SelectedPenProperty) as DependencyObject;
-            if (x is Freezable)
+            DependencyObject pen = obj.GetValue(EdgePenParams.SelectedPenProperty) as DependencyObject;
+            if (pen is Freezable)
             {
-                if (((Freezable)x).IsFrozen)
+                if (((Freezable)pen).IsFrozen)
                 {
                     // A frozen pen cannot be changed, so an editable copy is made and stored back
                     // on the object so the brush edits below reach the shape.
-                    x = ((Freezable)x).CloneCurrentValue();
-                    obj.SetValue(EdgePenParams.SelectedPenProperty, x);
+                    pen = ((Freezable)pen).CloneCurrentValue();
+                    obj.SetValue(EdgePenParams.SelectedPenProperty, pen);
                 }
             }
-            BrushConfigure.ApplyPropertiesToObject(x);
+            BrushConfigure.ApplyPropertiesToObject(pen);
         }
 
         private void UpdateControls()
@@ -62,7 +62,7 @@ namespace YAPP.Dialogs
             }
         }
 
-        private void DecimalUpDown_ValueChanged(object sender, RoutedPropertyChangedEventArgs<object> e)
+        private void widthControl_ValueChanged(object sender, RoutedPropertyChangedEventArgs<object> e)
         {
             // NewValue is null when the box is emptied, and the cast below needs a value.
             if (e.NewValue == null)
@@ -70,7 +70,7 @@ namespace YAPP.Dialogs
                 return;
             }
 
-            Freezable f = this.SelectedPen as Freezable;
+            Freezable f = this.SelectedPen;
             if (f.IsFrozen)
             {
                 // Writing to a frozen pen would fail, so the panel swaps in an editable copy

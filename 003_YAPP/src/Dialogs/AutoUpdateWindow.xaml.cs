@@ -123,8 +123,8 @@ namespace YAPP.Dialogs
             string url = defaultUrl;
             try
             {
-                XmlNode console = myXMLDocument.SelectSingleNode("//root/urlUpdate");
-                url = console.InnerText;
+                XmlNode urlUpdate = myXMLDocument.SelectSingleNode("//root/urlUpdate");
+                url = urlUpdate.InnerText;
             }
             catch (Exception exc)
             {

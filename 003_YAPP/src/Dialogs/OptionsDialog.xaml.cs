@@ -22,13 +22,13 @@ namespace YAPP.Dialogs
         {
             // True only on an off-to-on change, so turning loading on publishes once. Unticking
             // publishes nothing.
-            bool senceLoad = !Settings.Default.LoadSharpPainter && checkBox1.IsChecked.Value;
+            bool loadingTurnedOn = !Settings.Default.LoadSharpPainter && checkBox1.IsChecked.Value;
             Settings.Default.LoadSharpPainter = checkBox1.IsChecked.Value;
             Settings.Default.SharpPainterPath = PaintPath.Text;
             
             Settings.Default.Save();
             Close();
-            if (senceLoad)
+            if (loadingTurnedOn)
                 LoadPaintNetMessage.Publish();
         }
 

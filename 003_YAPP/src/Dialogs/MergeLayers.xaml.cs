@@ -21,10 +21,10 @@ namespace YAPP.Dialogs
             InitializeComponent();
         }
 
-        public MergeLayers(BitmapFrame a, BitmapFrame b) : this()
+        public MergeLayers(BitmapFrame merge, BitmapFrame target) : this()
         {
-            _merge = a;
-            _target = b;
+            _merge = merge;
+            _target = target;
             PreviewArea.Source = _target;
             // The fields must be set first. This selection fires SelectionChanged, which replaces
             // the unblended preview with the blend.

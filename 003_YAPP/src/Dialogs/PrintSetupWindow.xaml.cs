@@ -74,7 +74,7 @@ namespace YAPP.Dialogs
             OuterMargin.Width = 300;
             PreviewArea.Width = OuterMargin.Width;
 
-            double previewScale, width;
+            double previewScale, zoom;
 
             // The preview is always 300 wide, with height keeping the page ratio. A printable area
             // of 816x1056 in portrait gives 300*1056/816 ≈ 388.
@@ -89,13 +89,13 @@ namespace YAPP.Dialogs
             string zoomS = YAPP.Framework.PageLayout.CalculateZoom(_pwidth, _pheight, _lc, SelectedZoomText, PortraitRB.IsChecked.Value);
             var zoomstr = zoomS.Replace("%", "");
             // If the zoom text is not a number, the preview stays at the origin and 300 wide.
-            if (!double.TryParse(zoomstr,out width))return;
-            width /= 100;
+            if (!double.TryParse(zoomstr,out zoom))return;
+            zoom /= 100;
          
             // At 150% a canvas 800 wide becomes 1.5*800/2.72 ≈ 441 preview pixels. Anything past
             // the page frame is clipped.
-            PreviewArea.Width = width * _lc.Width / previewScale;
-            PreviewArea.Height = width * _lc.Height / previewScale;
+            PreviewArea.Width = zoom * _lc.Width / previewScale;
+            PreviewArea.Height = zoom * _lc.Height / previewScale;
             if (CentrePic.IsChecked.Value)
             {
                 // When the picture is larger than the page the offset goes negative, and it is

@@ -73,7 +73,7 @@ namespace YAPP.Controls
             }
         }
 
-        private void button1_Click(object sender, RoutedEventArgs e)
+        private void zoomInButton_Click(object sender, RoutedEventArgs e)
         {
             AlterZoom(true);
             DoZoom();

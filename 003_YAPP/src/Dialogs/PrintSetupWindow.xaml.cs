@@ -161,7 +161,7 @@ namespace YAPP.Dialogs
             }
         }
 
-        private void button1_Click(object sender, RoutedEventArgs e)
+        private void zoomInButton_Click(object sender, RoutedEventArgs e)
         {
             AlterZoom(true);
             DoZoom();

@@ -1,12 +1,8 @@
 using System;
-using System.Linq;
 using System.Windows;
 using System.Windows.Controls;
 using System.Windows.Media;
-using System.Windows.Media.Animation;
 
-using System.ComponentModel.Composition;
-using YAPP.DrawingTools;
 using YAPP.ObjectParams;
 
 namespace YAPP.Controls

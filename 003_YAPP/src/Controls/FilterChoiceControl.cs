@@ -1,10 +1,8 @@
 using System;
-using System.ComponentModel.Composition;
 using System.Linq;
 using System.Windows;
 using System.Windows.Controls;
 using System.Windows.Input;
-using System.Windows.Media;
 using System.Windows.Controls.Ribbon;
 using YAPP;
 using YAPP.Framework;

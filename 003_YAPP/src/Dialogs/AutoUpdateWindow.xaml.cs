@@ -1,9 +1,7 @@
 using System;
 using System.Windows;
-using System.CodeDom;
 using log4net;
 using System.Xml;
-using System.IO;
 using System.ComponentModel;
 using System.Diagnostics;
 using System.Reflection;

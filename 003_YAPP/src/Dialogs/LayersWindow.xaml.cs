@@ -2,9 +2,7 @@ using System;
 using System.Collections.Generic;
 using System.Windows;
 using System.Windows.Controls;
-using System.Windows.Documents;
 using YAPP.Framework;
-using System.Windows.Controls.Primitives;
 
 namespace YAPP.Dialogs
 {

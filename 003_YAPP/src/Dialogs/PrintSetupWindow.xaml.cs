@@ -2,7 +2,6 @@ using System;
 using System.Windows;
 using System.Windows.Controls;
 using System.Printing;
-using System.Windows.Controls.Primitives;
 
 namespace YAPP.Dialogs
 {

@@ -2,12 +2,6 @@ using System;
 using System.ComponentModel;
 using System.Windows;
 using System.Windows.Controls;
-using System.Windows.Interop;
-
-using System.Windows.Threading;
-
-
-using System.Windows.Shell;
 using YAPP.ObjectParams;
 
 namespace YAPP.Dialogs

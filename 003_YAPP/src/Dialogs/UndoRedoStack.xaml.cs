@@ -1,11 +1,9 @@
 using System;
 using System.Windows;
 using System.Windows.Controls;
-using System.Windows.Documents;
 using System.Windows.Media;
 using System.Collections.Generic;
 using YAPP.UndoRedo;
-using System.Windows.Threading;
 using YAPP.Framework;
 
 namespace YAPP.Dialogs

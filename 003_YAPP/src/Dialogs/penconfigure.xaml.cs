@@ -1,7 +1,5 @@
-using Microsoft.Windows.Controls;
 using System.Windows;
 using System.Windows.Controls;
-using System.Windows.Automation;
 using YAPP.ObjectParams;
 
 namespace YAPP.Dialogs

@@ -14,7 +14,7 @@ namespace YAPP.Dialogs
         /// One dialog instance is shared. Window_Closing hides it instead of closing it, so the
         /// same window can be shown again.
         /// </summary>
-        private static YAPP.Dialogs.ConfigureDrawingPen _instance;
+        private static ConfigureDrawingPen _instance;
         private bool _updating;
         #endregion
 
@@ -39,7 +39,7 @@ namespace YAPP.Dialogs
                         message.DialogMode == "Show")
                     {
                         if (_instance == null)
-                            _instance = new YAPP.Dialogs.ConfigureDrawingPen();
+                            _instance = new ConfigureDrawingPen();
 
                         // The controls are reloaded from the manager on every Show, so edits that
                         // were never applied are discarded.

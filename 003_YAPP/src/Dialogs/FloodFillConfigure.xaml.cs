@@ -4,7 +4,7 @@ using System.Windows.Controls;
 namespace YAPP.Dialogs
 {
     /// <summary>
-    /// 泛洪配色
+    /// Chooses the flood fill colour.
     /// </summary>
     public partial class FloodFillConfigure : Window
     {

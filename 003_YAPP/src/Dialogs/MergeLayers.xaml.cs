@@ -8,7 +8,7 @@ using System.Reflection;
 namespace YAPP.Dialogs
 {
     /// <summary>
-    /// 图层混合
+    /// Previews the blend of two layers before they are merged.
     /// </summary>
     public partial class MergeLayers : Window
     {

@@ -106,11 +106,11 @@ namespace YAPP.Controls
         /// Steps by 10% and rounds: 100 becomes 110%, and zooming out from there gives 99%, not
         /// 100%. Text that does not parse leaves the zoom unchanged.
         /// </summary>
-        private void DoZoom(bool zoomIn, string amm)
+        private void DoZoom(bool zoomIn, string zoomText)
         {
 
             double result;
-            if (double.TryParse(amm.Replace("%", ""), out result))
+            if (double.TryParse(zoomText.Replace("%", ""), out result))
             {
                 if (zoomIn)
                     result *= 1.1;

@@ -179,8 +179,8 @@ namespace YAPP.Dialogs
         {
             if (SelectedZoomText == "Page" || SelectedZoomText == "Width" || SelectedZoomText == "Height")
             {
-                string amm = YAPP.Framework.PageLayout.CalculateZoom(_pwidth, _pheight, _lc, SelectedZoomText, PortraitRB.IsChecked.Value);
-                DoZoom(zoomIn, amm);
+                string zoomText = YAPP.Framework.PageLayout.CalculateZoom(_pwidth, _pheight, _lc, SelectedZoomText, PortraitRB.IsChecked.Value);
+                DoZoom(zoomIn, zoomText);
             }
             else
             {
@@ -189,10 +189,10 @@ namespace YAPP.Dialogs
             
         }
 
-        private void DoZoom(bool zoomIn, string amm)
+        private void DoZoom(bool zoomIn, string zoomText)
         {
             double d;
-            if (double.TryParse(amm.Replace("%", ""), out d))
+            if (double.TryParse(zoomText.Replace("%", ""), out d))
             {
                 // Steps are 10% and rounded: 100% goes to 110% in or 90% out. They do not undo
                 // each other: 110% stepped out gives 99%. Text that is not a number leaves the

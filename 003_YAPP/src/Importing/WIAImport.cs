@@ -1,7 +1,4 @@
-using System.Windows;
-using System.Windows.Media;
 using ImageImport;
-using Brushes = System.Windows.Media.Brushes;
 
 namespace YAPP.Importing
 {

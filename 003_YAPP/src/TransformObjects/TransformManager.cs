@@ -1,5 +1,4 @@
   using System;
-  using System.Linq;
   using System.Reflection;
   using System.Windows;
   using System.Windows.Media;
@@ -19,7 +18,6 @@ using System.Threading;
 using System.Windows.Threading;
 using Rectangle = System.Drawing.Rectangle;
 using YAPPAddinCore;
-using System.Collections.Concurrent;
 
   namespace YAPP.TransformObjects
   {

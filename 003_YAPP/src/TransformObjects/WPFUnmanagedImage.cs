@@ -10,7 +10,6 @@ using System.Windows.Interop;
 using System.Windows;
 using System.Reflection;
 using log4net;
-using System.Windows.Controls;
 using PixelFormat = System.Drawing.Imaging.PixelFormat;
 
 #pragma warning disable 1587

@@ -1,14 +1,4 @@
-using System.ComponentModel.Composition;
-using System.Windows;
 using System.Windows.Input;
-using YAPP;
-using System.Windows.Ink;
-using YAPP.SelectionObjects;
-using Microsoft.Win32;
-using YAPP.SelectionTools;
-using YAPP.Framework;
-using System.Windows.Controls;
-using YAPP.Controls;
 
 namespace YAPP.TransformTools
 {

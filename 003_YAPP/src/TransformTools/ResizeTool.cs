@@ -1,6 +1,4 @@
-using System.Windows;
 using System.Windows.Input;
-using System.Windows.Controls;
 
 namespace YAPP.TransformTools
 {

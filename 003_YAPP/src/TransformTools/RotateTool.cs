@@ -1,5 +1,4 @@
 using System.Windows.Input;
-using System.Windows;
 using YAPP.Framework;
 
 namespace YAPP.TransformTools

@@ -1,14 +1,10 @@
 using System;
 using System.Collections.Generic;
-using System.Linq;
-using System.Windows;
 using AForge.Imaging.Filters;
-using System.ComponentModel.Composition;
 using System.ComponentModel.Composition.Hosting;
 using System.IO;
 using System.Reflection;
 using YAPPAddinCore;
-using System.ComponentModel.Composition.Primitives;
 using System.Windows.Threading;
 
 namespace YAPP.TransformObjects.FilterConfigs

@@ -1,9 +1,6 @@
 using System.ComponentModel.Composition;
 using AForge.Imaging.Filters;
 using YAPPAddinCore;
-using System.Windows;
-using AForge.Imaging;
-using System.Windows.Controls;
 using Microsoft.Windows.Controls.Primitives;
 
 namespace YAPP.TransformObjects.FilterConfigs

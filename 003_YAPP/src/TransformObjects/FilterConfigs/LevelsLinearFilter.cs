@@ -2,7 +2,6 @@ using YAPPAddinCore;
 using System.ComponentModel.Composition;
 using YAPP.Properties;
 using AForge;
-using AForge.Imaging;
 using AForge.Imaging.Filters;
 using System.Windows.Media;
 using Microsoft.Windows.Controls;

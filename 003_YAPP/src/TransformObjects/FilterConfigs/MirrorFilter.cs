@@ -1,8 +1,6 @@
 using System.ComponentModel.Composition;
-using System.Windows;
 using YAPPAddinCore;
 using AForge.Imaging.Filters;
-using YAPP;
 using System.Windows.Controls.Primitives;
 
 namespace YAPP.TransformObjects.FilterConfigs

@@ -1,5 +1,4 @@
 using System.ComponentModel.Composition;
-using AForge.Imaging;
 using AForge.Imaging.Filters;
 using YAPPAddinCore;
 using YAPP.Properties;

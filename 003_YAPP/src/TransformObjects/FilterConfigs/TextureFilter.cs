@@ -4,7 +4,6 @@ using AForge.Imaging.Textures;
 using YAPPAddinCore;
 using YAPP.Properties;
 using Microsoft.Windows.Controls.Primitives;
-using System.Windows.Controls;
 
 namespace YAPP.TransformObjects.FilterConfigs
 {

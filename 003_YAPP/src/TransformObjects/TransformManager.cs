@@ -38,7 +38,7 @@ using YAPPAddinCore;
       /// <summary>
       /// Returns the bitmap a strip worker filters, given the strip's first row and its height.
       /// </summary>
-      private delegate BitmapSource GetSource(BitmapSource bms, int offset, int bit);
+      private delegate BitmapSource GetSource(BitmapSource bms, int offset, int height);
 
       private readonly FilterChoiceControl _ownerControl;
       private readonly FilterLoaderManager _filterLoaderManager = new FilterLoaderManager();
@@ -54,8 +54,8 @@ using YAPPAddinCore;
       private AbortableBackgroundWorker _runningReq = null;
       private AutoResetEvent _event = new AutoResetEvent(false);
 
-      private IFilter filter1;
-      private IFilter filter2;
+      private IFilter filter;
+      private IFilter preFilter;
       private BitmapFrame topFrame;
       private BitmapFrame startFrame;
       private ISelectionObject selTool;
@@ -222,7 +222,7 @@ using YAPPAddinCore;
       /// Returns props of the current filter or null.
       /// </summary>
       /// <returns></returns>
-      private YAPPAddinCore.PropertiesConfigure GetProps()
+      private PropertiesConfigure GetProps()
       {
         //See if it is addin
         if (_filterLoaderManager.HasFilter(ChosenFilter))
@@ -280,10 +280,10 @@ using YAPPAddinCore;
 
           TransformMessage msg = new TransformMessage();
           CurrentFilterAsMessage(msg);
-          filter1 = msg.Filter;
-          filter2 = msg.PreFilter;
+          filter = msg.Filter;
+          preFilter = msg.PreFilter;
           StatusMessage.PublishUpdate(StatusMessage.eMessageType.UpdateCountStart, startFrame.PixelHeight / (SectionHeight - Overlap));
-          if (filter1 is IInPlacePartialFilter)//The best case
+          if (filter is IInPlacePartialFilter)//The best case
           {
             // The in-place filter gets the whole frame for every strip and is told which rows to
             // change through a rectangle, so no strip is copied out.
@@ -309,17 +309,16 @@ using YAPPAddinCore;
           StatusMessage.Publish(StatusMessage.eMessageType.ShowError, exp.Message);
         }  
       }
-      private BitmapSource GetOldStylePart(BitmapSource bms, int offset, int bit)//Slowish but works
+      private BitmapSource GetOldStylePart(BitmapSource bms, int offset, int height)//Slowish but works
       {
         // Only the bitmap made in RunFilter reaches here, and it is a WriteableBitmap.
         var source = bms as WriteableBitmap;
         // Points at row offset of the source buffer; with a stride of 4000 bytes and offset 95
-        // that is 380000 bytes in. The strip spans stride times bit bytes.
+        // that is 380000 bytes in. The strip spans stride times height bytes.
         IntPtr offsetPtr = source.BackBuffer + (source.BackBufferStride * offset);
-        var byteasource = BitmapSource.Create(startFrame.PixelWidth, bit, startFrame.DpiX, startFrame.DpiY, startFrame.Format, startFrame.Palette, offsetPtr, source.BackBufferStride * bit, source.BackBufferStride);
-        return byteasource;
+        return BitmapSource.Create(startFrame.PixelWidth, height, startFrame.DpiX, startFrame.DpiY, startFrame.Format, startFrame.Palette, offsetPtr, source.BackBufferStride * height, source.BackBufferStride);
       }
-      private BitmapSource GetInPlacePart(BitmapSource bms, int offset, int bit)//Fastest
+      private BitmapSource GetInPlacePart(BitmapSource bms, int offset, int height)//Fastest
       {
         // The whole frame; the strip's rows reach the worker as a rectangle instead.
         return bms;
@@ -348,14 +347,14 @@ using YAPPAddinCore;
           {
             currentHeight = startFrame.PixelHeight - currentLine;
           }
-          BitmapSource remaped = getSource.Invoke(bms, currentLine, currentHeight);
+          BitmapSource strip = getSource.Invoke(bms, currentLine, currentHeight);
           // Frozen for the same reason before it is handed to a worker thread.
-          remaped.Freeze();
+          strip.Freeze();
           scansCountdown.AddCount();
           var bw = new BackgroundWorker();
           bw.DoWork += worker;
           bw.RunWorkerCompleted += bw_RunWorkerCompleted;
-          bw.RunWorkerAsync(new Tuple<BitmapSource, int, int>(remaped, currentLine, currentHeight));
+          bw.RunWorkerAsync(new Tuple<BitmapSource, int, int>(strip, currentLine, currentHeight));
           if (currentLine + currentHeight < startFrame.PixelHeight)
           {
             currentLine += currentHeight - Overlap;
@@ -401,7 +400,7 @@ using YAPPAddinCore;
 
         var args = e.Argument as Tuple<BitmapSource, int, int>;
 
-        BitmapFrame bmf = WPFUnmanagedImage.ApplyFilter(filter1, filter2, args.Item1);
+        BitmapFrame bmf = WPFUnmanagedImage.ApplyFilter(filter, preFilter, args.Item1);
         if (bmf != null)
         {
           bmf.Freeze();
@@ -437,14 +436,14 @@ using YAPPAddinCore;
 
         var args = e.Argument as Tuple<BitmapSource, int, int>;
         logger.Debug("Starting filter section " + args.Item2);
-        BitmapSource bmf = WPFUnmanagedImage.ApplyFilter(filter1 as IInPlacePartialFilter, args.Item1, new Rectangle(0, args.Item2, startFrame.PixelWidth, args.Item3));
+        BitmapSource bmf = WPFUnmanagedImage.ApplyFilter(filter as IInPlacePartialFilter, args.Item1, new Rectangle(0, args.Item2, startFrame.PixelWidth, args.Item3));
         if (bmf != null)
         {
           bmf.Freeze();
           startFrame.Freeze();//once we start pulling off part of it, it can't be displayed
           int offsetCopy = args.Item2;
-          int bitCopy = args.Item3;
-          _ownerControl.Dispatcher.BeginInvoke((Action)(() => ApplyFilterInPlaceToGUI(bmf, offsetCopy, bitCopy)), DispatcherPriority.Background, null);
+          int heightCopy = args.Item3;
+          _ownerControl.Dispatcher.BeginInvoke((Action)(() => ApplyFilterInPlaceToGUI(bmf, offsetCopy, heightCopy)), DispatcherPriority.Background, null);
         }
         else
         {
@@ -544,7 +543,7 @@ using YAPPAddinCore;
         }
         StatusMessage.PublishUpdate(StatusMessage.eMessageType.UpdateCount, 1);
       }
-      private void ApplyFilterInPlaceToGUI(BitmapSource bmf, int offsetForMe, int bitForMe)
+      private void ApplyFilterInPlaceToGUI(BitmapSource bmf, int offsetForMe, int heightForMe)
       {
         try
         {
@@ -557,7 +556,7 @@ using YAPPAddinCore;
             writeableBitmapForGUIUpdates.Lock();
             // The in-place result is the whole frame; the source rectangle picks out this strip's
             // rows only.
-            bmf.CopyPixels(new Int32Rect(0, offsetForMe, bmf.PixelWidth, bitForMe), writeableBitmapForGUIUpdates.BackBuffer + writeableBitmapForGUIUpdates.BackBufferStride * offsetForMe, writeableBitmapForGUIUpdates.BackBufferStride * bmf.PixelHeight, writeableBitmapForGUIUpdates.BackBufferStride);
+            bmf.CopyPixels(new Int32Rect(0, offsetForMe, bmf.PixelWidth, heightForMe), writeableBitmapForGUIUpdates.BackBuffer + writeableBitmapForGUIUpdates.BackBufferStride * offsetForMe, writeableBitmapForGUIUpdates.BackBufferStride * bmf.PixelHeight, writeableBitmapForGUIUpdates.BackBufferStride);
             writeableBitmapForGUIUpdates.Unlock();
 
             //Create the new image
@@ -601,8 +600,8 @@ using YAPPAddinCore;
               try
               {
                 wbm.Lock();
-                bmf.CopyPixels(new Int32Rect(0, offsetForMe, bmf.PixelWidth, bitForMe), wbm.BackBuffer + offsetForMe * wbm.BackBufferStride, wbm.BackBufferStride * bitForMe, wbm.BackBufferStride);
-                wbm.AddDirtyRect(new Int32Rect(0, offsetForMe, wbm.PixelWidth, bitForMe));
+                bmf.CopyPixels(new Int32Rect(0, offsetForMe, bmf.PixelWidth, heightForMe), wbm.BackBuffer + offsetForMe * wbm.BackBufferStride, wbm.BackBufferStride * heightForMe, wbm.BackBufferStride);
+                wbm.AddDirtyRect(new Int32Rect(0, offsetForMe, wbm.PixelWidth, heightForMe));
               }
               finally
               {
@@ -844,7 +843,7 @@ using YAPPAddinCore;
           IPaintFilterAddin pfa = _filterLoaderManager.GetForm(ChosenFilter);
           var message = new LiveTransformMessage();
           DrawingToolsManager.Instance.EventAggregator.Publish(message);
-          bool? result = pfa.RunDialog(message.TopFrame, new Rect(0, 0, message.TopFrame.Width, message.TopFrame.Height));
+          pfa.RunDialog(message.TopFrame, new Rect(0, 0, message.TopFrame.Width, message.TopFrame.Height));
           // Configuring does not run the filter, so the preview opened above is closed unchanged.
           message.IsDone = false;
           DrawingToolsManager.Instance.EventAggregator.Publish(message);

@@ -35,7 +35,7 @@ namespace YAPP.TransformObjects
     /// </summary>
     public class WPFUnmanagedImage
     {
-        private static ILog logger = LogManager.GetLogger(System.Reflection.MethodBase.GetCurrentMethod().DeclaringType);
+        private static ILog logger = LogManager.GetLogger(MethodBase.GetCurrentMethod().DeclaringType);
         /// <summary>
         /// Apply a filter to an image, before applying the filter, there is a preconversion to get the correct format. That means there is potentially
         /// two image buffers created
@@ -63,13 +63,13 @@ namespace YAPP.TransformObjects
 
                 //lock this as we need to always be using 32bpp for all this operations, and output must be for that too
                 writebit.Lock();
-                // hAargh reads writebit's back buffer directly, so it is only valid while writebit
+                // bufferBitmap reads writebit's back buffer directly, so it is only valid while writebit
                 // is locked and alive.
-                using (Bitmap hAargh = new Bitmap(writebit.PixelWidth, writebit.PixelHeight, writebit.BackBufferStride, newformat, writebit.BackBuffer))
+                using (Bitmap bufferBitmap = new Bitmap(writebit.PixelWidth, writebit.PixelHeight, writebit.BackBufferStride, newformat, writebit.BackBuffer))
                 {
                     // prefilter.Apply returns a new Bitmap and leaves the buffer unchanged. pre is
                     // disposed once filter's result has been copied into a BitmapSource.
-                    using (System.Drawing.Bitmap pre = prefilter.Apply(hAargh))
+                    using (System.Drawing.Bitmap pre = prefilter.Apply(bufferBitmap))
                     {
                         //this will also create a new image, blerg, I should find a way of converting these too
                         BitmapSource rtn = ApplyAndCreate(filter, pre);
@@ -140,10 +140,10 @@ namespace YAPP.TransformObjects
                 }
 
                 //convert to bitmap, as all the filters seem gear towards it
-                using (Bitmap hAargh = new Bitmap(writebit.PixelWidth, writebit.PixelHeight, writebit.BackBufferStride, newformat, writebit.BackBuffer))
+                using (Bitmap bufferBitmap = new Bitmap(writebit.PixelWidth, writebit.PixelHeight, writebit.BackBufferStride, newformat, writebit.BackBuffer))
                 {
                     //this will also create a new image, blerg, I should find a way of converting these too
-                    BitmapSource rtn = ApplyAndCreate(filter, hAargh);
+                    BitmapSource rtn = ApplyAndCreate(filter, bufferBitmap);
 
                     //keep BitmapFrame definition to maintain compatibility with AForge filters
                     writebit.Unlock();
@@ -193,9 +193,9 @@ namespace YAPP.TransformObjects
                 // The buffer is wrapped in the format ConvertIfNeeded reports for it.
                 writebit.Lock();
 
-                using (Bitmap hAargh = new Bitmap(writebit.PixelWidth, writebit.PixelHeight, writebit.BackBufferStride, newformat, writebit.BackBuffer))
+                using (Bitmap bufferBitmap = new Bitmap(writebit.PixelWidth, writebit.PixelHeight, writebit.BackBufferStride, newformat, writebit.BackBuffer))
                 {
-                    filter.ApplyInPlace(hAargh, rect); 
+                    filter.ApplyInPlace(bufferBitmap, rect); 
                     writebit.Unlock();
                     return BitmapFrame.Create(writebit);
                 }
@@ -226,7 +226,7 @@ namespace YAPP.TransformObjects
         /// <summary>
         /// Some filters require processing images to be in specific formats
         /// </summary>
-        private static void ConvertIfNeeded(object filter, BitmapSource bmf, out PixelFormat format, out WriteableBitmap _plotBitmap)
+        private static void ConvertIfNeeded(object filter, BitmapSource bmf, out PixelFormat format, out WriteableBitmap writeableBitmap)
         {
             //default
             format = PixelFormat.Format24bppRgb;
@@ -237,17 +237,17 @@ namespace YAPP.TransformObjects
             {
                 if (fi.FormatTranslations.Count == 1)
                 {
-                    _plotBitmap = new WriteableBitmap(ConvertToFormat(bmf, ConvertFromIFormat(fi.FormatTranslations.Keys.First())));
+                    writeableBitmap = new WriteableBitmap(ConvertToFormat(bmf, ConvertFromIFormat(fi.FormatTranslations.Keys.First())));
                     format = fi.FormatTranslations.Keys.First();
                 }
                 else
                 {
-                    _plotBitmap = new WriteableBitmap(ConvertTo24(bmf));
+                    writeableBitmap = new WriteableBitmap(ConvertTo24(bmf));
                 }
             }
             else
             {
-                _plotBitmap = new WriteableBitmap(bmf);
+                writeableBitmap = new WriteableBitmap(bmf);
                 // 24bpp sources stay 24bpp; everything else is taken as 32bpp.
                 format = bmf.Format.BitsPerPixel == 24 ? PixelFormat.Format24bppRgb : PixelFormat.Format32bppArgb;
             }
@@ -256,12 +256,12 @@ namespace YAPP.TransformObjects
         /// <summary>
         /// Helper to convert between non-wpf and WPF pixels formats
         /// </summary>
-        private static System.Windows.Media.Imaging.BitmapSource ConvertToFormat(BitmapSource bmf, System.Windows.Media.PixelFormat pixelFormat)
+        private static BitmapSource ConvertToFormat(BitmapSource bmf, System.Windows.Media.PixelFormat pixelFormat)
         {
             // Frozen so the converted bitmap can be shared and read from any thread.
             FormatConvertedBitmap fbmp = new FormatConvertedBitmap(bmf, pixelFormat, bmf.Palette, 0.0d);
             fbmp.Freeze();
-            return (fbmp);
+            return fbmp;
         }
 
         /// <summary>
@@ -345,7 +345,7 @@ namespace YAPP.TransformObjects
 
             if (infilt != null) 
             {
-                infilt.ApplyInPlace((Bitmap)b); //this should be inplace
+                infilt.ApplyInPlace(b); //this should be inplace
                 return FromHBitmap(b.GetHbitmap(System.Drawing.Color.FromArgb(0, 0, 0, 0)));
             }
 

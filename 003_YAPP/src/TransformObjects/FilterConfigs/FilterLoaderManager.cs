@@ -33,11 +33,11 @@ namespace YAPP.TransformObjects.FilterConfigs
             }
 
             CompositionContainer container = new CompositionContainer(catalog); 
-            var _filterlist = container.GetExports<IFilterAddin>();
+            var exports = container.GetExports<IFilterAddin>();
             IFilterAddin filter;
-            foreach (var _filter in _filterlist)
+            foreach (var export in exports)
             {
-                filter = _filter.Value;
+                filter = export.Value;
                 // Duplicate names overwrite silently, so the last export enumerated wins.
                 _filters[filter.Name] = filter;
                 if (filter.PropertiesConfig != null)

@@ -23,12 +23,12 @@ namespace YAPP.TransformObjects.FilterConfigs
         {
             // The placeholders in the template are filled in, giving a Hue control limited to
             // 0–359, i.e. degrees on the colour wheel.
-            string str = Resources.SingleRangeModXaml.
+            string xamlText = Resources.SingleRangeModXaml.
                     Replace("$$NAME$$", HuePARAM).
                     Replace("$$MIN$$", "0").
                     Replace("$$MAX$$", "359");
 
-            _pconfig = new PropertiesConfigure("Hue Properties", str);
+            _pconfig = new PropertiesConfigure("Hue Properties", xamlText);
             
             // An int? up-down holds the value, so the boxed type matches the int cast in Hue.
             _pconfig.AddDef(HuePARAM,

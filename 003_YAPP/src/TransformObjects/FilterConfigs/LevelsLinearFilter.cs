@@ -37,7 +37,7 @@ namespace YAPP.TransformObjects.FilterConfigs
                 // throws.
                 Color lower = (Color)this.GetValue(InRangeLowerPARAM);
                 Color upper = (Color)this.GetValue(InRangeUpperPARAM);
-                return new IntRange((int)lower.R, (int)upper.R); 
+                return new IntRange(lower.R, upper.R); 
             } 
         }
 
@@ -47,7 +47,7 @@ namespace YAPP.TransformObjects.FilterConfigs
             {
                 Color lower = (Color)this.GetValue(InRangeLowerPARAM);
                 Color upper = (Color)this.GetValue(InRangeUpperPARAM);
-                return new IntRange((int)lower.G, (int)upper.G);
+                return new IntRange(lower.G, upper.G);
             }
         }
 
@@ -57,7 +57,7 @@ namespace YAPP.TransformObjects.FilterConfigs
             {
                 Color lower = (Color)this.GetValue(InRangeLowerPARAM);
                 Color upper = (Color)this.GetValue(InRangeUpperPARAM);
-                return new IntRange((int)lower.B, (int)upper.B);
+                return new IntRange(lower.B, upper.B);
             }
         }
 
@@ -71,7 +71,7 @@ namespace YAPP.TransformObjects.FilterConfigs
             {
                 Color lower = (Color)this.GetValue(OutRangeLowerPARAM);
                 Color upper = (Color)this.GetValue(OutRangeUpperPARAM);
-                return new IntRange((int)lower.R, (int)upper.R);
+                return new IntRange(lower.R, upper.R);
             }
         }
 
@@ -81,7 +81,7 @@ namespace YAPP.TransformObjects.FilterConfigs
             {
                 Color lower = (Color)this.GetValue(OutRangeLowerPARAM);
                 Color upper = (Color)this.GetValue(OutRangeUpperPARAM);
-                return new IntRange((int)lower.G, (int)upper.G);
+                return new IntRange(lower.G, upper.G);
             }
         }
 
@@ -91,7 +91,7 @@ namespace YAPP.TransformObjects.FilterConfigs
             {
                 Color lower = (Color)this.GetValue(OutRangeLowerPARAM);
                 Color upper = (Color)this.GetValue(OutRangeUpperPARAM);
-                return new IntRange((int)lower.B, (int)upper.B);
+                return new IntRange(lower.B, upper.B);
             }
         }
 

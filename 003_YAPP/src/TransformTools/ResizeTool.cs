@@ -12,20 +12,20 @@ namespace YAPP.TransformTools
         static ResizeTool()
         {
             ResizeToolCommand =
-                new System.Windows.Input.RoutedUICommand(NAME, NAME, typeof(ResizeTool));
+                new RoutedUICommand(NAME, NAME, typeof(ResizeTool));
         }
 
         public static void ApplyResize(Framework.IEventAggregator eventAggregator, System.Windows.Size sz, bool onlyCanvas)
         {
             // Subscribers read the "Size" and "OnlyCanvas" keys, so these names must match theirs.
             // OnlyCanvas true asks for the canvas alone to be resized.
-            ResizeMessage _message = new ResizeMessage();
-            _message.Properties["Size"] = sz;
-            _message.Properties["OnlyCanvas"] = onlyCanvas;
-            eventAggregator.Publish<ResizeMessage>(_message);
+            ResizeMessage message = new ResizeMessage();
+            message.Properties["Size"] = sz;
+            message.Properties["OnlyCanvas"] = onlyCanvas;
+            eventAggregator.Publish<ResizeMessage>(message);
         }
 
-        public static System.Windows.Input.RoutedUICommand RoutedUICommand
+        public static RoutedUICommand RoutedUICommand
         {
             get
             {

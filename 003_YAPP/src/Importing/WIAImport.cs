@@ -13,8 +13,8 @@ namespace YAPP.Importing
         /// </summary>
         public static System.Drawing.Image WPDSnapImage()
         {
-            ImageImport.CaptureController cc = new ImageImport.CaptureController();
-            return cc.GetImage();
+            CaptureController controller = new CaptureController();
+            return controller.GetImage();
    
         }
     }

@@ -50,7 +50,7 @@ namespace YAPP.Maths
                 return rVal;
             }
             double s;
-            double u1, u2, v1, v2;
+            double u1, v1, v2;
             do
             {
                 v1 = 2.0f * random.NextDouble() - 1.0f;

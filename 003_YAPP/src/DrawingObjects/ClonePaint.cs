@@ -6,7 +6,6 @@ using System.Windows;
 using System.Windows.Media;
 using System.Windows.Input;
 using System.Windows.Controls;
-using System.Windows.Shapes;
 using YAPP.Framework;
 
 namespace YAPP.DrawingObjects

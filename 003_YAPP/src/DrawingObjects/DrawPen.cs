@@ -2,14 +2,10 @@ using System;
 using System.Linq;
 using System.Collections.Generic;
 using System.Windows.Input;
-using System.Windows.Controls;
 using System.Windows;
 using System.Windows.Media;
 using System.Windows.Media.Imaging;
-using System.Windows.Media.Effects;
-using YAPP.DrawingObjects;
 using YAPP.Maths;
-using System.Threading;
 
 namespace YAPP.DrawingObjects
 {

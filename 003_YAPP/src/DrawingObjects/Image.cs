@@ -2,7 +2,6 @@ using System.Windows;
 using System.Windows.Media;
 using System.Windows.Media.Imaging;
 using YAPP.Framework;
-using YAPP.ObjectParams;
 
 namespace YAPP.DrawingObjects
 {

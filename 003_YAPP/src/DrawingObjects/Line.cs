@@ -1,12 +1,10 @@
 using System;
 using System.Collections.Generic;
 using System.Windows;
-using System.Windows.Documents;
 using System.Windows.Input;
 using System.Windows.Media;
 using System.Windows.Media.Imaging;
 using YAPP.Framework;
-using YAPP.ObjectParams;
 
 namespace YAPP.DrawingObjects
 {

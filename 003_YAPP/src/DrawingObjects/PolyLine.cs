@@ -1,12 +1,9 @@
-using System;
 using System.Collections.Generic;
 using System.Linq;
 using System.Windows;
 using System.Windows.Input;
 using System.Windows.Media;
-using YAPP.FileClipboardTools;
 using YAPP.Framework;
-using YAPP;
 
 namespace YAPP.DrawingObjects
 {

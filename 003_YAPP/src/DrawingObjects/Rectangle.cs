@@ -4,7 +4,6 @@ using System.Windows.Input;
 using System.Windows.Media;
 using System.Windows.Media.Imaging;
 using YAPP.Framework;
-using YAPP.ObjectParams;
 
 namespace YAPP.DrawingObjects
 {

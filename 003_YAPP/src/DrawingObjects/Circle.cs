@@ -55,18 +55,16 @@ namespace YAPP.DrawingObjects
                 // calculate DPI
                 var dpi = FineUndoRedoManager.GetDPI();
 				
-				var edgeColor = PainterCanvasEnviroment.SelectedEdgePen.SelectedBrush.SelectedStartColor;
-				
                 var rtb = new RenderTargetBitmap(
                         (int)_pc.ActualWidth, (int)_pc.ActualHeight, /* Image dimensions */
                         dpi.X, dpi.Y,                         		 /* DPI */
                         PixelFormats.Pbgra32);                		 /* Pixel format with premultiplied Alpha */
 
-                DrawingVisual drawingContextX = new DrawingVisual();
-                RenderOptions.SetEdgeMode(drawingContextX, EdgeMode.Aliased);
-                RenderOptions.SetBitmapScalingMode(drawingContextX, BitmapScalingMode.NearestNeighbor);
+                DrawingVisual drawingVisual = new DrawingVisual();
+                RenderOptions.SetEdgeMode(drawingVisual, EdgeMode.Aliased);
+                RenderOptions.SetBitmapScalingMode(drawingVisual, BitmapScalingMode.NearestNeighbor);
 
-                using (DrawingContext dc = drawingContextX.RenderOpen())
+                using (DrawingContext dc = drawingVisual.RenderOpen())
                 {
                     // draw with antialias off
                     // create guidelines where the horzontal and vertical lines falls between pixels by 0.5, 
@@ -95,7 +93,7 @@ namespace YAPP.DrawingObjects
                                     eGeom);
                 }
     
-                rtb.Render(drawingContextX);
+                rtb.Render(drawingVisual);
                 // Freezing makes the finished bitmap unchangeable.
                 rtb.Freeze();
 
@@ -103,8 +101,8 @@ namespace YAPP.DrawingObjects
             }
             else
             {
-                 EllipseGeometry ellipseGemetry = new EllipseGeometry(_centrePoint, _centrePoint.X - _endPoint.X, _centrePoint.Y - _endPoint.Y);         
-                 drawingContext.DrawGeometry(PainterCanvasEnviroment.SelectedBrush.FillBrush, PainterCanvasEnviroment.SelectedEdgePen.DrawingPen, ellipseGemetry);
+                 EllipseGeometry ellipseGeometry = new EllipseGeometry(_centrePoint, _centrePoint.X - _endPoint.X, _centrePoint.Y - _endPoint.Y);         
+                 drawingContext.DrawGeometry(PainterCanvasEnviroment.SelectedBrush.FillBrush, PainterCanvasEnviroment.SelectedEdgePen.DrawingPen, ellipseGeometry);
             }
         }
 
@@ -173,12 +171,12 @@ namespace YAPP.DrawingObjects
 
         private PathGeometry GetGeometry()
         {
-            EllipseGeometry ellipseGemetry = new EllipseGeometry(_centrePoint, _centrePoint.X - _endPoint.X, _centrePoint.Y - _endPoint.Y);         
+            EllipseGeometry ellipseGeometry = new EllipseGeometry(_centrePoint, _centrePoint.X - _endPoint.X, _centrePoint.Y - _endPoint.Y);         
             Pen pen = PainterCanvasEnviroment.SelectedEdgePen.DrawingPen;
             // Widening by the pen and outlining give the outer and inner edges of the stroke as
             // separate figures. The larger one is kept so the area covers the whole disc including
             // the stroke.
-            PathGeometry ellipseWidened = ellipseGemetry.GetWidenedPathGeometry(pen);
+            PathGeometry ellipseWidened = ellipseGeometry.GetWidenedPathGeometry(pen);
 
             PathGeometry ellipseWidenedOutlined = ellipseWidened.GetOutlinedPathGeometry();
             
@@ -189,10 +187,10 @@ namespace YAPP.DrawingObjects
 
             if (ellipseWidenedOutlined.Figures.Count > 1)
             {
-                PathGeometry figureGeomX = new PathGeometry(new PathFigure[] { ellipseWidenedOutlined.Figures[0] });
-                PathGeometry figureGeomY = new PathGeometry(new PathFigure[] { ellipseWidenedOutlined.Figures[1] });
+                PathGeometry firstFigure = new PathGeometry(new PathFigure[] { ellipseWidenedOutlined.Figures[0] });
+                PathGeometry secondFigure = new PathGeometry(new PathFigure[] { ellipseWidenedOutlined.Figures[1] });
 
-                if (figureGeomX.GetArea() > figureGeomY.GetArea())
+                if (firstFigure.GetArea() > secondFigure.GetArea())
                 {
                     ellipseWidenedOutlined.Figures.RemoveAt(1);
                 }

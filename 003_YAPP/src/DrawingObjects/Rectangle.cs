@@ -104,8 +104,6 @@ namespace YAPP.DrawingObjects
                 // canvas Width by Height.
                 Vector dpi = YAPP.UndoRedo.FineUndoRedoManager.GetDPI();
 
-                Color c1 = PainterCanvasEnviroment.SelectedEdgePen.SelectedBrush.SelectedStartColor;
-
                 RenderTargetBitmap bmp = new RenderTargetBitmap(
                                         (int)_pc.ActualWidth,
                                         (int)_pc.ActualHeight,
@@ -262,9 +260,7 @@ namespace YAPP.DrawingObjects
             // canvas edges.
             RectangleGeometry rg = new RectangleGeometry(new Rect(0, 0, this._pc.Width, this._pc.Height));
 
-            CombinedGeometry cg = new CombinedGeometry(GeometryCombineMode.Intersect, rg, GetGeometry());
-
-            return cg;
+            return new CombinedGeometry(GeometryCombineMode.Intersect, rg, GetGeometry());
 
         }
 
@@ -277,13 +273,12 @@ namespace YAPP.DrawingObjects
             PathGeometry pg = rg.GetWidenedPathGeometry(PainterCanvasEnviroment.SelectedEdgePen.DrawingPen, 0.2, ToleranceType.Absolute).GetOutlinedPathGeometry(0.2, ToleranceType.Absolute);
             if (pg.Figures.Count > 1)
             {
-                PathGeometry small = new PathGeometry(new[] { pg.Figures[0] });
-                PathGeometry big = new PathGeometry(new[] { pg.Figures[1] });
+                PathGeometry firstFigure = new PathGeometry(new[] { pg.Figures[0] });
+                PathGeometry secondFigure = new PathGeometry(new[] { pg.Figures[1] });
 
-                // Whichever figure has the larger area is kept, whatever the variable names
-                // suggest; on equal areas figure 1 is kept. The result covers the rectangle plus
-                // half the pen width outside it.
-                if (small.GetArea()>big.GetArea())
+                // Whichever figure has the larger area is kept; on equal areas figure 1 is kept.
+                // The result covers the rectangle plus half the pen width outside it.
+                if (firstFigure.GetArea()>secondFigure.GetArea())
                 {
                     pg.Figures.RemoveAt(1);
                 }
@@ -341,9 +336,7 @@ namespace YAPP.DrawingObjects
                     drGrp.Children.Add(gd);
                     drGrp.Children.Add(gd1);
 
-                    var db2 = new DrawingBrush(drGrp);
-
-                    return db2;
+                    return new DrawingBrush(drGrp);
                 }
                 
                 {
@@ -359,9 +352,7 @@ namespace YAPP.DrawingObjects
                     drGrp.Children.Add(gd1);
                     drGrp.Children.Add(gd);
 
-                    var db = new DrawingBrush(drGrp);
-
-                    return db;
+                    return new DrawingBrush(drGrp);
                 }
             }
         }

@@ -41,12 +41,12 @@ namespace YAPP.DrawingObjects
 
             _painterCanvas = painterCanvas;
 
-            System.Windows.Controls.Image dd = new System.Windows.Controls.Image();
-            dd.Source = _target;
-            dd.Width = _target.PixelWidth;
-            dd.Height = _target.PixelHeight;
+            System.Windows.Controls.Image image = new System.Windows.Controls.Image();
+            image.Source = _target;
+            image.Width = _target.PixelWidth;
+            image.Height = _target.PixelHeight;
             _painterCanvas.ClearDrawingObjects();
-            _painterCanvas.Children.Add(dd);
+            _painterCanvas.Children.Add(image);
         }
 
         /// <summary>
@@ -76,10 +76,10 @@ namespace YAPP.DrawingObjects
             Color col = e.RightButton == MouseButtonState.Pressed ? PainterCanvasEnviroment.SelectedBrush.SelectedStartColor : PainterCanvasEnviroment.SelectedDrawingObject.SelectedColor;
                 // Only the points appended by this move are painted. Earlier points were painted
                 // on earlier moves.
-                int c = _points.Count;
+                int firstNew = _points.Count;
                 EFLA(p);
 
-                for (int i = c; i < _points.Count; i++)
+                for (int i = firstNew; i < _points.Count; i++)
                 {
                     if (PainterCanvasEnviroment.SelectedDrawingObject.IsPen)
                         DoPen(_points[i], col, pressureFactor);
@@ -93,8 +93,6 @@ namespace YAPP.DrawingObjects
             // Width times pressure, truncated: width 10 at pressure 0.45 gives 4. A result of 0
             // paints nothing.
             int size = (int)(PainterCanvasEnviroment.SelectedDrawingObject.SelectedDrawingWidth*pF);
-            int width = _target.PixelWidth;
-            int bytesPerPixel = (_target.Format.BitsPerPixel + 7) / 8;
 
             // DrawCircle and DrawSquare call AddDirtyRect, which WPF allows only between Lock and
             // Unlock.
@@ -139,7 +137,7 @@ namespace YAPP.DrawingObjects
                 int backBufferMidBase = _target.BackBufferStride * y + x * 4;
 
                 // Upper bound for byte offsets into the back buffer.
-                int stride = _target.BackBufferStride * _target.PixelHeight + _target.PixelWidth*4;
+                int offsetLimit = _target.BackBufferStride * _target.PixelHeight + _target.PixelWidth*4;
                 for (int k = -size; k < size; k++)
                 {
                     int maxX = (int)Math.Sqrt(size * size - k * k);
@@ -148,7 +146,7 @@ namespace YAPP.DrawingObjects
                         int indx = backBufferMidBase + _target.BackBufferStride * l + k * 4;
                         // The offset check alone would let a pixel past the right edge wrap onto
                         // the next row, so the pixel coordinates are checked as well.
-                        if (indx >= 0 && indx <= stride - 4 &&
+                        if (indx >= 0 && indx <= offsetLimit - 4 &&
                             x + k < _target.PixelWidth &&
                             y + l < _target.PixelHeight &&
                             x + k >= 0 &&
@@ -209,13 +207,13 @@ namespace YAPP.DrawingObjects
 
                 int backBufferMidBase = _target.BackBufferStride * (int)p.Y + ((int)p.X) * 4;
 
-                int stride = _target.BackBufferStride * _target.PixelHeight + _target.PixelWidth * 4;
+                int offsetLimit = _target.BackBufferStride * _target.PixelHeight + _target.PixelWidth * 4;
                 for (int k = 0; k < size; k++)
                 {
                     for (int l = 0; l < size; l++)
                     {
                         int indx = backBufferMidBase + _target.BackBufferStride * (l) + k * 4;
-                        if (indx >= 0 && indx <= stride - 4 &&
+                        if (indx >= 0 && indx <= offsetLimit - 4 &&
                             !(p.X + k >= _target.PixelWidth) &&
                             !(p.Y + l >= _target.PixelHeight) &&
                             !(p.X + k < 0) &&
@@ -246,8 +244,6 @@ namespace YAPP.DrawingObjects
             if ((p.X > _target.PixelWidth) || (p.Y > _target.PixelHeight) || (p.X < 0) || (p.Y < 0))
                 return;
             int size = (int)(PainterCanvasEnviroment.SelectedDrawingObject.SelectedDrawingWidth*pF);
-            int width = _target.PixelWidth;
-            int bytesPerPixel = (_target.Format.BitsPerPixel + 7) / 8;
 
             _target.Lock();
 
@@ -276,7 +272,7 @@ namespace YAPP.DrawingObjects
                     int x = (int)(d1 * size);
                     int y = (int)(d2 * size);
 
-                    if ((x + (int)p.X >= 0) && (y + (int)p.Y >= 0) && (x + (int)p.X < (int)_target.PixelWidth) && (y + p.Y < (int)(_target.PixelHeight)))
+                    if ((x + (int)p.X >= 0) && (y + (int)p.Y >= 0) && (x + (int)p.X < _target.PixelWidth) && (y + p.Y < _target.PixelHeight))
                     {
                         pBackBuffer[_target.BackBufferStride * y + x * 4 + 2] = col.R;
                         pBackBuffer[_target.BackBufferStride * y + x * 4 + 1] = col.G;
@@ -286,7 +282,7 @@ namespace YAPP.DrawingObjects
                 }
             }
 
-            _target.AddDirtyRect(new Int32Rect(0, 0, (int)_target.PixelWidth, (int)_target.PixelHeight));
+            _target.AddDirtyRect(new Int32Rect(0, 0, _target.PixelWidth, _target.PixelHeight));
             _target.Unlock();
         }
 
@@ -325,9 +321,9 @@ namespace YAPP.DrawingObjects
             {
                 if (HasStateChanged(value))
                 {
-                    List<Point> tv = value as List<Point>;
+                    List<Point> points = value as List<Point>;
                     _points.Clear();
-                    _points.AddRange(tv);
+                    _points.AddRange(points);
                 }
             }
         }
@@ -353,8 +349,7 @@ namespace YAPP.DrawingObjects
                                              x1.Y == x.Y
                                              select x1).Any()
                                      select x);
-            int count = q.Count();
-            return count > 0;
+            return q.Count() > 0;
         }
 
         public void DrawSelection(DrawingContext drawingContext)

@@ -115,8 +115,7 @@ namespace YAPP.DrawingObjects
             float pressure = 1;
             if (e.StylusDevice != null)
             {
-                var pa = e.StylusDevice.GetStylusPoints(painterCanvas);
-                pressure = (float)pa[0].PressureFactor;
+                pressure = e.StylusDevice.GetStylusPoints(painterCanvas)[0].PressureFactor;
             }
             Point startpoint = e.GetPosition(painterCanvas);
             if (startpoint.X > _target.PixelWidth || startpoint.Y > _target.PixelHeight || startpoint.X < 0 || startpoint.Y < 0)
@@ -131,8 +130,6 @@ namespace YAPP.DrawingObjects
             {
                 return;
             }
-            int stride = _target.PixelWidth;
-            int BytesPerPixel = _target.Format.BitsPerPixel / 8;
             _points.Add(startpoint);
 
             _target.Lock();
@@ -173,7 +170,7 @@ namespace YAPP.DrawingObjects
             }
 
             // The whole bitmap is marked dirty, not just the sprayed area.
-            _target.AddDirtyRect(new Int32Rect(0, 0, (int)_target.PixelWidth, (int)_target.PixelHeight));
+            _target.AddDirtyRect(new Int32Rect(0, 0, _target.PixelWidth, _target.PixelHeight));
             _target.Unlock();
         }
 

@@ -13,7 +13,7 @@ namespace YAPP.DrawingObjects
     {
         #region Private fields
 
-        private BitmapSource _bmf;
+        private BitmapSource _bitmap;
         #endregion
         /// <summary>
         /// This property hides the inherited one. The base constructor sets the inherited property,
@@ -27,20 +27,20 @@ namespace YAPP.DrawingObjects
         /// Create a  drawing object that displays an image
         /// </summary>
 
-        public Image(PainterCanvas painterCanvas, BitmapSource wbm, YAPP.Framework.PainterCanvasEnviroment pce)
+        public Image(PainterCanvas painterCanvas, BitmapSource bitmap, YAPP.Framework.PainterCanvasEnviroment pce)
             : base(painterCanvas, pce, null)
         {
-            _bmf = wbm;
+            _bitmap = bitmap;
             // The base constructor set the start to (0,0). The end becomes the bitmap's size in
             // device-independent units, not pixels.
-            this._endPoint =new Point( this._bmf.Width,this._bmf.Height);
+            this._endPoint =new Point( this._bitmap.Width,this._bitmap.Height);
         }
 
         /// <summary>
         /// Create a  drawing object that displays an image of a specific size
         /// </summary>
-        public Image(PainterCanvas painterCanvas, BitmapSource wbm, YAPP.Framework.PainterCanvasEnviroment pce, Rect bounds)
-            : this(painterCanvas, wbm, pce)
+        public Image(PainterCanvas painterCanvas, BitmapSource bitmap, YAPP.Framework.PainterCanvasEnviroment pce, Rect bounds)
+            : this(painterCanvas, bitmap, pce)
         {
             // The explicit bounds replace both corners set by the chained constructor.
             _startPoint = bounds.TopLeft;
@@ -64,7 +64,7 @@ namespace YAPP.DrawingObjects
             }
 
             // The bitmap is stretched to fill the corner rectangle.
-            drawingContext.DrawImage(_bmf, new Rect( _startPoint, _endPoint));
+            drawingContext.DrawImage(_bitmap, new Rect( _startPoint, _endPoint));
         }
 
         public override void DrawSelection(System.Windows.Media.DrawingContext drawingContext)

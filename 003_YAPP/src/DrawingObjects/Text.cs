@@ -379,7 +379,7 @@ namespace YAPP.DrawingObjects
             var pathGeom = _textableObject;
             // Only the first figure is measured.
             var figureMain = pathGeom.Figures[0];
-            double pathLength = FlattenFigure(figureMain);
+            double pathLength = GetFigureLength(figureMain);
 			if (pathLength == 0 || txtToDrawLen == 0)
 				return;
 			
@@ -444,7 +444,7 @@ namespace YAPP.DrawingObjects
 		 /// measured directly; any other segment forces a flattened copy that approximates curves
 		 /// with polylines.
 		 /// </summary>
-		 private static double FlattenFigure(PathFigure pathFigure)
+		 private static double GetFigureLength(PathFigure pathFigure)
         {
             bool onlySimpleSegments = true;
 

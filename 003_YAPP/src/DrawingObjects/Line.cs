@@ -94,12 +94,12 @@ namespace YAPP.DrawingObjects
 
                         // Pbgra32 stores 4 bytes per pixel in B, G, R, A order, with rows stride
                         // bytes apart. Example: stride 400, x 10, y 2 gives byte 840.
-                        int poz = wbm.BackBufferStride * y + x * 4;
+                        int offset = wbm.BackBufferStride * y + x * 4;
 
-                        ptr[poz + 2] = col.R;
-                        ptr[poz + 1] = col.G;
-                        ptr[poz + 0] = col.B;
-                        ptr[poz + 3] = col.A;
+                        ptr[offset + 2] = col.R;
+                        ptr[offset + 1] = col.G;
+                        ptr[offset + 0] = col.B;
+                        ptr[offset + 3] = col.A;
 
                     }
                 }

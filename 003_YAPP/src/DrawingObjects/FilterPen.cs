@@ -89,10 +89,10 @@ namespace YAPP.DrawingObjects
                 }
             }
 
-            int l = Math.Max(0, (int)Math.Min(from.X, p.X) - r), t = Math.Max(0, (int)Math.Min(from.Y, p.Y) - r);
-            int rr = Math.Min(w, (int)Math.Max(from.X, p.X) + r + 1), b = Math.Min(h, (int)Math.Max(from.Y, p.Y) + r + 1);
-            if (rr > l && b > t)
-                _target.AddDirtyRect(new Int32Rect(l, t, rr - l, b - t));
+            int left = Math.Max(0, (int)Math.Min(from.X, p.X) - r), top = Math.Max(0, (int)Math.Min(from.Y, p.Y) - r);
+            int right = Math.Min(w, (int)Math.Max(from.X, p.X) + r + 1), bottom = Math.Min(h, (int)Math.Max(from.Y, p.Y) + r + 1);
+            if (right > left && bottom > top)
+                _target.AddDirtyRect(new Int32Rect(left, top, right - left, bottom - top));
             _target.Unlock();
         }
 

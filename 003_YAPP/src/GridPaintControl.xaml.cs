@@ -3,12 +3,9 @@ using System.Collections.Generic;
 using System.Collections.ObjectModel;
 using System.ComponentModel;
 using System.IO;
-using System.Linq;
-using System.Reflection;
 using System.Threading;
 using System.Windows;
 using System.Windows.Controls;
-using System.Windows.Data;
 using System.Windows.Input;
 using System.Windows.Media;
 using System.Windows.Media.Imaging;
@@ -25,8 +22,6 @@ using YAPP.FileClipboardTools;
 using YAPP.OtherTools;
 using YAPP.TransformTools;
 using UserControl = System.Windows.Controls.UserControl;
-using Timer = System.Timers.Timer;
-using Binding = System.Windows.Data.Binding;
 using System.ComponentModel.Composition;
 
 namespace YAPP

@@ -1,9 +1,5 @@
 using System.Windows.Controls.Ribbon;
 using System.Windows;
-using System.Windows.Controls;
-using System.ComponentModel.Composition.Hosting;
-using System.ComponentModel.Composition.Primitives;
-using log4net;
 using YAPP.Dialogs;
 
 namespace YAPP

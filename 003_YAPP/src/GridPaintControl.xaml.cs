@@ -80,7 +80,7 @@ namespace YAPP
     {
       if (CheckForChanges())
       {
-        // hey there are modified images, wnat to save them first
+        // hey there are modified images, want to save them first
         var saveQues = new ModifiedImagesQuestion();
         saveQues.ShowDialog();
 
@@ -377,10 +377,10 @@ namespace YAPP
 
     private void command_Executed(object sender, ExecutedRoutedEventArgs e)
     {
-      string namesp = ((RoutedUICommand)e.Command).Name;
-      logger.Debug("Command Execute called : " + namesp);
+      string commandName = ((RoutedUICommand)e.Command).Name;
+      logger.Debug("Command Execute called : " + commandName);
 
-      switch (namesp)
+      switch (commandName)
       {
         case "LayersShow":
           ShowLayersWindow();
@@ -430,7 +430,7 @@ namespace YAPP
         // canvas by name.
         default:
           // tell the canvas to deal with it..
-          CurrentCanvas.DoAction(namesp);
+          CurrentCanvas.DoAction(commandName);
           break;
       }
     }
@@ -457,8 +457,8 @@ namespace YAPP
         // The GDI handle and the scanned bitmap are released once the pixels are copied out.
         using (image)
           source = YAPP.TransformObjects.WPFUnmanagedImage.FromHBitmap((image as System.Drawing.Bitmap).GetHbitmap());
-        var ner = DoNewImage("Scanned Image");
-        ner.InsertStartImage(source);
+        var canvas = DoNewImage("Scanned Image");
+        canvas.InsertStartImage(source);
       }
       catch (Exception)
       {

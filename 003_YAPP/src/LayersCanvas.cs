@@ -995,12 +995,12 @@ namespace YAPP
         /// </summary>
         internal void ApplySelectionResize()
         {
-            YAPP.SelectionObjects.ISelectionObject tmro;
-            DrawingVisualAdapter dvb;
-            CurrentCanvas.GetSelection(out dvb, out tmro);
-            if (tmro != null)
+            YAPP.SelectionObjects.ISelectionObject selTool;
+            DrawingVisualAdapter dva;
+            CurrentCanvas.GetSelection(out dva, out selTool);
+            if (selTool != null)
             {
-                var cr = tmro.SelBounds;
+                var cr = selTool.SelBounds;
                 cr.Intersect(new Rect(0, 0, Width, Height));//a drag can end past the edge; only the part on the canvas is kept
                 if (cr.Width > 0 && cr.Height > 0 && !cr.IsEmpty)
                 {
@@ -1223,7 +1223,7 @@ namespace YAPP
         /// Blends the chosen layer into the layer directly beneath it in ZIndex order, then removes
         /// the chosen one. The bottom layer has nothing beneath it, so it returns with no change.
         /// </summary>
-        internal void MergeLayers(PainterCanvas mrge)
+        internal void MergeLayers(PainterCanvas target)
         {
             if (CurrentCanvas != null)
             {
@@ -1232,24 +1232,24 @@ namespace YAPP
             try
             {
                 List<PainterCanvas> layers = GetSortedLayers(1);
-                int p = layers.IndexOf(mrge);
+                int p = layers.IndexOf(target);
                 p--;
                 if (p < 0)
                 {
                     return;
                 }
-                var mrge2 = layers[p];
-                Dialogs.MergeLayers ml = new YAPP.Dialogs.MergeLayers(mrge.TopFrame, mrge2.TopFrame);
+                var layerBelow = layers[p];
+                Dialogs.MergeLayers ml = new YAPP.Dialogs.MergeLayers(target.TopFrame, layerBelow.TopFrame);
                 ml.Owner = Application.Current.MainWindow;
                 var ob = ml.ShowDialog();
                 if (ob.HasValue && ob.Value)
                 {
-                    var bms = WPFUnmanagedImage.BlendFrames(mrge2.TopFrame, mrge.TopFrame, ml.Choice);
+                    var bms = WPFUnmanagedImage.BlendFrames(layerBelow.TopFrame, target.TopFrame, ml.Choice);
                     // Removed first, so the step before is closed without the merged pixels and
                     // the merge belongs to the removal's step.
-                    RemoveLayer(mrge);
-                    mrge2.SetNewImage(bms);
-                    SelectLayer(mrge2);
+                    RemoveLayer(target);
+                    layerBelow.SetNewImage(bms);
+                    SelectLayer(layerBelow);
                 }
             }
             catch (Exception ex)

@@ -200,8 +200,8 @@ namespace YAPP
             try
             {
                 OpenFileDialog ofd = new OpenFileDialog();
-                bool? rbool = ofd.ShowDialog();
-                if (rbool.HasValue && rbool.Value)
+                bool? accepted = ofd.ShowDialog();
+                if (accepted.HasValue && accepted.Value)
                 {
                     UpdateMRU(ofd.FileName);
                     FileOpenMessage.Publish(ofd.FileName);
@@ -340,11 +340,11 @@ namespace YAPP
             }
         }
 
-        private static void InformUser(string p, Exception ex)
+        private static void InformUser(string operation, Exception ex)
         {
-            logger.Debug("There has been a problem performing " + p + "\r\n\r\n" + ex.Message);
-            logger.Debug(p);
-            MessageBox.Show("There has been a problem performing " + p + "\r\n\r\n" + ex.Message, p);
+            logger.Debug("There has been a problem performing " + operation + "\r\n\r\n" + ex.Message);
+            logger.Debug(operation);
+            MessageBox.Show("There has been a problem performing " + operation + "\r\n\r\n" + ex.Message, operation);
         }
 
         /// <summary>
@@ -591,8 +591,8 @@ namespace YAPP
                         }
                     }
                 }
-                bool? rbool = sfd.ShowDialog();
-                if (rbool.HasValue && rbool.Value)
+                bool? accepted = sfd.ShowDialog();
+                if (accepted.HasValue && accepted.Value)
                 {
                     // These values live on _fileImageInfo and would be lost when it is replaced
                     // two lines below, so they are copied across.
@@ -629,15 +629,15 @@ namespace YAPP
         /// Removing before inserting moves an existing entry rather than adding a duplicate.
         /// Failures are only logged.
         /// </summary>
-        private static void UpdateMRU(string p)
+        private static void UpdateMRU(string fileName)
         {
             try
             {
-                if (Properties.Settings.Default.MRU.Contains(p))
+                if (Properties.Settings.Default.MRU.Contains(fileName))
                 {
-                    Properties.Settings.Default.MRU.Remove(p);
+                    Properties.Settings.Default.MRU.Remove(fileName);
                 }
-                Properties.Settings.Default.MRU.Insert(p);
+                Properties.Settings.Default.MRU.Insert(fileName);
                 Properties.Settings.Default.Save();
             }
             catch (Exception ex)
@@ -778,8 +778,8 @@ namespace YAPP
                 pd.UserPageRangeEnabled = true;
                 pd.PrintTicket.PageOrientation = _pagelayout.Portrait ? PageOrientation.Portrait : PageOrientation.Landscape;
                 var zoom = PageLayout.GetZoom(pd.PrintableAreaWidth, pd.PrintableAreaHeight, this, _pagelayout.Zoom, _pagelayout.Portrait);
-                var bool1 = pd.ShowDialog();
-                if (bool1.HasValue && bool1.Value)
+                var accepted = pd.ShowDialog();
+                if (accepted.HasValue && accepted.Value)
                 {
                     // In landscape, width and height are swapped before the zoom is computed. The
                     // orientation comes from the ticket after the dialog, since the user may have
@@ -1241,8 +1241,8 @@ namespace YAPP
                 var layerBelow = layers[p];
                 Dialogs.MergeLayers ml = new YAPP.Dialogs.MergeLayers(target.TopFrame, layerBelow.TopFrame);
                 ml.Owner = Application.Current.MainWindow;
-                var ob = ml.ShowDialog();
-                if (ob.HasValue && ob.Value)
+                var accepted = ml.ShowDialog();
+                if (accepted.HasValue && accepted.Value)
                 {
                     var bms = WPFUnmanagedImage.BlendFrames(layerBelow.TopFrame, target.TopFrame, ml.Choice);
                     // Removed first, so the step before is closed without the merged pixels and

@@ -877,22 +877,22 @@ namespace YAPP
             {
                 if (Clipboard.ContainsImage() || Clipboard.GetDataObject().GetDataPresent("PNG"))
                 {
-                    Dialogs.NewOrInPlacePaste.eTypeOfPaste tot = AsNewImage();
-                    if (tot == YAPP.Dialogs.NewOrInPlacePaste.eTypeOfPaste.Cancel)
+                    Dialogs.NewOrInPlacePaste.eTypeOfPaste pasteType = AsNewImage();
+                    if (pasteType == YAPP.Dialogs.NewOrInPlacePaste.eTypeOfPaste.Cancel)
                     {
                         return;
                     }
-                    if (tot == YAPP.Dialogs.NewOrInPlacePaste.eTypeOfPaste.New)
+                    if (pasteType == YAPP.Dialogs.NewOrInPlacePaste.eTypeOfPaste.New)
                     {
                         DoNewImage(NewImageName, FrameFromClip());
                     }
-                    else if (tot == YAPP.Dialogs.NewOrInPlacePaste.eTypeOfPaste.Selection)
+                    else if (pasteType == YAPP.Dialogs.NewOrInPlacePaste.eTypeOfPaste.Selection)
                     {
                         var bms = FrameFromClip();
                         SetNewImage(bms);
                         SaveUndo();
                     }
-                    else if (tot == YAPP.Dialogs.NewOrInPlacePaste.eTypeOfPaste.Layer)
+                    else if (pasteType == YAPP.Dialogs.NewOrInPlacePaste.eTypeOfPaste.Layer)
                     {
                         var bms = FrameFromClip();
                         // InsertLayer records its own layer undo, so no StartUndo wraps this.
@@ -901,26 +901,26 @@ namespace YAPP
                 }
                 else if (Clipboard.ContainsFileDropList())
                 {
-                    Dialogs.NewOrInPlacePaste.eTypeOfPaste tot = Clipboard.GetFileDropList().Count > 1 ? YAPP.Dialogs.NewOrInPlacePaste.eTypeOfPaste.Selection : AsNewImage();
-                    if (tot == YAPP.Dialogs.NewOrInPlacePaste.eTypeOfPaste.Cancel)
+                    Dialogs.NewOrInPlacePaste.eTypeOfPaste pasteType = Clipboard.GetFileDropList().Count > 1 ? YAPP.Dialogs.NewOrInPlacePaste.eTypeOfPaste.Selection : AsNewImage();
+                    if (pasteType == YAPP.Dialogs.NewOrInPlacePaste.eTypeOfPaste.Cancel)
                     {
                         return;
                     }
-                    if (tot == YAPP.Dialogs.NewOrInPlacePaste.eTypeOfPaste.Selection)
+                    if (pasteType == YAPP.Dialogs.NewOrInPlacePaste.eTypeOfPaste.Selection)
                     {
                         MemoryStream ms = new MemoryStream(System.IO.File.ReadAllBytes(Clipboard.GetFileDropList()[0]));
                         var bms = BitmapFrame.Create(ms, BitmapCreateOptions.PreservePixelFormat, BitmapCacheOption.None);
                         SetNewImage(bms);
                         SaveUndo();
                     }
-                    else if (tot == YAPP.Dialogs.NewOrInPlacePaste.eTypeOfPaste.Layer)
+                    else if (pasteType == YAPP.Dialogs.NewOrInPlacePaste.eTypeOfPaste.Layer)
                     {
                         MemoryStream ms = new MemoryStream(System.IO.File.ReadAllBytes(Clipboard.GetFileDropList()[0]));
                         var bms = BitmapFrame.Create(ms, BitmapCreateOptions.PreservePixelFormat, BitmapCacheOption.None);
                         // InsertLayer records its own layer undo, so no StartUndo wraps this.
                         InsertLayer(bms);
                     }
-                    else if (tot == YAPP.Dialogs.NewOrInPlacePaste.eTypeOfPaste.New)
+                    else if (pasteType == YAPP.Dialogs.NewOrInPlacePaste.eTypeOfPaste.New)
                     {
                         foreach (var s in Clipboard.GetFileDropList())
                         {

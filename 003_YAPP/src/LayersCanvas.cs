@@ -84,12 +84,12 @@ namespace YAPP
                         // The file is read fully and closed. The stream is left open because
                         // BitmapCacheOption.None lets the decoder read pixels from it after
                         // creation.
-                        System.IO.MemoryStream ms = new MemoryStream(System.IO.File.ReadAllBytes(fileName));
+                        MemoryStream ms = new MemoryStream(File.ReadAllBytes(fileName));
                         ((FileImageInfo.YappEncoder)_fileImageInfo.Encoder).Load(this, ms);
                     }
                     else
                     {
-                        System.IO.MemoryStream ms = new MemoryStream(System.IO.File.ReadAllBytes(fileName));
+                        MemoryStream ms = new MemoryStream(File.ReadAllBytes(fileName));
                         BitmapSource bmf;
                         // .cur files go through CursorEncoder. All other extensions go through
                         // BitmapFrame.Create, which picks a decoder from the stream contents.
@@ -908,14 +908,14 @@ namespace YAPP
                     }
                     if (pasteType == YAPP.Dialogs.NewOrInPlacePaste.eTypeOfPaste.Selection)
                     {
-                        MemoryStream ms = new MemoryStream(System.IO.File.ReadAllBytes(Clipboard.GetFileDropList()[0]));
+                        MemoryStream ms = new MemoryStream(File.ReadAllBytes(Clipboard.GetFileDropList()[0]));
                         var bms = BitmapFrame.Create(ms, BitmapCreateOptions.PreservePixelFormat, BitmapCacheOption.None);
                         SetNewImage(bms);
                         SaveUndo();
                     }
                     else if (pasteType == YAPP.Dialogs.NewOrInPlacePaste.eTypeOfPaste.Layer)
                     {
-                        MemoryStream ms = new MemoryStream(System.IO.File.ReadAllBytes(Clipboard.GetFileDropList()[0]));
+                        MemoryStream ms = new MemoryStream(File.ReadAllBytes(Clipboard.GetFileDropList()[0]));
                         var bms = BitmapFrame.Create(ms, BitmapCreateOptions.PreservePixelFormat, BitmapCacheOption.None);
                         // InsertLayer records its own layer undo, so no StartUndo wraps this.
                         InsertLayer(bms);

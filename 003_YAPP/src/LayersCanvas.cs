@@ -877,7 +877,7 @@ namespace YAPP
             {
                 if (Clipboard.ContainsImage() || Clipboard.GetDataObject().GetDataPresent("PNG"))
                 {
-                    Dialogs.NewOrInPlacePaste.eTypeOfPaste pasteType = AsNewImage();
+                    Dialogs.NewOrInPlacePaste.eTypeOfPaste pasteType = AskPasteType();
                     if (pasteType == YAPP.Dialogs.NewOrInPlacePaste.eTypeOfPaste.Cancel)
                     {
                         return;
@@ -901,7 +901,7 @@ namespace YAPP
                 }
                 else if (Clipboard.ContainsFileDropList())
                 {
-                    Dialogs.NewOrInPlacePaste.eTypeOfPaste pasteType = Clipboard.GetFileDropList().Count > 1 ? YAPP.Dialogs.NewOrInPlacePaste.eTypeOfPaste.Selection : AsNewImage();
+                    Dialogs.NewOrInPlacePaste.eTypeOfPaste pasteType = Clipboard.GetFileDropList().Count > 1 ? YAPP.Dialogs.NewOrInPlacePaste.eTypeOfPaste.Selection : AskPasteType();
                     if (pasteType == YAPP.Dialogs.NewOrInPlacePaste.eTypeOfPaste.Cancel)
                     {
                         return;
@@ -982,11 +982,11 @@ namespace YAPP
             CurrentCanvas.DoCut();
         }
 
-        private Dialogs.NewOrInPlacePaste.eTypeOfPaste AsNewImage()
+        private Dialogs.NewOrInPlacePaste.eTypeOfPaste AskPasteType()
         {
-            Dialogs.NewOrInPlacePaste fe = new Dialogs.NewOrInPlacePaste();
-            fe.ShowDialog();
-            return fe.Choice;
+            Dialogs.NewOrInPlacePaste dialog = new Dialogs.NewOrInPlacePaste();
+            dialog.ShowDialog();
+            return dialog.Choice;
         }
 
         /// <summary>

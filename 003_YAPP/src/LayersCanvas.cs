@@ -219,9 +219,9 @@ namespace YAPP
         /// Recursion stops only at a TabControl, so it must be called while the canvas sits inside
         /// one. A null parent ends in an exception.
         /// </summary>
-        private static TabControl GetParentTabControl(FrameworkElement wind, ref TabItem tabItem)
+        private static TabControl GetParentTabControl(FrameworkElement element, ref TabItem tabItem)
         {
-            FrameworkElement fe = wind.Parent as FrameworkElement;
+            FrameworkElement fe = element.Parent as FrameworkElement;
             if (fe is TabItem)
             {
                 tabItem = fe as TabItem;
@@ -312,13 +312,13 @@ namespace YAPP
 
                 RemoveNonDrawingTools();
                 SaveUndo();
-                var be = _fileImageInfo.Encoder;
+                var encoder = _fileImageInfo.Encoder;
                 try
                 {
                     using (FileStream fs = new FileStream(_fileImageInfo.Name, FileMode.Create))
                     {
                         fs.SetLength(0);
-                        bool saved = be.Save(this, fs);
+                        bool saved = encoder.Save(this, fs);
                         if (saved)
                         {
                             _undoRedoManager.MarkSaved();

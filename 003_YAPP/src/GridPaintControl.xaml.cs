@@ -437,8 +437,8 @@ namespace YAPP
 
     private void ShowProperties()
     {
-      var op = new OptionsDialog();
-      op.ShowDialog();
+      var optionsDialog = new OptionsDialog();
+      optionsDialog.ShowDialog();
     }
 
     private void DoSelectAll()

@@ -2,7 +2,6 @@ using System.Collections;
 using System.Collections.Generic;
 using System.Runtime.Remoting.Messaging;
 using AForge.Imaging.Filters;
-using YAPP;
 
 namespace YAPP
 {

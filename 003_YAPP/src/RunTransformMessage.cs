@@ -1,7 +1,6 @@
 using System.Collections;
 using System.Collections.Generic;
 using System.Runtime.Remoting.Messaging;
-using YAPP;
 using YAPP.SelectionObjects;
 
 namespace YAPP

@@ -3,7 +3,6 @@ using System.Collections.Generic;
 using System.Runtime.Remoting.Messaging;
 using System.Windows.Media.Imaging;
 using AForge.Imaging.Filters;
-using YAPP;
 
 namespace YAPP
 {

@@ -2,7 +2,6 @@ using System.Collections;
 using System.Collections.Generic;
 using System.Runtime.Remoting.Messaging;
 using YAPP.UndoRedo;
-using YAPP;
 
 namespace YAPP
 {

@@ -1,8 +1,6 @@
 using System.Collections;
 using System.Collections.Generic;
 using System.Runtime.Remoting.Messaging;
-using System.Windows.Shell;
-using YAPP;
 
 namespace YAPP
 {

@@ -3,7 +3,6 @@ using System.Windows.Controls;
 using System.Windows;
 using System.Windows.Media;
 using System.Windows.Documents;
-using System.Windows.Markup;
 using System.Globalization;
 
 

@@ -3,7 +3,6 @@ using System.Collections.Generic;
 using System.Globalization;
 using System.Windows;
 using System.Windows.Controls;
-using Microsoft.Windows.Controls;
 
 namespace FontDialogSample
 {

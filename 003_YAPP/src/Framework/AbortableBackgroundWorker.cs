@@ -1,6 +1,5 @@
 using System.ComponentModel;
 using System.Threading;
-using log4net;
 
 namespace YAPP.Framework
 {

@@ -2,9 +2,7 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 
-using System.Drawing.Imaging;
 using System.Drawing;
-using System.Windows.Controls;
 using System.Windows.Media.Imaging;
 using System.Windows.Interop;
 using System.ComponentModel;

@@ -1,10 +1,4 @@
 using System;
-using System.Windows.Controls;
-using System.Windows;
-using System.Windows.Controls.Primitives;
-using System.Windows.Ink;
-using System.Xml.Serialization;
-using System.Printing;
 
 namespace YAPP.Framework
 {

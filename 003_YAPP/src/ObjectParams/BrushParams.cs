@@ -1,10 +1,8 @@
 using System;
-using YAPPAddinCore;
 using System.Windows;
 using System.Windows.Media;
 using System.Windows.Media.Imaging;
 using System.IO;
-using System.Reflection;
 using log4net;
 namespace YAPP.ObjectParams
 {

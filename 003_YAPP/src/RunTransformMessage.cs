@@ -37,7 +37,7 @@ namespace YAPP
         {
             get
             {
-                return (bool)props[TYPEPARAM];
+                return props[TYPEPARAM];
             }
         }
         internal static void Publish(bool live)

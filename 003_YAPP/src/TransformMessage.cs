@@ -28,7 +28,7 @@ namespace YAPP
             }
             set
             {
-                Properties[FILTERPARAM] = (IFilter)value;
+                Properties[FILTERPARAM] = value;
             }
         }
         /// <summary>
@@ -46,7 +46,7 @@ namespace YAPP
             }
             set
             {
-                Properties[PREFILTERPARAM] = (IFilter)value;
+                Properties[PREFILTERPARAM] = value;
             }
         }
         /// <summary>

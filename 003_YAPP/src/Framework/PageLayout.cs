@@ -53,7 +53,7 @@ namespace YAPP.Framework
             if (!double.TryParse(duff.Replace("%", ""), out result))
                 return Double.NaN;
 
-            result = (double)result / 100.0;
+            result = result / 100.0;
 
 
             return result;

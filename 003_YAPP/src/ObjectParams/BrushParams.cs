@@ -49,7 +49,7 @@ namespace YAPP.ObjectParams
         public static readonly DependencyProperty SelectedImageProperty =
             DependencyProperty.Register("SelectedImage"
             , typeof(string), typeof(BrushParams)
-            , new PropertyMetadata((PropertyChangedCallback)((d, e) => ((BrushParams)d).ib = null)));
+            , new PropertyMetadata((d, e) => ((BrushParams)d).ib = null));
 
         public eBrushType SelectedBrushType
         {
@@ -111,7 +111,7 @@ namespace YAPP.ObjectParams
                                 // The whole file is read into memory first. The file is therefore
                                 // not held open, even though BitmapCacheOption.None leaves
                                 // decoding to the stream.
-                                MemoryStream memdata = new MemoryStream(File.ReadAllBytes((string)SelectedImage));
+                                MemoryStream memdata = new MemoryStream(File.ReadAllBytes(SelectedImage));
                                 BitmapFrame bins = BitmapFrame.Create(memdata, BitmapCreateOptions.PreservePixelFormat, BitmapCacheOption.None);
                                 // Frozen so the frame can be shared by every brush and thread that
                                 // uses it.

@@ -6,11 +6,11 @@ namespace YAPP.ObjectParams
     {
         public const string NAME = "FloodFillConfigure";
 
-        static RoutedUICommand RotateToolCommand;
+        static RoutedUICommand floodFillCommand;
 
         public static RoutedUICommand RoutedUICommand
         {
-            get { return RotateToolCommand; }
+            get { return floodFillCommand; }
         }
 
         /// <summary>
@@ -18,7 +18,7 @@ namespace YAPP.ObjectParams
         /// </summary>
         static FloodFillParamTool()
         {
-            RotateToolCommand = new RoutedUICommand(NAME, NAME, typeof(FloodFillParamTool));            
+            floodFillCommand = new RoutedUICommand(NAME, NAME, typeof(FloodFillParamTool));            
         }
     }
 }

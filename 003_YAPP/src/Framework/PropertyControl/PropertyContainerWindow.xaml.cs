@@ -37,7 +37,7 @@ namespace YAPP.Framework.PropertyControl {
 			this.Owner = Application.Current.MainWindow;
 		}
 
-		private void Button_Click(object sender, System.Windows.RoutedEventArgs e) {
+		private void OkButton_Click(object sender, System.Windows.RoutedEventArgs e) {
 			UpdateValuesFromControls();
             if(_runningFilter)
             {
@@ -48,12 +48,12 @@ namespace YAPP.Framework.PropertyControl {
 			Close();
 		}
 
-		private void Button_Click_1(object sender, System.Windows.RoutedEventArgs e) {
+		private void ApplyButton_Click(object sender, System.Windows.RoutedEventArgs e) {
 			UpdateValuesFromControls();
 			e.Handled = true;   //do not close the window
 		}
 
-		private void Button_Click_2(object sender, System.Windows.RoutedEventArgs e) {
+		private void CancelButton_Click(object sender, System.Windows.RoutedEventArgs e) {
             if(_runningFilter)
             {
                 DialogResult = false;

@@ -48,9 +48,9 @@ namespace YAPP.Framework
         {
 
             double result;
-            string duff = CalculateZoom(pwidth, pheight, lc, SelectedZoomText, portrait);
+            string zoomText = CalculateZoom(pwidth, pheight, lc, SelectedZoomText, portrait);
             // A "%" suffix is stripped; non-numeric text gives NaN. "150%" becomes 1.5.
-            if (!double.TryParse(duff.Replace("%", ""), out result))
+            if (!double.TryParse(zoomText.Replace("%", ""), out result))
                 return Double.NaN;
 
             result = result / 100.0;

@@ -12,9 +12,9 @@ namespace YAPP.Framework
 
             public RecentFileInfo() { }
 
-            public RecentFileInfo(string p, DateTime dateTime)
+            public RecentFileInfo(string filePath, DateTime dateTime)
             {
-                this.FilePath = p;
+                this.FilePath = filePath;
                 this.LastUsed = dateTime;
             }
 
@@ -68,11 +68,11 @@ namespace YAPP.Framework
         /// Uses exact, case-sensitive string equality, so paths that differ only in case count as
         /// separate files.
         /// </summary>
-        internal bool Contains(string p)
+        internal bool Contains(string filePath)
         {
             foreach (RecentFileInfo r in this)
             {
-                if (r.FilePath == p)
+                if (r.FilePath == filePath)
                     return true;
             }
             return false;
@@ -82,11 +82,11 @@ namespace YAPP.Framework
         /// Removes only the first match and breaks at once, so the list is never changed while it
         /// is being enumerated.
         /// </summary>
-        internal void Remove(string p)
+        internal void Remove(string filePath)
         {
             foreach (RecentFileInfo r in this)
             {
-                if (r.FilePath == p)
+                if (r.FilePath == filePath)
                 {
                     base.Remove(r);
                     break;
@@ -98,18 +98,18 @@ namespace YAPP.Framework
         /// A known path only has its time refreshed and keeps its position; a new path goes to the
         /// front. The list is not re-sorted here.
         /// </summary>
-        internal void Insert(string p)
+        internal void Insert(string filePath)
         {
             foreach (RecentFileInfo r in this)
             {
-                if (r.FilePath == p)
+                if (r.FilePath == filePath)
                 {
                     r.LastUsed = DateTime.Now;
                     return;
                 }
             }
 
-            base.Insert(0,new RecentFileInfo(p,DateTime.Now));
+            base.Insert(0,new RecentFileInfo(filePath,DateTime.Now));
         }
     }
 }

@@ -41,11 +41,11 @@ namespace YAPP
             }
         }
 
-        internal static void PublishUpdate(eMessageType eMessageType, int count)
+        internal static void PublishUpdate(eMessageType type, int count)
         {
             StatusMessage msg = new StatusMessage();
             msg.Count = count;
-            msg.Type = eMessageType;
+            msg.Type = type;
             DrawingToolsManager.Instance.EventAggregator.Publish(msg);
         }
 

@@ -14,10 +14,10 @@ namespace YAPP
         public const string ZOOMREQPARAM = "ZoomReq";
         public const string ZOOMCHOICEPARAM = "ZoomChoiceReq";
 
-        internal static void Publish(string CurrentZoom)
+        internal static void Publish(string currentZoom)
         {
             ZoomMessage msg = new ZoomMessage();
-            msg.Properties[ZoomMessage.ZOOMPARAM] = CurrentZoom;
+            msg.Properties[ZoomMessage.ZOOMPARAM] = currentZoom;
             DrawingToolsManager.Instance.EventAggregator.Publish(msg);
         }
         /// <summary>

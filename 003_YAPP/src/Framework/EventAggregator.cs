@@ -24,9 +24,9 @@ namespace YAPP.Framework
             {
                 // The list is copied first so handlers can subscribe or unsubscribe during
                 // publishing without breaking the loop.
-                var actions = new List<ISubscription<TMessage>>(_subscriptions[messageType].Cast<ISubscription<TMessage>>());
+                var subscriptions = new List<ISubscription<TMessage>>(_subscriptions[messageType].Cast<ISubscription<TMessage>>());
 
-                foreach (var subscription in actions)
+                foreach (var subscription in subscriptions)
                 {
                     subscription.Action(message);
                 }

@@ -60,7 +60,7 @@ namespace FontDialogSample
         }
         #endregion // Public Methods.
 
-        #region IComparable memebers
+        #region IComparable members
 
         int IComparable.CompareTo(object obj)
         {
@@ -85,10 +85,10 @@ namespace FontDialogSample
             System.Windows.Markup.XmlLanguage currentLanguage =
               System.Windows.Markup.XmlLanguage.GetLanguage(
               CultureInfo.CurrentUICulture.IetfLanguageTag);
-            string rslt;
-            if (nameDictionary.TryGetValue(currentLanguage, out rslt))
+            string result;
+            if (nameDictionary.TryGetValue(currentLanguage, out result))
             {
-                return rslt;
+                return result;
             }
             // Starting at -1 means an entry scoring 0 still beats having no match, so any
             // non-empty dictionary returns some name.

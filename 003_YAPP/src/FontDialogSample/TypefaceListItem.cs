@@ -26,10 +26,8 @@ namespace FontDialogSample
             FontStyle = typeface.Style;
             FontStretch = typeface.Stretch;
 
-            string displayText = _displayName;
-
-            Text = displayText;
-            ToolTip = displayText;
+            Text = _displayName;
+            ToolTip = _displayName;
 
             // Symbol fonts would draw the face name as symbols, so the text uses the system
             // message font instead.

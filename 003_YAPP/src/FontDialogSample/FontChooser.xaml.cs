@@ -30,7 +30,7 @@ namespace FontDialogSample
         {
             DrawingToolsManager.Instance.EventAggregator.Subscribe<DialogDoMessage>(message =>
             {
-                if (message.DialogType == "FontChooser" && message.DialogMode == "Show")
+                if (message.DialogType == "FontChooser" && message.DialogMode == DialogDoMessage.SHOWMODE)
                 {
                     if (_instance == null)
                         _instance = new FontChooser();
@@ -51,7 +51,7 @@ namespace FontDialogSample
 
         public static void Request()
         {
-            DialogDoMessage.Publish("FontChooser", "Show");
+            DialogDoMessage.Publish("FontChooser", DialogDoMessage.SHOWMODE);
         }
 
         private void SetPropertiesFromObject(FontParams font)
@@ -112,7 +112,7 @@ namespace FontDialogSample
             font.SelectedFontSize = sizeUpDown.Value ?? font.SelectedFontSize;
             font.SelectedTextDecorations = Decorations();
             DrawingToolsManager.Instance.SelectedFont = font;
-            DialogDoMessage.Publish("FontChooser", "Done");
+            DialogDoMessage.Publish("FontChooser", DialogDoMessage.DONEMODE);
         }
 
         private void familyList_SelectionChanged(object sender, SelectionChangedEventArgs e)

@@ -112,11 +112,11 @@ namespace YAPP.ObjectParams
                                 // not held open, even though BitmapCacheOption.None leaves
                                 // decoding to the stream.
                                 MemoryStream memdata = new MemoryStream(File.ReadAllBytes(SelectedImage));
-                                BitmapFrame bins = BitmapFrame.Create(memdata, BitmapCreateOptions.PreservePixelFormat, BitmapCacheOption.None);
+                                BitmapFrame imageFrame = BitmapFrame.Create(memdata, BitmapCreateOptions.PreservePixelFormat, BitmapCacheOption.None);
                                 // Frozen so the frame can be shared by every brush and thread that
                                 // uses it.
-                                bins.Freeze();
-                                ib = new ImageBrush(bins);
+                                imageFrame.Freeze();
+                                ib = new ImageBrush(imageFrame);
 
                                 //don't make this relative, as any changes to the original image will effect all future actions. No good for
                                 //an override tile situation like this
@@ -124,7 +124,7 @@ namespace YAPP.ObjectParams
                                 ib.ViewboxUnits = BrushMappingMode.Absolute;
 
                                 //set viewport to a 1 to 1 aspect with the image
-                                ib.Viewport = ib.Viewbox = new Rect(0, 0, bins.PixelWidth, bins.PixelHeight);
+                                ib.Viewport = ib.Viewbox = new Rect(0, 0, imageFrame.PixelWidth, imageFrame.PixelHeight);
 
                                 //if the viewport is absolute, this should be tiled
                                 ib.TileMode = TileMode.Tile;

@@ -38,7 +38,7 @@ namespace FontDialogSample
             }
         }
 
-        // use base.ToString for managed incremental search
+        // ToString override used for managed incremental search
         public override string ToString()
         {
             return _displayName;

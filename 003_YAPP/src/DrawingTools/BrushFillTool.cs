@@ -1,8 +1,6 @@
 using System;
 using System.ComponentModel.Composition;
-using System.Drawing;
 using System.Windows.Input;
-using Color = System.Windows.Media.Color;
 
 namespace YAPP.DrawingTools
 {

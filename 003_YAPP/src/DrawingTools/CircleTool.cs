@@ -1,6 +1,5 @@
 using System.ComponentModel.Composition;
 using System.Windows.Input;
-using System.Windows.Media;
 using YAPP.DrawingObjects;
 using YAPP.Maths;
 using YAPP.ObjectParams;

@@ -1,6 +1,5 @@
 using System.Windows;
 using System.Windows.Input;
-using System.Windows.Controls;
 using YAPP.DrawingObjects;
 using System.ComponentModel.Composition;
 

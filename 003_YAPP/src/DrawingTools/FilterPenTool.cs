@@ -1,8 +1,6 @@
 using System.Windows;
 using System.Windows.Input;
-using YAPPAddinCore;
 using System.ComponentModel.Composition;
-using System.Windows.Media;
 using System.Windows.Media.Animation;
 using System.Windows.Media.Imaging;
 

@@ -1,9 +1,7 @@
-using System;
 using YAPP.DrawingObjects;
 using System.Windows.Input;
 using System.Windows;
 using System.Windows.Media.Imaging;
-using System.Windows.Controls;
 
 using System.ComponentModel.Composition;
 

@@ -1,7 +1,5 @@
-using YAPP.DrawingObjects;
 using System.Windows.Input;
 using System.Windows;
-using System.Windows.Controls;
 using System.ComponentModel.Composition;
 
 namespace YAPP.DrawingTools

@@ -1,10 +1,8 @@
-using System;
 using YAPP.DrawingObjects;
 using System.Windows;
 using System.Windows.Input;
 using System.Windows.Controls;
 using System.ComponentModel.Composition;
-using YAPP.Framework;
 
 namespace YAPP.DrawingTools
 {

@@ -1,6 +1,5 @@
 using System.Windows;
 using System.Windows.Input;
-using YAPP;
 using YAPP.SelectionTools;
 using System.ComponentModel.Composition;
 

@@ -1,5 +1,4 @@
 using System.Windows.Input;
-using System.Windows.Controls;
 using YAPP;
 using YAPP.UndoRedo;
 using System.Windows.Media;

@@ -1,7 +1,6 @@
 using YAPP.DrawingObjects;
 using System.ComponentModel.Composition;
 using YAPP.SelectionTools;
-using YAPP;
 
 namespace YAPP.SelectionObjects
 {

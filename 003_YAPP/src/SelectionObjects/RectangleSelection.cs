@@ -1,9 +1,7 @@
 using System;
-using System.Linq;
 using System.Windows;
 using System.Windows.Input;
 using System.Windows.Media;
-using YAPP;
 using YAPP.Framework;
 
 namespace YAPP.SelectionObjects

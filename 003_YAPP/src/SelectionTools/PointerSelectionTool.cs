@@ -131,10 +131,10 @@ namespace YAPP.SelectionTools
 
                 if(Mouse.RightButton == MouseButtonState.Pressed && _drawingObject is ISelectableDrawingObject)
                 {
-                    ISelectableDrawingObject northAngleWeb = _drawingObject as ISelectableDrawingObject;
+                    ISelectableDrawingObject selectable = _drawingObject as ISelectableDrawingObject;
                     ITransformableDrawing trans = _drawingObject as ITransformableDrawing;
 
-                    Rect r = northAngleWeb.SelBounds;
+                    Rect r = selectable.SelBounds;
 
                     // The rotation pivot is the centre of the selection bounds; for example,
                     // (10,20)-(110,70) gives (60,45).

@@ -145,15 +145,7 @@ namespace YAPP.SelectionObjects
         {
             get
             {
-                ITextableObject to = _other.DrawingObject as ITextableObject;
-                if (to != null)
-                {
-                    return to;
-                }
-                else
-                {
-                    return null;
-                }
+                return _other.DrawingObject as ITextableObject;
             }
         }
 

@@ -54,7 +54,7 @@ namespace YAPP.SelectionObjects
             if (loop != null)
             {
                 loop.MouseMove(painterCanvas, e); // to get last point
-                Rect rect = (Rect)loop.SelBounds;
+                Rect rect = loop.SelBounds;
                 // A click without a drag gives zero width or height, and that selection is taken
                 // off the canvas.
                 if ((rect.Width <= 0) || (loop.SelBounds.Height <= 0))

@@ -66,8 +66,7 @@ namespace YAPP.SelectionObjects
                 }
                 else
                 {
-                    Geometry g = this.EllipseGeometry;
-                    return g.Bounds;
+                    return this.EllipseGeometry.Bounds;
                 }
             }
         }
@@ -91,7 +90,7 @@ namespace YAPP.SelectionObjects
 
                 // clip to canvas area
                 RectangleGeometry rg = new RectangleGeometry(new System.Windows.Rect(0,0,_pc.Width, _pc.Height));
-                return new CombinedGeometry(GeometryCombineMode.Intersect, rg, eg); ;
+                return new CombinedGeometry(GeometryCombineMode.Intersect, rg, eg);
             }
         }
 

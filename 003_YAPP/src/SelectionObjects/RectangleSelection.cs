@@ -187,13 +187,13 @@ namespace YAPP.SelectionObjects
                 if (_flipped)
                 {
                     DrawingGroup drawingGroup = new DrawingGroup();
-                    RectangleGeometry topCropCanvas = new RectangleGeometry(new Rect(0, 0, _pc.Width, _pc.Height));
-                    RectangleGeometry topCrop = new RectangleGeometry(new Rect(_startPoint, _endPoint));
-                    GeometryDrawing cutHole = new GeometryDrawing(Brushes.Transparent, null, topCrop);
+                    RectangleGeometry canvasArea = new RectangleGeometry(new Rect(0, 0, _pc.Width, _pc.Height));
+                    RectangleGeometry rectangleArea = new RectangleGeometry(new Rect(_startPoint, _endPoint));
+                    GeometryDrawing cutHole = new GeometryDrawing(Brushes.Transparent, null, rectangleArea);
                     // The canvas minus the rectangle, filled white, is the selected region when
                     // inverted.
-                    CombinedGeometry topCrop2 = new CombinedGeometry(GeometryCombineMode.Exclude, topCropCanvas, topCrop);
-                    GeometryDrawing gdrawX = new GeometryDrawing(Brushes.White, null, topCrop2);
+                    CombinedGeometry outsideArea = new CombinedGeometry(GeometryCombineMode.Exclude, canvasArea, rectangleArea);
+                    GeometryDrawing gdrawX = new GeometryDrawing(Brushes.White, null, outsideArea);
                     drawingGroup.Children.Add(gdrawX);
                     drawingGroup.Children.Add(cutHole);
                     return new DrawingBrush(drawingGroup);

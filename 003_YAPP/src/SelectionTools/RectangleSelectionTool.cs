@@ -25,8 +25,8 @@ namespace YAPP.SelectionTools
         public RectangleSelectionTool()
         {
             // tell the painter canvas what our custom cursor image is
-            Uri uriSource1 = new Uri("Images/Bluehandcursor.cur", UriKind.Relative);
-            using (System.IO.Stream cursorStream = Application.GetResourceStream(uriSource1).Stream)
+            Uri uri = new Uri("Images/Bluehandcursor.cur", UriKind.Relative);
+            using (System.IO.Stream cursorStream = Application.GetResourceStream(uri).Stream)
                 _cursor = new Cursor(cursorStream);
         }
 

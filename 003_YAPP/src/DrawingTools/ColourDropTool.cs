@@ -25,7 +25,7 @@ namespace YAPP.DrawingTools
 
         public void MouseMove(PainterCanvas painterCanvas, MouseEventArgs e)
         {
-            // Draw
+            // Pick the colour under the pointer
             if (_colourDrop != null)
                 _colourDrop.MouseMove(painterCanvas, e);
         }

@@ -24,7 +24,7 @@ namespace YAPP.SelectionTools
 
         public RectangleSelectionTool()
         {
-            // tell the painter canvas what our custom cursor image is
+            // load our custom cursor image; HandleCursor gives it to the painter canvas
             Uri uri = new Uri("Images/Bluehandcursor.cur", UriKind.Relative);
             using (System.IO.Stream cursorStream = Application.GetResourceStream(uri).Stream)
                 _cursor = new Cursor(cursorStream);

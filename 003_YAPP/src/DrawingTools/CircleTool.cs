@@ -1,8 +1,5 @@
 using System.ComponentModel.Composition;
 using System.Windows.Input;
-using YAPP.DrawingObjects;
-using YAPP.Maths;
-using YAPP.ObjectParams;
 using System.Windows;
 
 namespace YAPP.DrawingTools

@@ -1,7 +1,6 @@
 using System.Windows;
 using System.Windows.Input;
 using System.ComponentModel.Composition;
-using System.Windows.Media.Animation;
 using System.Windows.Media.Imaging;
 
 namespace YAPP.DrawingTools

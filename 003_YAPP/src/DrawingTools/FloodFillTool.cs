@@ -1,4 +1,3 @@
-using YAPP.DrawingObjects;
 using System.Windows.Input;
 using System.Windows;
 using System.Windows.Media.Imaging;

@@ -1,6 +1,5 @@
 using System.ComponentModel.Composition;
 using System.Windows.Input;
-using YAPP.DrawingObjects;
 
 namespace YAPP.DrawingTools
 {

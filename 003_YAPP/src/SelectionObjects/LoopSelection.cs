@@ -1,4 +1,3 @@
-using System.Linq;
 using System.Windows;
 using System.Windows.Media;
 using YAPP.Framework;

@@ -1,6 +1,4 @@
 using System.Windows.Input;
-using YAPP;
-using YAPP.UndoRedo;
 using System.Windows.Media;
 using YAPP.DrawingObjects;
 using YAPP.Framework;

@@ -18,7 +18,7 @@ namespace YAPP.DrawingTools
 
         public BrushFillTool()
         {
-            var uri = new Uri("Images/floodfill.cur", System.UriKind.Relative);
+            var uri = new Uri("Images/floodfill.cur", UriKind.Relative);
             using (System.IO.Stream cursorStream = System.Windows.Application.GetResourceStream(uri).Stream)
                 this._cursor = new Cursor(cursorStream);
         }

@@ -52,14 +52,14 @@ namespace YAPP.DrawingTools
             catch { }
         }
 
-        public void MouseMove(PainterCanvas painterCanvas, System.Windows.Input.MouseEventArgs e)
+        public void MouseMove(PainterCanvas painterCanvas, MouseEventArgs e)
         {
             if (_filterPen == null) return;
             _filterPen.MouseMove(painterCanvas, e);
             _adapter.Draw();
         }
 
-        public void MouseUp(PainterCanvas painterCanvas, System.Windows.Input.MouseButtonEventArgs e)
+        public void MouseUp(PainterCanvas painterCanvas, MouseButtonEventArgs e)
         {
             if (_filterPen == null) return;
 

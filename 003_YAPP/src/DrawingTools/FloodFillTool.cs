@@ -12,7 +12,7 @@ namespace YAPP.DrawingTools
         public const string NAME = "FloodFill";
         WriteableBitmap _target;
         PainterCanvas _painterCanvas;
-        System.Windows.Input.Cursor _cursor;
+        Cursor _cursor;
 
         /// <summary>
         /// The cursor is loaded once, from an application resource. If the resource is missing,
@@ -21,7 +21,7 @@ namespace YAPP.DrawingTools
         public FloodFillTool()
         {
             var uri = new System.Uri("Images/floodfill.cur", System.UriKind.Relative);
-            _cursor = new System.Windows.Input.Cursor(System.Windows.Application.GetResourceStream(uri).Stream);
+            _cursor = new Cursor(Application.GetResourceStream(uri).Stream);
         }
 
         #region IDrawingTool Members

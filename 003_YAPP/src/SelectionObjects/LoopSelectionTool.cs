@@ -36,7 +36,7 @@ namespace YAPP.SelectionObjects
         /// <summary>
         /// Moves before a press or after a release are ignored.
         /// </summary>
-        public void MouseMove(PainterCanvas painterCanvas, System.Windows.Input.MouseEventArgs e)
+        public void MouseMove(PainterCanvas painterCanvas, MouseEventArgs e)
         {
             if (loop != null)
             {
@@ -49,7 +49,7 @@ namespace YAPP.SelectionObjects
         /// The release point is added as a final move, so the bounds include it before the size
         /// check.
         /// </summary>
-        public void MouseUp(PainterCanvas painterCanvas, System.Windows.Input.MouseButtonEventArgs e)
+        public void MouseUp(PainterCanvas painterCanvas, MouseButtonEventArgs e)
         {
             if (loop != null)
             {

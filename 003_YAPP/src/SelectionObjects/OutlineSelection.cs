@@ -31,7 +31,7 @@ namespace YAPP.SelectionObjects
             _painterCanvas = painterCanvas;
 
             // add the new flood outline to the canvas and draw it
-            FloodOutline fo = new YAPP.DrawingObjects.FloodOutline(painterCanvas, e.GetPosition(painterCanvas), painterCanvas.PainterCanvasEnviroment);
+            FloodOutline fo = new FloodOutline(painterCanvas, e.GetPosition(painterCanvas), painterCanvas.PainterCanvasEnviroment);
             DrawingVisualAdapter av = new DrawingVisualAdapter(fo);            
 
             painterCanvas.AddNewDrawingObject(av);

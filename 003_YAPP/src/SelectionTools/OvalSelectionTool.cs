@@ -28,7 +28,7 @@ namespace YAPP.SelectionTools
 
         public OvalSelectionTool()
         {
-            var uri = new Uri("Images/circlehandcursor.cur", System.UriKind.Relative);
+            var uri = new Uri("Images/circlehandcursor.cur", UriKind.Relative);
             using (System.IO.Stream cursorStream = Application.GetResourceStream(uri).Stream)
                 this._cursor = new Cursor(cursorStream);
         }

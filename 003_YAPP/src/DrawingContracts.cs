@@ -24,7 +24,7 @@ namespace YAPP
     /// </summary>
     public interface IDrawingObject
     {
-        Framework.PainterCanvasEnviroment PainterCanvasEnviroment { get; set; }
+        Framework.PainterCanvasEnvironment PainterCanvasEnvironment { get; set; }
         void MouseDown(PainterCanvas painterCanvas, MouseButtonEventArgs e);
         void MouseMove(PainterCanvas painterCanvas, MouseEventArgs e);
         void Draw(DrawingContext drawingContext);

@@ -44,12 +44,12 @@ namespace YAPP
         /// The given environment is swapped in for this one call, and the object's own environment
         /// is put back afterwards.
         /// </summary>
-        internal void DrawSelection(DrawingContext drawingContext, Framework.PainterCanvasEnviroment pce)
+        internal void DrawSelection(DrawingContext drawingContext, Framework.PainterCanvasEnvironment pce)
         {
-            Framework.PainterCanvasEnviroment ownEnvironment = DrawingObject.PainterCanvasEnviroment;
-            DrawingObject.PainterCanvasEnviroment = pce;
+            Framework.PainterCanvasEnvironment ownEnvironment = DrawingObject.PainterCanvasEnvironment;
+            DrawingObject.PainterCanvasEnvironment = pce;
             DrawingObject.DrawSelection(drawingContext);
-            DrawingObject.PainterCanvasEnviroment = ownEnvironment;
+            DrawingObject.PainterCanvasEnvironment = ownEnvironment;
         }
 
         public enum eHitTest { None, Edge, Inner };

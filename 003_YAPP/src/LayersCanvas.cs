@@ -383,7 +383,7 @@ namespace YAPP
                     FitToSizeCheck(bitmapFrame);
 
                     CurrentCanvas.AddBackgroundRect(Brushes.Transparent);
-                    YAPP.DrawingObjects.Image image = new YAPP.DrawingObjects.Image(CurrentCanvas, bitmapFrame, CurrentCanvas.PainterCanvasEnviroment);
+                    YAPP.DrawingObjects.Image image = new YAPP.DrawingObjects.Image(CurrentCanvas, bitmapFrame, CurrentCanvas.PainterCanvasEnvironment);
                     DrawingVisualAdapter dva = new DrawingVisualAdapter(image);
                     dva.Draw();
                     CurrentCanvas.AddNewDrawingObject(dva);
@@ -940,7 +940,7 @@ namespace YAPP
             FitToSizeCheck(bms);
             // Opened after the size check, whose resize closes any pending step with its own.
             StartUndo("Paste");
-            YAPP.DrawingObjects.Image image = new YAPP.DrawingObjects.Image(CurrentCanvas, bms, CurrentCanvas.PainterCanvasEnviroment);
+            YAPP.DrawingObjects.Image image = new YAPP.DrawingObjects.Image(CurrentCanvas, bms, CurrentCanvas.PainterCanvasEnvironment);
             DrawingVisualAdapter dva = new DrawingVisualAdapter(image);
             dva.Draw();
             CurrentCanvas.DrawingObjects.Add(dva);

@@ -51,11 +51,11 @@ namespace YAPP
             Height = owner.Height;
         }
 
-        internal PainterCanvasEnviroment PainterCanvasEnviroment
+        internal PainterCanvasEnvironment PainterCanvasEnvironment
         {
             get
             {
-                return new PainterCanvasEnviroment(
+                return new PainterCanvasEnvironment(
                     DrawingToolsManager.Instance.SelectionDrawingPen,
                     _currentSelectionFill,
                     DrawingToolsManager.Instance.SelectedBrush,
@@ -86,9 +86,9 @@ namespace YAPP
                     ISelectionObject selObj = dv.DrawingObject as ISelectionObject;
                     if (selObj != null)
                     {
-                        if (selObj.PainterCanvasEnviroment != null)
+                        if (selObj.PainterCanvasEnvironment != null)
                         {
-                            selObj.PainterCanvasEnviroment.InteriorBrush = _currentSelectionFill;
+                            selObj.PainterCanvasEnvironment.InteriorBrush = _currentSelectionFill;
                             dv.Draw();
                         }
                     }
@@ -112,7 +112,7 @@ namespace YAPP
 
         internal void AddBackgroundRect(Brush colour)
         {
-            YAPP.DrawingObjects.Rectangle back = new YAPP.DrawingObjects.Rectangle(this, PainterCanvasEnviroment, colour);
+            YAPP.DrawingObjects.Rectangle back = new YAPP.DrawingObjects.Rectangle(this, PainterCanvasEnvironment, colour);
             DrawingVisualAdapter dvRect = new DrawingVisualAdapter(back);
             dvRect.Draw();
             _drawingObjects.Add(dvRect);
@@ -346,7 +346,7 @@ namespace YAPP
             }
             _drawingObjects.Clear();
 
-            YAPP.DrawingObjects.Image image = new YAPP.DrawingObjects.Image(this, bmf, PainterCanvasEnviroment);
+            YAPP.DrawingObjects.Image image = new YAPP.DrawingObjects.Image(this, bmf, PainterCanvasEnvironment);
             DrawingVisualAdapter dvImage = new DrawingVisualAdapter(image);
             dvImage.Draw();
             _drawingObjects.Add(dvImage);
@@ -608,7 +608,7 @@ namespace YAPP
                 RemoveNonDrawingTools();
                 return;
             }
-            HitSelection newVisual = new HitSelection(this, otherDVA, PainterCanvasEnviroment);
+            HitSelection newVisual = new HitSelection(this, otherDVA, PainterCanvasEnvironment);
             DrawingVisualAdapter selAdapter = new DrawingVisualAdapter(newVisual);
             selAdapter.Draw();
             AddNewDrawingObject(selAdapter);
@@ -755,7 +755,7 @@ namespace YAPP
         internal void DoSelectAllTool()
         {
             RemoveNonDrawingTools();
-            RectangleSelection sel = new RectangleSelection(this, this.ActualWidth, this.ActualHeight, PainterCanvasEnviroment);
+            RectangleSelection sel = new RectangleSelection(this, this.ActualWidth, this.ActualHeight, PainterCanvasEnvironment);
             DrawingVisualAdapter dv = new DrawingVisualAdapter(sel);
             dv.Draw();
             AddNewDrawingObject(dv);
@@ -1001,7 +1001,7 @@ namespace YAPP
             rtb.Render(dvShow);
 
             YAPP.DrawingObjects.Image img = new YAPP.DrawingObjects.Image(this, BitmapFrame.Create(rtb),
-                PainterCanvasEnviroment, selTool.SelBounds);
+                PainterCanvasEnvironment, selTool.SelBounds);
             DrawingVisualAdapter backAdapter = new DrawingVisualAdapter(img);
 
             rtb = new RenderTargetBitmap((int)this.ActualWidth, (int)this.ActualHeight,
@@ -1018,7 +1018,7 @@ namespace YAPP
             }
             rtb.Render(dvShow);
             BitmapFrame bf = BitmapFrame.Create(rtb);
-            YAPP.DrawingObjects.Image tmpVis = new YAPP.DrawingObjects.Image(this, bf, PainterCanvasEnviroment);
+            YAPP.DrawingObjects.Image tmpVis = new YAPP.DrawingObjects.Image(this, bf, PainterCanvasEnvironment);
             DrawingVisualAdapter tmpVisAdapter = new DrawingVisualAdapter(tmpVis);
             tmpVisAdapter.Draw();
 
@@ -1079,7 +1079,7 @@ namespace YAPP
 
             if (tempHitSels.Count > 1)
             {
-                MultiSelection multiSel = new MultiSelection(this, tempHitSels, PainterCanvasEnviroment);
+                MultiSelection multiSel = new MultiSelection(this, tempHitSels, PainterCanvasEnvironment);
                 foreach (DrawingVisualAdapter dva in tempHitSels)
                 {
                     DrawingObjects.Remove(dva);

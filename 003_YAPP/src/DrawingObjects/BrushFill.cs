@@ -21,37 +21,37 @@ namespace YAPP.DrawingObjects
         Brush _maskBrush;
         #endregion
 
-        public YAPP.Framework.PainterCanvasEnviroment PainterCanvasEnviroment { get; set; }
+        public YAPP.Framework.PainterCanvasEnvironment PainterCanvasEnvironment { get; set; }
 
         #region Construction
         public BrushFill(PainterCanvas painterCanvas, MouseButtonEventArgs e, 
-                YAPP.Framework.PainterCanvasEnviroment pce)
+                YAPP.Framework.PainterCanvasEnvironment pce)
         {
-            PainterCanvasEnviroment = pce;
+            PainterCanvasEnvironment = pce;
             _painterCanvas = painterCanvas;
             // Both points start at the press position, so a gradient has no length until the first
             // move.
             _endPoint = _centrePoint = e.GetPosition(painterCanvas);
             // The mask is taken once, when the fill is created.
             _maskBrush = _painterCanvas.SelectionMask;
-            switch (PainterCanvasEnviroment.SelectedBrush.SelectedBrushType)
+            switch (PainterCanvasEnvironment.SelectedBrush.SelectedBrushType)
             {
                 case eBrushType.Radial:
-                    _brush = new RadialGradientBrush(this.PainterCanvasEnviroment.SelectedBrush.SelectedStartColor, this.PainterCanvasEnviroment.SelectedBrush.SelectedEndColor);
+                    _brush = new RadialGradientBrush(this.PainterCanvasEnvironment.SelectedBrush.SelectedStartColor, this.PainterCanvasEnvironment.SelectedBrush.SelectedEndColor);
                     ((RadialGradientBrush)_brush).MappingMode = BrushMappingMode.Absolute;
                     ((RadialGradientBrush)_brush).Center = ((RadialGradientBrush)_brush).GradientOrigin = _centrePoint;
                     ((RadialGradientBrush)_brush).SpreadMethod = GradientSpreadMethod.Reflect;
                     break;
                 case eBrushType.Linear:
-                    _brush = new System.Windows.Media.LinearGradientBrush(this.PainterCanvasEnviroment.SelectedBrush.SelectedStartColor, this.PainterCanvasEnviroment.SelectedBrush.SelectedEndColor, _centrePoint, _endPoint);
+                    _brush = new System.Windows.Media.LinearGradientBrush(this.PainterCanvasEnvironment.SelectedBrush.SelectedStartColor, this.PainterCanvasEnvironment.SelectedBrush.SelectedEndColor, _centrePoint, _endPoint);
                     ((LinearGradientBrush)_brush).MappingMode = BrushMappingMode.Absolute;
                     break;
                 case eBrushType.Texture:
                     // Texture and any other type both paint with the environment's FillBrush.
-                    _brush = this.PainterCanvasEnviroment.SelectedBrush.FillBrush;
+                    _brush = this.PainterCanvasEnvironment.SelectedBrush.FillBrush;
                     break;
                 default:
-                    _brush = this.PainterCanvasEnviroment.SelectedBrush.FillBrush;
+                    _brush = this.PainterCanvasEnvironment.SelectedBrush.FillBrush;
                     break;
             }
 
@@ -66,7 +66,7 @@ namespace YAPP.DrawingObjects
 
         public void Draw(System.Windows.Media.DrawingContext drawingContext)
         {
-            switch (this.PainterCanvasEnviroment.SelectedBrush.SelectedBrushType)
+            switch (this.PainterCanvasEnvironment.SelectedBrush.SelectedBrushType)
             {
                 case eBrushType.Radial:
                     ((RadialGradientBrush)_brush).RadiusX = System.Math.Abs(_endPoint.X - _centrePoint.X);
@@ -77,10 +77,10 @@ namespace YAPP.DrawingObjects
                     break;
                 case eBrushType.Texture:
                     // Re-read on each draw so a brush change in the environment shows at once.
-                    _brush = this.PainterCanvasEnviroment.SelectedBrush.FillBrush;
+                    _brush = this.PainterCanvasEnvironment.SelectedBrush.FillBrush;
                     break;
                 default:
-                    _brush = this.PainterCanvasEnviroment.SelectedBrush.FillBrush;
+                    _brush = this.PainterCanvasEnvironment.SelectedBrush.FillBrush;
                     break;
             }
             if (_maskBrush != null)

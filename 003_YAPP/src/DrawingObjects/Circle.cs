@@ -23,12 +23,12 @@ namespace YAPP.DrawingObjects
         private double _rotateAngle;
         private bool _useRasterDrawing;
 
-        public PainterCanvasEnviroment PainterCanvasEnviroment { get; set; }
+        public PainterCanvasEnvironment PainterCanvasEnvironment { get; set; }
 
-        public Circle(PainterCanvas painterCanvas, MouseButtonEventArgs e, PainterCanvasEnviroment pce)
+        public Circle(PainterCanvas painterCanvas, MouseButtonEventArgs e, PainterCanvasEnvironment pce)
         {
             _pc = painterCanvas;
-            PainterCanvasEnviroment = pce;
+            PainterCanvasEnvironment = pce;
             _endPoint = _centrePoint = e.GetPosition(painterCanvas);
             // Ctrl held at creation picks pixel-aligned drawing; the choice is kept in State.
             _useRasterDrawing = Keyboard.IsKeyDown(Key.LeftCtrl);
@@ -88,8 +88,8 @@ namespace YAPP.DrawingObjects
                     dc.PushGuidelineSet(gs);
 				
 				    EllipseGeometry eGeom = new EllipseGeometry(_centrePoint, _centrePoint.X - _endPoint.X, _centrePoint.Y - _endPoint.Y);
-                    dc.DrawGeometry(PainterCanvasEnviroment.SelectedBrush.FillBrush,
-                                    PainterCanvasEnviroment.SelectedEdgePen.DrawingPen,
+                    dc.DrawGeometry(PainterCanvasEnvironment.SelectedBrush.FillBrush,
+                                    PainterCanvasEnvironment.SelectedEdgePen.DrawingPen,
                                     eGeom);
                 }
     
@@ -102,7 +102,7 @@ namespace YAPP.DrawingObjects
             else
             {
                  EllipseGeometry ellipseGeometry = new EllipseGeometry(_centrePoint, _centrePoint.X - _endPoint.X, _centrePoint.Y - _endPoint.Y);         
-                 drawingContext.DrawGeometry(PainterCanvasEnviroment.SelectedBrush.FillBrush, PainterCanvasEnviroment.SelectedEdgePen.DrawingPen, ellipseGeometry);
+                 drawingContext.DrawGeometry(PainterCanvasEnvironment.SelectedBrush.FillBrush, PainterCanvasEnvironment.SelectedEdgePen.DrawingPen, ellipseGeometry);
             }
         }
 
@@ -120,7 +120,7 @@ namespace YAPP.DrawingObjects
             {
                 geo.Transform = RotateTransform;
             }
-            if (geo.StrokeContains(PainterCanvasEnviroment.SelectedEdgePen.DrawingPen, point))
+            if (geo.StrokeContains(PainterCanvasEnvironment.SelectedEdgePen.DrawingPen, point))
             {
                 // A non-passive edge hit moves the end corner while the centre stays, so dragging
                 // resizes the radii.
@@ -172,7 +172,7 @@ namespace YAPP.DrawingObjects
         private PathGeometry GetGeometry()
         {
             EllipseGeometry ellipseGeometry = new EllipseGeometry(_centrePoint, _centrePoint.X - _endPoint.X, _centrePoint.Y - _endPoint.Y);         
-            Pen pen = PainterCanvasEnviroment.SelectedEdgePen.DrawingPen;
+            Pen pen = PainterCanvasEnvironment.SelectedEdgePen.DrawingPen;
             // Widening by the pen and outlining give the outer and inner edges of the stroke as
             // separate figures. The larger one is kept so the area covers the whole disc including
             // the stroke.
@@ -214,9 +214,9 @@ namespace YAPP.DrawingObjects
             if (_flipped)
             {
                 drawingContext.PushClip(new CombinedGeometry(GeometryCombineMode.Exclude, new RectangleGeometry(new Rect(0, 0, _pc.Width, _pc.Height)), GetGeometryClipped()));
-                drawingContext.DrawRectangle(PainterCanvasEnviroment.InteriorBrush, DrawingToolsManager.Instance.SelectionDrawingPen, new Rect(0, 0, _pc.Width, _pc.Height));
+                drawingContext.DrawRectangle(PainterCanvasEnvironment.InteriorBrush, DrawingToolsManager.Instance.SelectionDrawingPen, new Rect(0, 0, _pc.Width, _pc.Height));
             }
-            drawingContext.DrawGeometry(PainterCanvasEnviroment.InteriorBrush, DrawingToolsManager.Instance.SelectionDrawingPen, GetGeometryClipped());
+            drawingContext.DrawGeometry(PainterCanvasEnvironment.InteriorBrush, DrawingToolsManager.Instance.SelectionDrawingPen, GetGeometryClipped());
         }
 
         public Rect SelBounds

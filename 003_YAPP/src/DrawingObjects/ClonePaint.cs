@@ -16,16 +16,16 @@ namespace YAPP.DrawingObjects
     /// </summary>
     public unsafe class ClonePaint : IDrawingObject, IDisposable
     {
-        public PainterCanvasEnviroment PainterCanvasEnviroment { get; set; }
+        public PainterCanvasEnvironment PainterCanvasEnvironment { get; set; }
         private readonly List<Point> _points = new List<Point>();
         private WriteableBitmap _startImage, _target;
         private Point _clonePoint, _startPoint;
         private PainterCanvas _painterCanvas;
         private System.Windows.Shapes.Rectangle _sourceArea;
         
-        public ClonePaint(PainterCanvas painterCanvas, MouseButtonEventArgs e, Point clonePoint, BitmapFrame startImage, PainterCanvasEnviroment pce, System.Windows.Shapes.Rectangle sourceArea)
+        public ClonePaint(PainterCanvas painterCanvas, MouseButtonEventArgs e, Point clonePoint, BitmapFrame startImage, PainterCanvasEnvironment pce, System.Windows.Shapes.Rectangle sourceArea)
         {
-            PainterCanvasEnviroment = pce;
+            PainterCanvasEnvironment = pce;
             // Freezing makes the snapshot read-only. Writes to _target never change the source
             // pixels being cloned.
             _startImage = new WriteableBitmap(startImage);
@@ -49,10 +49,10 @@ namespace YAPP.DrawingObjects
             // reads from (50,65).
             point.Offset(-_startPoint.X + _clonePoint.X, -_startPoint.Y + _clonePoint.Y);
             // Indicator size example: width 10 at pressure 0.5 gives 7.
-            _sourceArea.Width = _sourceArea.Height = pressure * (PainterCanvasEnviroment.SelectedDrawingObject.SelectedDrawingWidth) + 2;
+            _sourceArea.Width = _sourceArea.Height = pressure * (PainterCanvasEnvironment.SelectedDrawingObject.SelectedDrawingWidth) + 2;
             Canvas.SetLeft(_sourceArea, point.X);
             Canvas.SetTop(_sourceArea, point.Y);
-            if (PainterCanvasEnviroment.SelectedDrawingObject.IsPen)
+            if (PainterCanvasEnvironment.SelectedDrawingObject.IsPen)
             {
                 DoPen(painterCanvas, e);
             }
@@ -76,7 +76,7 @@ namespace YAPP.DrawingObjects
                 return;
             }
             // Truncates, so a small width times a low pressure can reach 0 and draw nothing.
-            int width = (int)(PainterCanvasEnviroment.SelectedDrawingObject.SelectedDrawingWidth * pressure);
+            int width = (int)(PainterCanvasEnvironment.SelectedDrawingObject.SelectedDrawingWidth * pressure);
             if (width <= 0)
             {
                 return;
@@ -125,7 +125,7 @@ namespace YAPP.DrawingObjects
             }
             Point startClone = e.GetPosition(painterCanvas);
             startClone.Offset(-_startPoint.X + _clonePoint.X, -_startPoint.Y + _clonePoint.Y);
-            int width = (int)(PainterCanvasEnviroment.SelectedDrawingObject.SelectedDrawingWidth * pressure);
+            int width = (int)(PainterCanvasEnvironment.SelectedDrawingObject.SelectedDrawingWidth * pressure);
             if (width <= 0)
             {
                 return;
@@ -149,12 +149,12 @@ namespace YAPP.DrawingObjects
             YAPP.Maths.RandNormal rand = new YAPP.Maths.RandNormal(0.5, width / 100.0);
 
             // Intensity is the number of sampled pixels per move.
-            for (int i = 0; i < PainterCanvasEnviroment.SelectedDrawingObject.SelectedDrawingIntensity; ++i)
+            for (int i = 0; i < PainterCanvasEnvironment.SelectedDrawingObject.SelectedDrawingIntensity; ++i)
             {
                 var x = rand.Next() ;
                 var y = rand.Next() ;
-                int xx = (int)(x * PainterCanvasEnviroment.SelectedEdgePen.SelectedPenWidth);
-                int yy = (int)(y * PainterCanvasEnviroment.SelectedEdgePen.SelectedPenWidth);
+                int xx = (int)(x * PainterCanvasEnvironment.SelectedEdgePen.SelectedPenWidth);
+                int yy = (int)(y * PainterCanvasEnvironment.SelectedEdgePen.SelectedPenWidth);
                 // The pixel must lie inside both the target and the source image.
                 if (xx + (int)startpoint.X >= 0 && yy + (int)startpoint.Y >= 0 &&
                     xx + (int)startpoint.X < _target.PixelWidth && yy + (int)startpoint.Y < _target.PixelHeight &&

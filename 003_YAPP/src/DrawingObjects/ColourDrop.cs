@@ -101,7 +101,7 @@ namespace YAPP.DrawingObjects
         {
         }
 
-        public YAPP.Framework.PainterCanvasEnviroment PainterCanvasEnviroment
+        public YAPP.Framework.PainterCanvasEnvironment PainterCanvasEnvironment
         {
             get
             {

@@ -22,7 +22,7 @@ namespace YAPP.DrawingObjects
         private Point _startPoint;
         private PainterCanvas _painterCanvas;
 
-        public YAPP.Framework.PainterCanvasEnviroment PainterCanvasEnviroment
+        public YAPP.Framework.PainterCanvasEnvironment PainterCanvasEnvironment
         {
             get;
             set;
@@ -32,9 +32,9 @@ namespace YAPP.DrawingObjects
         /// The copy is shown as an Image, sized in pixels, over the cleared canvas. Strokes
         /// therefore appear live without touching the stored frame.
         /// </summary>
-        public DrawPen(PainterCanvas painterCanvas, MouseButtonEventArgs e, YAPP.Framework.PainterCanvasEnviroment pce)
+        public DrawPen(PainterCanvas painterCanvas, MouseButtonEventArgs e, YAPP.Framework.PainterCanvasEnvironment pce)
         {
-            this.PainterCanvasEnviroment = pce;
+            this.PainterCanvasEnvironment = pce;
             _startImage = painterCanvas.TopFrame;
             _target = painterCanvas.GetTopCopy();
             _startPoint = e.GetPosition(painterCanvas);
@@ -73,7 +73,7 @@ namespace YAPP.DrawingObjects
             Point p = e.GetPosition(painterCanvas);
             // The right button paints with the brush's start colour, and any other button with the
             // drawing object's colour.
-            Color col = e.RightButton == MouseButtonState.Pressed ? PainterCanvasEnviroment.SelectedBrush.SelectedStartColor : PainterCanvasEnviroment.SelectedDrawingObject.SelectedColor;
+            Color col = e.RightButton == MouseButtonState.Pressed ? PainterCanvasEnvironment.SelectedBrush.SelectedStartColor : PainterCanvasEnvironment.SelectedDrawingObject.SelectedColor;
                 // Only the points appended by this move are painted. Earlier points were painted
                 // on earlier moves.
                 int firstNew = _points.Count;
@@ -81,7 +81,7 @@ namespace YAPP.DrawingObjects
 
                 for (int i = firstNew; i < _points.Count; i++)
                 {
-                    if (PainterCanvasEnviroment.SelectedDrawingObject.IsPen)
+                    if (PainterCanvasEnvironment.SelectedDrawingObject.IsPen)
                         DoPen(_points[i], col, pressureFactor);
                     else
                         DoSpray(_points[i], col, pressureFactor);
@@ -92,7 +92,7 @@ namespace YAPP.DrawingObjects
         {
             // Width times pressure, truncated: width 10 at pressure 0.45 gives 4. A result of 0
             // paints nothing.
-            int size = (int)(PainterCanvasEnviroment.SelectedDrawingObject.SelectedDrawingWidth*pF);
+            int size = (int)(PainterCanvasEnvironment.SelectedDrawingObject.SelectedDrawingWidth*pF);
 
             // DrawCircle and DrawSquare call AddDirtyRect, which WPF allows only between Lock and
             // Unlock.
@@ -110,9 +110,9 @@ namespace YAPP.DrawingObjects
             }
 
             // Shape names must match exactly. Any other value paints nothing.
-            if (PainterCanvasEnviroment.SelectedDrawingObject.SelectedDrawingShape == "Round")
+            if (PainterCanvasEnvironment.SelectedDrawingObject.SelectedDrawingShape == "Round")
                 DrawCircle(p, col, pF);
-            else if (PainterCanvasEnviroment.SelectedDrawingObject.SelectedDrawingShape == "Square")
+            else if (PainterCanvasEnvironment.SelectedDrawingObject.SelectedDrawingShape == "Square")
                 DrawSquare(p, col, pF);
 
 
@@ -126,7 +126,7 @@ namespace YAPP.DrawingObjects
         /// </summary>
         private void DrawCircle(Point p, Color col, float pF)
         {
-            int size = (int)(PainterCanvasEnviroment.SelectedDrawingObject.SelectedDrawingWidth * pF);
+            int size = (int)(PainterCanvasEnvironment.SelectedDrawingObject.SelectedDrawingWidth * pF);
             int x = (int)p.X;
             int y = (int)p.Y;
 
@@ -200,7 +200,7 @@ namespace YAPP.DrawingObjects
         /// </summary>
         private void DrawSquare(Point p, Color col, float pF)
         {
-            int size = (int)(PainterCanvasEnviroment.SelectedDrawingObject.SelectedDrawingWidth * pF);
+            int size = (int)(PainterCanvasEnvironment.SelectedDrawingObject.SelectedDrawingWidth * pF);
             unsafe
             {
                 byte* pBackBuffer = (byte*)_target.BackBuffer;
@@ -243,7 +243,7 @@ namespace YAPP.DrawingObjects
         {
             if ((p.X > _target.PixelWidth) || (p.Y > _target.PixelHeight) || (p.X < 0) || (p.Y < 0))
                 return;
-            int size = (int)(PainterCanvasEnviroment.SelectedDrawingObject.SelectedDrawingWidth*pF);
+            int size = (int)(PainterCanvasEnvironment.SelectedDrawingObject.SelectedDrawingWidth*pF);
 
             _target.Lock();
 
@@ -264,7 +264,7 @@ namespace YAPP.DrawingObjects
                 // The base pointer already sits at p, so each dot's offsets are relative to p.
                 byte* pBackBuffer = ((byte*)_target.BackBuffer) + _target.BackBufferStride * (int)p.Y + ((int)p.X) * 4;
                 RandNormal r = new RandNormal(0.5, size/100.0);
-                for (int a = 0; a < PainterCanvasEnviroment.SelectedDrawingObject.SelectedDrawingIntensity; a++)
+                for (int a = 0; a < PainterCanvasEnvironment.SelectedDrawingObject.SelectedDrawingIntensity; a++)
                 {
                     double d1 = r.Next();
                     double d2 = r.Next();

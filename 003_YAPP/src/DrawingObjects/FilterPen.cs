@@ -20,11 +20,11 @@ namespace YAPP.DrawingObjects
         private PainterCanvas _painterCanvas;
         private Point? _last;
 
-        public PainterCanvasEnviroment PainterCanvasEnviroment { get; set; }
+        public PainterCanvasEnvironment PainterCanvasEnvironment { get; set; }
 
-        public FilterPen(PainterCanvas painterCanvas, MouseButtonEventArgs e, PainterCanvasEnviroment pce, WriteableBitmap filteredImage)
+        public FilterPen(PainterCanvas painterCanvas, MouseButtonEventArgs e, PainterCanvasEnvironment pce, WriteableBitmap filteredImage)
         {
-            PainterCanvasEnviroment = pce;
+            PainterCanvasEnvironment = pce;
             _filtered = filteredImage;
             // The selection overlay must not be painted into the copy.
             painterCanvas.RemoveNonDrawingTools();
@@ -57,7 +57,7 @@ namespace YAPP.DrawingObjects
             float pressure = 1;
             if (e.StylusDevice != null)
                 pressure = e.StylusDevice.GetStylusPoints(painterCanvas)[0].PressureFactor;
-            DrawingPenParams pen = PainterCanvasEnviroment.SelectedDrawingObject;
+            DrawingPenParams pen = PainterCanvasEnvironment.SelectedDrawingObject;
             int r = (int)(pen.SelectedDrawingWidth * pressure) / 2;
             Point p = e.GetPosition(painterCanvas);
             Point from = _last ?? p;

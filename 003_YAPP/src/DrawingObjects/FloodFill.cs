@@ -12,9 +12,9 @@ namespace YAPP.DrawingObjects
     /// </summary>
     public class FloodFill
     {
-        private readonly PainterCanvasEnviroment _pce;
+        private readonly PainterCanvasEnvironment _pce;
 
-        public FloodFill(PainterCanvasEnviroment pce)
+        public FloodFill(PainterCanvasEnvironment pce)
         {
             _pce = pce;
         }

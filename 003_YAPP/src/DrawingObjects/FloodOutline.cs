@@ -19,11 +19,11 @@ namespace YAPP.DrawingObjects
         private readonly Rect _bounds, _canvas;
         private bool _flipped;
 
-        public PainterCanvasEnviroment PainterCanvasEnviroment { get; set; }
+        public PainterCanvasEnvironment PainterCanvasEnvironment { get; set; }
 
-        public unsafe FloodOutline(PainterCanvas painterCanvas, Point seed, PainterCanvasEnviroment pce)
+        public unsafe FloodOutline(PainterCanvas painterCanvas, Point seed, PainterCanvasEnvironment pce)
         {
-            PainterCanvasEnviroment = pce;
+            PainterCanvasEnvironment = pce;
             WriteableBitmap top = FineUndoRedoManager.GetTopFrameWriteable(painterCanvas);
             int w = top.PixelWidth, h = top.PixelHeight;
             top.Lock();
@@ -80,7 +80,7 @@ namespace YAPP.DrawingObjects
         public void Draw(DrawingContext drawingContext)
         {
             drawingContext.PushOpacityMask(SelectionMask);
-            drawingContext.DrawRectangle(PainterCanvasEnviroment.InteriorBrush, null, _canvas);
+            drawingContext.DrawRectangle(PainterCanvasEnvironment.InteriorBrush, null, _canvas);
             drawingContext.Pop();
             drawingContext.PushOpacityMask(new ImageBrush(_edge));
             drawingContext.DrawRectangle(DrawingToolsManager.Instance.SelectionDrawingPen.Brush, null, _canvas);

@@ -19,7 +19,7 @@ namespace YAPP.DrawingObjects
         /// This property hides the inherited one. The base constructor sets the inherited property,
         /// so this one stays null unless assigned.
         /// </summary>
-        public YAPP.Framework.PainterCanvasEnviroment PainterCanvasEnviroment { get; set; }
+        public YAPP.Framework.PainterCanvasEnvironment PainterCanvasEnvironment { get; set; }
 
         #region Constructors
 
@@ -27,7 +27,7 @@ namespace YAPP.DrawingObjects
         /// Create a  drawing object that displays an image
         /// </summary>
 
-        public Image(PainterCanvas painterCanvas, BitmapSource bitmap, YAPP.Framework.PainterCanvasEnviroment pce)
+        public Image(PainterCanvas painterCanvas, BitmapSource bitmap, YAPP.Framework.PainterCanvasEnvironment pce)
             : base(painterCanvas, pce, null)
         {
             _bitmap = bitmap;
@@ -39,7 +39,7 @@ namespace YAPP.DrawingObjects
         /// <summary>
         /// Create a  drawing object that displays an image of a specific size
         /// </summary>
-        public Image(PainterCanvas painterCanvas, BitmapSource bitmap, YAPP.Framework.PainterCanvasEnviroment pce, Rect bounds)
+        public Image(PainterCanvas painterCanvas, BitmapSource bitmap, YAPP.Framework.PainterCanvasEnvironment pce, Rect bounds)
             : this(painterCanvas, bitmap, pce)
         {
             // The explicit bounds replace both corners set by the chained constructor.

@@ -19,13 +19,13 @@ namespace YAPP.DrawingObjects
         private Point _endPoint;
         bool _useRasterDrawing;
 
-        public YAPP.Framework.PainterCanvasEnviroment PainterCanvasEnviroment { get; set; }
+        public YAPP.Framework.PainterCanvasEnvironment PainterCanvasEnvironment { get; set; }
 
-        public Line(PainterCanvas painterCanvas, MouseButtonEventArgs e, YAPP.Framework.PainterCanvasEnviroment pce, bool useRasterDrawing)
+        public Line(PainterCanvas painterCanvas, MouseButtonEventArgs e, YAPP.Framework.PainterCanvasEnvironment pce, bool useRasterDrawing)
         {
             _pc = painterCanvas;
 
-            this.PainterCanvasEnviroment = pce;
+            this.PainterCanvasEnvironment = pce;
 
             _useRasterDrawing = useRasterDrawing;
             this._endPoint = this._startPoint = e.GetPosition(painterCanvas);
@@ -43,7 +43,7 @@ namespace YAPP.DrawingObjects
                 
                 Vector dpi = YAPP.UndoRedo.FineUndoRedoManager.GetDPI();
 
-                Color c1 = PainterCanvasEnviroment.SelectedEdgePen.SelectedBrush.SelectedStartColor;
+                Color c1 = PainterCanvasEnvironment.SelectedEdgePen.SelectedBrush.SelectedStartColor;
 
                 // A new transparent bitmap the size of the canvas is built on every Draw, so only
                 // this line appears in it.
@@ -65,7 +65,7 @@ namespace YAPP.DrawingObjects
             }
             else
             {
-                drawingContext.DrawLine(PainterCanvasEnviroment.SelectedEdgePen.DrawingPen, _startPoint, _endPoint);
+                drawingContext.DrawLine(PainterCanvasEnvironment.SelectedEdgePen.DrawingPen, _startPoint, _endPoint);
             }
         }
 
@@ -74,7 +74,7 @@ namespace YAPP.DrawingObjects
             // The width is truncated to an int; zero or a negative width draws nothing. Each line
             // point paints a width by width square extending right and down. Example: width 3
             // paints offsets 0 to 2, which is 9 pixels per point.
-            int width = (int)PainterCanvasEnviroment.SelectedDrawingObject.SelectedDrawingWidth;
+            int width = (int)PainterCanvasEnvironment.SelectedDrawingObject.SelectedDrawingWidth;
 
             foreach (Point p in efla(_startPoint, _endPoint))
             {
@@ -125,7 +125,7 @@ namespace YAPP.DrawingObjects
 
             RectangleGeometry g = new RectangleGeometry(pt);
 
-            if (g.StrokeContains(PainterCanvasEnviroment.SelectedEdgePen.DrawingPen, point))
+            if (g.StrokeContains(PainterCanvasEnvironment.SelectedEdgePen.DrawingPen, point))
             {
                 if (!passive)
                 {
@@ -143,7 +143,7 @@ namespace YAPP.DrawingObjects
 
             g = new RectangleGeometry(pt);
 
-            if (g.StrokeContains(PainterCanvasEnviroment.SelectedEdgePen.DrawingPen, point))
+            if (g.StrokeContains(PainterCanvasEnvironment.SelectedEdgePen.DrawingPen, point))
             {
                 if (!passive)
                 {
@@ -157,7 +157,7 @@ namespace YAPP.DrawingObjects
             //Ok, detect how far the point is from the actual line
 
             LineGeometry l = new LineGeometry(this._startPoint, this._endPoint);
-            if (l.StrokeContains(PainterCanvasEnviroment.SelectedEdgePen.DrawingPen, point) || l.FillContains(point))
+            if (l.StrokeContains(PainterCanvasEnvironment.SelectedEdgePen.DrawingPen, point) || l.FillContains(point))
             {
                 //point is on the line
                 return DrawingVisualAdapter.eHitTest.Inner;

@@ -20,11 +20,11 @@ namespace YAPP.DrawingObjects
         private Point? _dragPoint;
 
 
-        public PainterCanvasEnviroment PainterCanvasEnviroment { get; set; }
+        public PainterCanvasEnvironment PainterCanvasEnvironment { get; set; }
 
-        public PolyLine(PainterCanvas painterCanvas, MouseButtonEventArgs e, PainterCanvasEnviroment pce)
+        public PolyLine(PainterCanvas painterCanvas, MouseButtonEventArgs e, PainterCanvasEnvironment pce)
         {
-            PainterCanvasEnviroment = pce;
+            PainterCanvasEnvironment = pce;
             _points.Add(e.GetPosition(painterCanvas));
         }
 
@@ -63,7 +63,7 @@ namespace YAPP.DrawingObjects
             var polySegment = new PolyLineSegment { Points = new PointCollection(points) };
             pathFigure.Segments.Add(polySegment);
             pathGeometry.Figures.Add(pathFigure);
-            drawingContext.DrawGeometry(this.PainterCanvasEnviroment.SelectedBrush.FillBrush, PainterCanvasEnviroment.SelectedEdgePen.DrawingPen,
+            drawingContext.DrawGeometry(this.PainterCanvasEnvironment.SelectedBrush.FillBrush, PainterCanvasEnvironment.SelectedEdgePen.DrawingPen,
                 pathGeometry);
 
 
@@ -83,7 +83,7 @@ namespace YAPP.DrawingObjects
                 var rect = new Rect(p, p);
                 rect.Inflate(5, 5);
                 var geometry = new RectangleGeometry(rect);
-                if (geometry.StrokeContains(PainterCanvasEnviroment.SelectedEdgePen.DrawingPen, point))
+                if (geometry.StrokeContains(PainterCanvasEnvironment.SelectedEdgePen.DrawingPen, point))
                 {
                     // Passive tests report the hit without grabbing the vertex.
                     if (!passive)
@@ -102,7 +102,7 @@ namespace YAPP.DrawingObjects
           
 
             // A hit on the line or inside the fill area of the open path both count as Inner.
-            return  (pathGeometry.StrokeContains(PainterCanvasEnviroment.SelectedEdgePen.DrawingPen, point)) ? DrawingVisualAdapter.eHitTest.Inner :
+            return  (pathGeometry.StrokeContains(PainterCanvasEnvironment.SelectedEdgePen.DrawingPen, point)) ? DrawingVisualAdapter.eHitTest.Inner :
                                                                                 (pathGeometry.FillContains(point)) ?DrawingVisualAdapter.eHitTest.Inner: DrawingVisualAdapter.eHitTest.None;
 
             

@@ -30,7 +30,7 @@ namespace YAPP.DrawingObjects
         protected Brush _backGround;
         #endregion
 
-        public YAPP.Framework.PainterCanvasEnviroment PainterCanvasEnviroment { get; set; }
+        public YAPP.Framework.PainterCanvasEnvironment PainterCanvasEnvironment { get; set; }
 
         bool _useRasterDrawing = false;
 
@@ -39,11 +39,11 @@ namespace YAPP.DrawingObjects
         /// <summary>
         /// Create a rectangle
         /// </summary>
-        public Rectangle(PainterCanvas painterCanvas, MouseButtonEventArgs e, YAPP.Framework.PainterCanvasEnviroment pce)
+        public Rectangle(PainterCanvas painterCanvas, MouseButtonEventArgs e, YAPP.Framework.PainterCanvasEnvironment pce)
         {
             _pc = painterCanvas;
 
-            this.PainterCanvasEnviroment = pce;
+            this.PainterCanvasEnvironment = pce;
 
             // The raster mode is read from the left Ctrl key once, at creation. After that it
             // changes only through State.
@@ -57,11 +57,11 @@ namespace YAPP.DrawingObjects
         /// <summary>
         /// Create a rectangle filling the drawing canvas
         /// </summary>
-        public Rectangle(PainterCanvas painterCanvas, YAPP.Framework.PainterCanvasEnviroment pce, Brush backGround)
+        public Rectangle(PainterCanvas painterCanvas, YAPP.Framework.PainterCanvasEnvironment pce, Brush backGround)
         {
             _pc = painterCanvas;
 
-            this.PainterCanvasEnviroment = pce;
+            this.PainterCanvasEnvironment = pce;
 
             // This rectangle covers the canvas from its origin to its layout Width and Height. Its
             // background makes DoHitTest return None.
@@ -130,8 +130,8 @@ namespace YAPP.DrawingObjects
 
                     // Draw a rectangle on the drawing context
                     dc.DrawRectangle(
-                        PainterCanvasEnviroment.SelectedBrush.FillBrush, 
-                        PainterCanvasEnviroment.SelectedEdgePen.DrawingPen, 
+                        PainterCanvasEnvironment.SelectedBrush.FillBrush, 
+                        PainterCanvasEnvironment.SelectedEdgePen.DrawingPen, 
                         new Rect(_startPoint, _endPoint));
                 }
 
@@ -144,7 +144,7 @@ namespace YAPP.DrawingObjects
             }
             else
             {
-                drawingContext.DrawRectangle(PainterCanvasEnviroment.SelectedBrush.FillBrush, PainterCanvasEnviroment.SelectedEdgePen.DrawingPen, new Rect(_startPoint, _endPoint));
+                drawingContext.DrawRectangle(PainterCanvasEnvironment.SelectedBrush.FillBrush, PainterCanvasEnvironment.SelectedEdgePen.DrawingPen, new Rect(_startPoint, _endPoint));
             }
 
         }
@@ -174,7 +174,7 @@ namespace YAPP.DrawingObjects
             // The edge is tested before the fill, so a point on the stroke reports Edge even
             // though it is also inside. An active hit moves the end corner to the mouse, so the
             // start corner stays anchored while resizing.
-            if (g.StrokeContains( PainterCanvasEnviroment.SelectedEdgePen.DrawingPen, point))
+            if (g.StrokeContains( PainterCanvasEnvironment.SelectedEdgePen.DrawingPen, point))
             {
                 if (!passive)
                 {
@@ -247,10 +247,10 @@ namespace YAPP.DrawingObjects
 
                 // When inverted, the area outside the rectangle is painted over the whole canvas.
                 drawingContext.PushClip(new CombinedGeometry(GeometryCombineMode.Exclude, new RectangleGeometry(new Rect(0, 0, _pc.Width, _pc.Height)), GetGeometryClipped()));
-                drawingContext.DrawRectangle(PainterCanvasEnviroment.InteriorBrush, DrawingToolsManager.Instance.SelectionDrawingPen, new Rect(0, 0, this._pc.Width, this._pc.Height));
+                drawingContext.DrawRectangle(PainterCanvasEnvironment.InteriorBrush, DrawingToolsManager.Instance.SelectionDrawingPen, new Rect(0, 0, this._pc.Width, this._pc.Height));
             }
 
-            drawingContext.DrawGeometry(PainterCanvasEnviroment.InteriorBrush, DrawingToolsManager.Instance.SelectionDrawingPen, GetGeometryClipped());
+            drawingContext.DrawGeometry(PainterCanvasEnvironment.InteriorBrush, DrawingToolsManager.Instance.SelectionDrawingPen, GetGeometryClipped());
 
         }
 
@@ -270,7 +270,7 @@ namespace YAPP.DrawingObjects
             // Widening by the edge pen and then outlining gives the stroke's outline, with a 0.2
             // absolute tolerance. For a stroked rectangle this is usually two figures: an outer
             // boundary and an inner one.
-            PathGeometry pg = rg.GetWidenedPathGeometry(PainterCanvasEnviroment.SelectedEdgePen.DrawingPen, 0.2, ToleranceType.Absolute).GetOutlinedPathGeometry(0.2, ToleranceType.Absolute);
+            PathGeometry pg = rg.GetWidenedPathGeometry(PainterCanvasEnvironment.SelectedEdgePen.DrawingPen, 0.2, ToleranceType.Absolute).GetOutlinedPathGeometry(0.2, ToleranceType.Absolute);
             if (pg.Figures.Count > 1)
             {
                 PathGeometry firstFigure = new PathGeometry(new[] { pg.Figures[0] });

@@ -21,10 +21,10 @@ namespace YAPP.DrawingObjects
         private PathGeometry _textableObject;
         private double _rotateAngle;
 
-        public PainterCanvasEnviroment PainterCanvasEnviroment { get; set; }
+        public PainterCanvasEnvironment PainterCanvasEnvironment { get; set; }
 
         string _text = String.Empty;
-        public Text(PainterCanvas painterCanvas, MouseButtonEventArgs e, PainterCanvasEnviroment pce)
+        public Text(PainterCanvas painterCanvas, MouseButtonEventArgs e, PainterCanvasEnvironment pce)
         {
             // The outline is read once here, so text follows the geometry as it was at this
             // moment.
@@ -35,7 +35,7 @@ namespace YAPP.DrawingObjects
             }
 
             _pc = painterCanvas;
-            PainterCanvasEnviroment = pce;
+            PainterCanvasEnvironment = pce;
             // Both corners start at the click, so Width and Height are 0 until the mouse moves.
             _endPoint = _startPoint = e.GetPosition(painterCanvas);
         }
@@ -158,7 +158,7 @@ namespace YAPP.DrawingObjects
             }
             // The edge is tested before the fill because the pen band overlaps the inside. A
             // non-passive hit moves the end corner, so dragging an edge resizes the box.
-            if (geo.StrokeContains(PainterCanvasEnviroment.SelectedEdgePen.DrawingPen, point))
+            if (geo.StrokeContains(PainterCanvasEnvironment.SelectedEdgePen.DrawingPen, point))
             {
                 if (!passive) _endPoint = point;
                 return eHitTest.Edge;
@@ -243,9 +243,9 @@ namespace YAPP.DrawingObjects
             if (_flipped)
             {
                 drawingContext.PushClip(new CombinedGeometry(GeometryCombineMode.Exclude, new RectangleGeometry(new Rect(0, 0, _pc.Width, _pc.Height)), GetGeometryClipped()));
-                drawingContext.DrawRectangle(PainterCanvasEnviroment.InteriorBrush, DrawingToolsManager.Instance.SelectionDrawingPen, new Rect(0, 0, _pc.Width, _pc.Height));
+                drawingContext.DrawRectangle(PainterCanvasEnvironment.InteriorBrush, DrawingToolsManager.Instance.SelectionDrawingPen, new Rect(0, 0, _pc.Width, _pc.Height));
             }
-            drawingContext.DrawGeometry(PainterCanvasEnviroment.InteriorBrush, DrawingToolsManager.Instance.SelectionDrawingPen, GetGeometryClipped());
+            drawingContext.DrawGeometry(PainterCanvasEnvironment.InteriorBrush, DrawingToolsManager.Instance.SelectionDrawingPen, GetGeometryClipped());
         }
 
         public Rect SelBounds
@@ -348,7 +348,7 @@ namespace YAPP.DrawingObjects
                 FlowDirection.LeftToRight,
                 Typeface,
                 DrawingToolsManager.Instance.SelectedFont.SelectedFontSize,
-                (PainterCanvasEnviroment.SelectedEdgePen.SelectedBrush.FillBrush == null) ? new SolidColorBrush(Colors.Black) : PainterCanvasEnviroment.SelectedEdgePen.SelectedBrush.FillBrush);
+                (PainterCanvasEnvironment.SelectedEdgePen.SelectedBrush.FillBrush == null) ? new SolidColorBrush(Colors.Black) : PainterCanvasEnvironment.SelectedEdgePen.SelectedBrush.FillBrush);
         }
 
         /// <summary>

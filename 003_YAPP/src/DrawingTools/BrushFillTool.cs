@@ -28,7 +28,7 @@ namespace YAPP.DrawingTools
         {
             
             // Each press creates a new fill object and adds it to the canvas at once.
-            _brushFill = new DrawingObjects.BrushFill(painterCanvas, e, painterCanvas.PainterCanvasEnviroment);
+            _brushFill = new DrawingObjects.BrushFill(painterCanvas, e, painterCanvas.PainterCanvasEnvironment);
             _adapter = new DrawingVisualAdapter(_brushFill);
             painterCanvas.AddNewDrawingObject(_adapter);
 

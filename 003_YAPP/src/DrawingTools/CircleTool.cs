@@ -23,7 +23,7 @@ namespace YAPP.DrawingTools
         /// </summary>
         public void MouseDown(PainterCanvas painterCanvas, MouseButtonEventArgs e)
         {
-            _circle = new YAPP.DrawingObjects.Circle(painterCanvas, e, painterCanvas.PainterCanvasEnviroment);
+            _circle = new YAPP.DrawingObjects.Circle(painterCanvas, e, painterCanvas.PainterCanvasEnvironment);
             _adapter = new DrawingVisualAdapter(_circle);
             painterCanvas.AddNewDrawingObject(_adapter);
         }

@@ -59,7 +59,7 @@ namespace YAPP.DrawingTools
                 // Without a source point, presses of other buttons do nothing.
                 if (_clonePoint != null)
                 {
-                    _clonePaint = new ClonePaint(painterCanvas, e, _clonePoint.Value, _startImage, painterCanvas.PainterCanvasEnviroment, _sourceArea);
+                    _clonePaint = new ClonePaint(painterCanvas, e, _clonePoint.Value, _startImage, painterCanvas.PainterCanvasEnvironment, _sourceArea);
                     _adapter = new DrawingVisualAdapter(_clonePaint);
                     painterCanvas.AddNewDrawingObject(_adapter);
                 }

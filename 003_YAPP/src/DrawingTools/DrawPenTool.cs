@@ -33,7 +33,7 @@ namespace YAPP.DrawingTools
 
         public void MouseDown(PainterCanvas painterCanvas, MouseButtonEventArgs e)
         {
-            _drawPen = new DrawPen(painterCanvas, e, painterCanvas.PainterCanvasEnviroment);
+            _drawPen = new DrawPen(painterCanvas, e, painterCanvas.PainterCanvasEnvironment);
             _adapter = new DrawingVisualAdapter(_drawPen);
             painterCanvas.AddNewDrawingObject(_adapter);
         }

@@ -44,7 +44,7 @@ namespace YAPP.DrawingTools
                 }
                 else
                 {
-                    _filterPen = new YAPP.DrawingObjects.FilterPen(painterCanvas, e, painterCanvas.PainterCanvasEnviroment, _filteredImage);
+                    _filterPen = new YAPP.DrawingObjects.FilterPen(painterCanvas, e, painterCanvas.PainterCanvasEnvironment, _filteredImage);
                     _adapter = new DrawingVisualAdapter(_filterPen);
                     painterCanvas.AddNewDrawingObject(_adapter);
                 }

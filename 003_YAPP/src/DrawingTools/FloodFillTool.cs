@@ -47,7 +47,7 @@ namespace YAPP.DrawingTools
             // Lock and Unlock bracket the pixel writes, and the changes appear when Unlock runs.
             // Freeze then makes the result read-only before it is handed to the canvas.
             _target.Lock();
-            DrawingObjects.FloodFill floodFill = new DrawingObjects.FloodFill(painterCanvas.PainterCanvasEnviroment);
+            DrawingObjects.FloodFill floodFill = new DrawingObjects.FloodFill(painterCanvas.PainterCanvasEnvironment);
             floodFill.DoFloodFill(_target, pointMouseDown);
             _target.Unlock();
             _target.Freeze();

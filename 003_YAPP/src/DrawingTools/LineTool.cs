@@ -18,7 +18,7 @@ namespace YAPP.DrawingTools
         public void MouseDown(PainterCanvas painterCanvas, MouseButtonEventArgs e)
         {
             // Left Ctrl is read once, at press time, and stays fixed for the whole line.
-            _line = new Line(painterCanvas, e, painterCanvas.PainterCanvasEnviroment, Keyboard.IsKeyDown(Key.LeftCtrl));
+            _line = new Line(painterCanvas, e, painterCanvas.PainterCanvasEnvironment, Keyboard.IsKeyDown(Key.LeftCtrl));
             _adapter = new DrawingVisualAdapter(_line);
             painterCanvas.AddNewDrawingObject(_adapter);
         }

@@ -19,7 +19,7 @@ namespace YAPP.DrawingTools
 
         public void MouseDown(PainterCanvas painterCanvas, MouseButtonEventArgs e)
         {
-            _polyLine = new YAPP.DrawingObjects.PolyLine(painterCanvas, e, painterCanvas.PainterCanvasEnviroment);
+            _polyLine = new YAPP.DrawingObjects.PolyLine(painterCanvas, e, painterCanvas.PainterCanvasEnvironment);
             _adapter = new DrawingVisualAdapter(_polyLine);
             painterCanvas.AddNewDrawingObject(_adapter);
         }

@@ -32,7 +32,7 @@ namespace YAPP.DrawingTools
         /// </summary>
         public void MouseDown(PainterCanvas painterCanvas, MouseButtonEventArgs e)
         {
-            _rectangle = new DrawingObjects.Rectangle(painterCanvas, e, painterCanvas.PainterCanvasEnviroment);
+            _rectangle = new DrawingObjects.Rectangle(painterCanvas, e, painterCanvas.PainterCanvasEnvironment);
             _adapter = new DrawingVisualAdapter(_rectangle);
             painterCanvas.AddNewDrawingObject(_adapter);
         }

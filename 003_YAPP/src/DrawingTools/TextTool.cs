@@ -55,7 +55,7 @@ namespace YAPP.DrawingTools
                 return;
             }
 
-            _text = new Text(painterCanvas, e, painterCanvas.PainterCanvasEnviroment);
+            _text = new Text(painterCanvas, e, painterCanvas.PainterCanvasEnvironment);
             _adapter = new DrawingVisualAdapter(_text);
 
             painterCanvas.AddNewDrawingObject(_adapter);

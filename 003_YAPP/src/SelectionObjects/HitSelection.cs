@@ -17,11 +17,11 @@ namespace YAPP.SelectionObjects
         private Point _endPoint;
         private DrawingVisualAdapter _other;
 
-        public PainterCanvasEnviroment PainterCanvasEnviroment { get; set; }
+        public PainterCanvasEnvironment PainterCanvasEnvironment { get; set; }
 
-        public HitSelection(PainterCanvas painterCanvas, DrawingVisualAdapter other, PainterCanvasEnviroment pce)
+        public HitSelection(PainterCanvas painterCanvas, DrawingVisualAdapter other, PainterCanvasEnvironment pce)
         {
-            PainterCanvasEnviroment = pce;
+            PainterCanvasEnvironment = pce;
             _other = other;
         }
 
@@ -31,7 +31,7 @@ namespace YAPP.SelectionObjects
 
         public void Draw(DrawingContext drawingContext)
         {
-            _other.DrawSelection(drawingContext, PainterCanvasEnviroment);                   
+            _other.DrawSelection(drawingContext, PainterCanvasEnvironment);                   
         }
 
         public double Width

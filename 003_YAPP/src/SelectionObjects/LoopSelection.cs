@@ -12,12 +12,12 @@ namespace YAPP.SelectionObjects
     {
         bool _flipped = false;
 
-        public PainterCanvasEnviroment PainterCanvasEnviroment { get; set; }
+        public PainterCanvasEnvironment PainterCanvasEnvironment { get; set; }
 
         private PainterCanvas _pc;
-        public LoopSelection(PainterCanvas painterCanvas, Point p, PainterCanvasEnviroment pce)
+        public LoopSelection(PainterCanvas painterCanvas, Point p, PainterCanvasEnvironment pce)
         {
-            this.PainterCanvasEnviroment = pce;
+            this.PainterCanvasEnvironment = pce;
             _pc = painterCanvas;
             // Field initialisers run before this body, so _pg and pf already exist here.
             _pg.Figures.Add(pf);
@@ -44,10 +44,10 @@ namespace YAPP.SelectionObjects
                 // When flipped, the clip excludes the loop, so the full-canvas rectangle is
                 // painted only outside it.
                 drawingContext.PushClip(new CombinedGeometry(GeometryCombineMode.Exclude, new RectangleGeometry(new Rect(0, 0,_pc.Width,_pc.Height)), ClippedGeometry));
-                drawingContext.DrawRectangle(this.PainterCanvasEnviroment.InteriorBrush, DrawingToolsManager.Instance.SelectionDrawingPen, new Rect(0, 0,_pc.Width,_pc.Height));
+                drawingContext.DrawRectangle(this.PainterCanvasEnvironment.InteriorBrush, DrawingToolsManager.Instance.SelectionDrawingPen, new Rect(0, 0,_pc.Width,_pc.Height));
             }
 
-            drawingContext.DrawGeometry(this.PainterCanvasEnviroment.InteriorBrush, DrawingToolsManager.Instance.SelectionDrawingPen, ClippedGeometry);
+            drawingContext.DrawGeometry(this.PainterCanvasEnvironment.InteriorBrush, DrawingToolsManager.Instance.SelectionDrawingPen, ClippedGeometry);
         }
 
         public void MouseDown(PainterCanvas painterCanvas, System.Windows.Input.MouseButtonEventArgs e)

@@ -23,7 +23,7 @@ namespace YAPP.SelectionObjects
         /// </summary>
         public void MouseDown(PainterCanvas painterCanvas, MouseButtonEventArgs e)
         {
-            loop = new LoopSelection(painterCanvas, e.GetPosition(painterCanvas), painterCanvas.PainterCanvasEnviroment);
+            loop = new LoopSelection(painterCanvas, e.GetPosition(painterCanvas), painterCanvas.PainterCanvasEnvironment);
             _adapter = new DrawingVisualAdapter(loop);
             painterCanvas.AddNewSelection(_adapter);
             _adapter.Draw();

@@ -22,14 +22,14 @@ namespace YAPP.SelectionObjects
         private BitmapSource _wbm;
         private BitmapSource _wbmFlipped;
 
-        public PainterCanvasEnviroment PainterCanvasEnviroment { get; set; }
+        public PainterCanvasEnvironment PainterCanvasEnvironment { get; set; }
 
         private List<DrawingVisualAdapter> _others = new List<DrawingVisualAdapter>();
 
-        public MultiSelection(PainterCanvas painterCanvas, List<DrawingVisualAdapter> others, PainterCanvasEnviroment pce)
+        public MultiSelection(PainterCanvas painterCanvas, List<DrawingVisualAdapter> others, PainterCanvasEnvironment pce)
         {
             _painterCanvas = painterCanvas;
-            PainterCanvasEnviroment = pce;
+            PainterCanvasEnvironment = pce;
             _others.AddRange(others);
             // Don't want a multiselection in a multiselection
             foreach (DrawingVisualAdapter dva in _others)
@@ -60,7 +60,7 @@ namespace YAPP.SelectionObjects
         public void Draw(DrawingContext drawingContext)
         {
             drawingContext.PushOpacityMask(SelectionMask);
-            drawingContext.DrawRectangle(PainterCanvasEnviroment.InteriorBrush,
+            drawingContext.DrawRectangle(PainterCanvasEnvironment.InteriorBrush,
                                          DrawingToolsManager.Instance.SelectionDrawingPen,
                                          new Rect(0, 0,
                                                   (int)_painterCanvas.Width,

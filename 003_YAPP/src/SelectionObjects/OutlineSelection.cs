@@ -9,7 +9,7 @@ namespace YAPP.SelectionObjects
     /// </summary>
     public class OutlineSelection : ISelectionObject
     {
-        public PainterCanvasEnviroment PainterCanvasEnviroment { get; set; }
+        public PainterCanvasEnvironment PainterCanvasEnvironment { get; set; }
 
         public OutlineSelection(PainterCanvas painterCanvas)
         {            
@@ -31,7 +31,7 @@ namespace YAPP.SelectionObjects
             _painterCanvas = painterCanvas;
 
             // add the new flood outline to the canvas and draw it
-            FloodOutline fo = new FloodOutline(painterCanvas, e.GetPosition(painterCanvas), painterCanvas.PainterCanvasEnviroment);
+            FloodOutline fo = new FloodOutline(painterCanvas, e.GetPosition(painterCanvas), painterCanvas.PainterCanvasEnvironment);
             DrawingVisualAdapter av = new DrawingVisualAdapter(fo);            
 
             painterCanvas.AddNewDrawingObject(av);

@@ -23,7 +23,7 @@ namespace YAPP.SelectionObjects
         /// </summary>
         public void MouseDown(PainterCanvas painterCanvas, System.Windows.Input.MouseButtonEventArgs e)
         {
-            FloodOutline dobj = new FloodOutline(painterCanvas, e.GetPosition(painterCanvas), painterCanvas.PainterCanvasEnviroment);
+            FloodOutline dobj = new FloodOutline(painterCanvas, e.GetPosition(painterCanvas), painterCanvas.PainterCanvasEnvironment);
             DrawingVisualAdapter dva = new DrawingVisualAdapter(dobj);
 
             painterCanvas.AddNewSelection(dva);

@@ -9,22 +9,22 @@ namespace YAPP.SelectionObjects
     {
         PainterCanvas _pc;
 
-        public OvalSelection(PainterCanvas painterCanvas, MouseButtonEventArgs e, PainterCanvasEnviroment pce)
+        public OvalSelection(PainterCanvas painterCanvas, MouseButtonEventArgs e, PainterCanvasEnvironment pce)
         {            
-            PainterCanvasEnviroment = pce;            
+            PainterCanvasEnvironment = pce;            
             Reset(painterCanvas, e);  
             _pc = painterCanvas;  
         }
 
-        public OvalSelection(PainterCanvas painterCanvas, double w, double h, PainterCanvasEnviroment pce)
+        public OvalSelection(PainterCanvas painterCanvas, double w, double h, PainterCanvasEnvironment pce)
         {
-            PainterCanvasEnviroment = pce;
+            PainterCanvasEnvironment = pce;
             _startPoint = new System.Windows.Point(0,0);
             _endPoint = new System.Windows.Point((int)w,(int)h);   
             _pc = painterCanvas;
         }
 
-        public PainterCanvasEnviroment PainterCanvasEnviroment { get; set; }
+        public PainterCanvasEnvironment PainterCanvasEnvironment { get; set; }
 
         bool _flipped;
 
@@ -48,11 +48,11 @@ namespace YAPP.SelectionObjects
 
                 drawingContext.PushClip(new CombinedGeometry(GeometryCombineMode.Exclude, new RectangleGeometry(new System.Windows.Rect(0,0,_pc.Width,_pc.Height)), EllipseGeometry));
                 // draw whole canvas area with paint thickness
-                drawingContext.DrawRectangle(PainterCanvasEnviroment.InteriorBrush, DrawingToolsManager.Instance.SelectionDrawingPen, new System.Windows.Rect(0,0,_pc.Width,_pc.Height));
+                drawingContext.DrawRectangle(PainterCanvasEnvironment.InteriorBrush, DrawingToolsManager.Instance.SelectionDrawingPen, new System.Windows.Rect(0,0,_pc.Width,_pc.Height));
 
             }
             else
-                drawingContext.DrawEllipse(PainterCanvasEnviroment.InteriorBrush, DrawingToolsManager.Instance.SelectionDrawingPen, _startPoint, Math.Abs(_startPoint.X - _endPoint.X), Math.Abs(_startPoint.Y - _endPoint.Y));
+                drawingContext.DrawEllipse(PainterCanvasEnvironment.InteriorBrush, DrawingToolsManager.Instance.SelectionDrawingPen, _startPoint, Math.Abs(_startPoint.X - _endPoint.X), Math.Abs(_startPoint.Y - _endPoint.Y));
             
         }
 

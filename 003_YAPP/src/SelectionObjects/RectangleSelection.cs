@@ -41,7 +41,7 @@ namespace YAPP.SelectionObjects
         private PainterCanvas _pc;
 
         #region public members
-        public PainterCanvasEnviroment PainterCanvasEnviroment
+        public PainterCanvasEnvironment PainterCanvasEnvironment
         {
             get;
             set;
@@ -52,9 +52,9 @@ namespace YAPP.SelectionObjects
         /// Start and end both begin at the press point, so the selection has zero size until the
         /// first move.
         /// </summary>
-        public RectangleSelection(PainterCanvas painterCanvas, MouseButtonEventArgs e, PainterCanvasEnviroment pce)
+        public RectangleSelection(PainterCanvas painterCanvas, MouseButtonEventArgs e, PainterCanvasEnvironment pce)
         {
-            this.PainterCanvasEnviroment = pce;
+            this.PainterCanvasEnvironment = pce;
             Reset(painterCanvas, e);
             this._pc = painterCanvas;
         }
@@ -63,10 +63,10 @@ namespace YAPP.SelectionObjects
         /// Sizes are truncated to whole pixels: 120.7 by 80.4 gives a rectangle from (0,0) to
         /// (120,80).
         /// </summary>
-        public RectangleSelection(PainterCanvas painterCanvas, double w, double h, PainterCanvasEnviroment pce)
+        public RectangleSelection(PainterCanvas painterCanvas, double w, double h, PainterCanvasEnvironment pce)
         {
             this._pc = painterCanvas;
-            this.PainterCanvasEnviroment = pce;
+            this.PainterCanvasEnvironment = pce;
             this._startPoint = new Point(0,0);
             this._endPoint = new Point((int)w, (int)h);
             
@@ -95,10 +95,10 @@ namespace YAPP.SelectionObjects
                     new CombinedGeometry(GeometryCombineMode.Exclude,
                         new RectangleGeometry(new Rect(0,0, _pc.Width, _pc.Height)),
                         new RectangleGeometry(new Rect(_startPoint, _endPoint))));
-                drawingContext.DrawRectangle(PainterCanvasEnviroment.InteriorBrush, DrawingToolsManager.Instance.SelectionDrawingPen, new Rect(0,0,_pc.Width,_pc.Height));
+                drawingContext.DrawRectangle(PainterCanvasEnvironment.InteriorBrush, DrawingToolsManager.Instance.SelectionDrawingPen, new Rect(0,0,_pc.Width,_pc.Height));
             }
             else
-            drawingContext.DrawRectangle(PainterCanvasEnviroment.InteriorBrush, DrawingToolsManager.Instance.SelectionDrawingPen, new Rect(_startPoint, _endPoint));
+            drawingContext.DrawRectangle(PainterCanvasEnvironment.InteriorBrush, DrawingToolsManager.Instance.SelectionDrawingPen, new Rect(_startPoint, _endPoint));
          }
 
         public Rect SelBounds

@@ -38,7 +38,7 @@ namespace YAPP.SelectionTools
         {
             // Each press starts a new oval selection; only the latest one is kept by the tool,
             // earlier ones stay on the canvas.
-            _oval = new OvalSelection(painterCanvas, e, painterCanvas.PainterCanvasEnviroment);
+            _oval = new OvalSelection(painterCanvas, e, painterCanvas.PainterCanvasEnvironment);
             _adapter = new DrawingVisualAdapter(_oval);
             painterCanvas.AddNewSelection(_adapter);
             _sizing = true;

@@ -32,7 +32,7 @@ namespace YAPP.SelectionTools
 
         public void MouseDown(PainterCanvas painterCanvas, MouseButtonEventArgs e)
         {
-            _rectangle = new RectangleSelection(painterCanvas, e,painterCanvas.PainterCanvasEnviroment);
+            _rectangle = new RectangleSelection(painterCanvas, e,painterCanvas.PainterCanvasEnvironment);
 
             _adapter = new DrawingVisualAdapter(_rectangle);
             painterCanvas.AddNewSelection(_adapter);

@@ -46,9 +46,9 @@ namespace YAPP.UndoRedo
                 foreach (DrawingVisualAdapter dva in pc.DrawingObjects)
                 {
                     _canviiStates[pc].dvas[dva] = dva.DrawingObject.State;
-                    if (dva.DrawingObject.PainterCanvasEnviroment != null)
+                    if (dva.DrawingObject.PainterCanvasEnvironment != null)
                     {
-                        _canviiStates[pc].PainterCanvasEnvironments[dva] = dva.DrawingObject.PainterCanvasEnviroment.Clone();
+                        _canviiStates[pc].PainterCanvasEnvironments[dva] = dva.DrawingObject.PainterCanvasEnvironment.Clone();
                     }
                     else
                     {
@@ -67,7 +67,7 @@ namespace YAPP.UndoRedo
             /// </summary>
             public Size _sizeEnd = Size.Empty;
             public Dictionary<DrawingVisualAdapter, object> dvas = new Dictionary<DrawingVisualAdapter, object>();
-            public Dictionary<DrawingVisualAdapter, PainterCanvasEnviroment> PainterCanvasEnvironments = new Dictionary<DrawingVisualAdapter, PainterCanvasEnviroment>();
+            public Dictionary<DrawingVisualAdapter, PainterCanvasEnvironment> PainterCanvasEnvironments = new Dictionary<DrawingVisualAdapter, PainterCanvasEnvironment>();
         }
 
 
@@ -106,7 +106,7 @@ namespace YAPP.UndoRedo
                 foreach (DrawingVisualAdapter dva in _canviiStates[pc].dvas.Keys)
                 {
                     pc.DrawingObjects.Add(dva);
-                    dva.DrawingObject.PainterCanvasEnviroment = _canviiStates[pc].PainterCanvasEnvironments[dva];
+                    dva.DrawingObject.PainterCanvasEnvironment = _canviiStates[pc].PainterCanvasEnvironments[dva];
 
                     // An object's State is reapplied and redrawn only when it differs from the
                     // snapshot; the environment is reassigned every time, even to null.

@@ -7,22 +7,22 @@ using YAPP.ObjectParams;
 
 namespace YAPP.Framework
 {
-    public class PainterCanvasEnviroment
+    public class PainterCanvasEnvironment
     {
         /// <summary>
         /// Goes through the constructor, so every property of the copy is a fresh Clone() of the
         /// current one, not a shared instance.
         /// </summary>
-        internal PainterCanvasEnviroment Clone()
+        internal PainterCanvasEnvironment Clone()
         {
-            return new PainterCanvasEnviroment(SelectionDrawingPen, InteriorBrush, SelectedBrush, SelectedEdgePen, SelectedDrawingObject, ToleranceColour);
+            return new PainterCanvasEnvironment(SelectionDrawingPen, InteriorBrush, SelectedBrush, SelectedEdgePen, SelectedDrawingObject, ToleranceColour);
         }
 
         /// <summary>
         /// Every reference argument must be non-null, since each is cloned. The colour is a struct
         /// and is copied by value.
         /// </summary>
-        public PainterCanvasEnviroment(Pen selectionDrawingPen, Brush interiorBrush, BrushParams selectedBrush, EdgePenParams selectedEdgePen, DrawingPenParams selectedDrawingObject, System.Drawing.Color toleranceColour)
+        public PainterCanvasEnvironment(Pen selectionDrawingPen, Brush interiorBrush, BrushParams selectedBrush, EdgePenParams selectedEdgePen, DrawingPenParams selectedDrawingObject, System.Drawing.Color toleranceColour)
         {
             SelectionDrawingPen = selectionDrawingPen.Clone();
             InteriorBrush = interiorBrush.Clone();
